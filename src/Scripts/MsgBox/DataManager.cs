@@ -8,6 +8,7 @@ public enum PeriodType
 	Daily,
 	Monthly,
 	Annually,
+	Hourly,
 }
 
 public class DataManager : MonoSingleton<DataManager>

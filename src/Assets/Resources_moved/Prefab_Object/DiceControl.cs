@@ -40,6 +40,23 @@ public class DiceControl : MonoBehaviour
 		rigidCube = this.transform.GetComponent<Rigidbody>();
 	}
 
+	// 주사위를 굴린다: 트리거로 떨어뜨리고 SETTLE_TIME 뒤 서버 값(nValue) 면으로 맞춘다. bDouble이면 더블 찬스 재질
+	public void Throw(bool bDouble)
+	{
+		m_bDouble = bDouble;
+		int nSeq = ++m_nThrowSeq;
+
+		mrDice.material = materials[m_bDouble ? 1 : 0];
+		objBounceFx.SetActive(false);
+
+		rigidCube.isKinematic = false;
+		colCube.isTrigger = true;
+		this.transform.localPosition = Vector3.zero;
+		this.transform.localEulerAngles = new Vector3(UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f));
+
+		CoroutineUtils.DelaySecondsRoutine(() => { if (nSeq == m_nThrowSeq) SnapToValue(); }, SETTLE_TIME);
+	}
+
 	private void SnapToValue()
 	{
 		// 물리가 아직 움직이는 중(또는 너무 빠른 호출)이면 멈출 때까지 재시도 — 멈추자마자 스냅

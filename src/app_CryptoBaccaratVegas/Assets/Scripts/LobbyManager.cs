@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Numerics;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -612,7 +611,7 @@ public class LobbyManager : MonoSingleton<LobbyManager>
             {
                 Block block;
                 if(m_mapBlock.TryGetValue(item.nBlockNo, out block))
-                    block.UpdateBlockBet(item.nBetChip, item.nBetChip);                
+                    block.UpdateBlockBet(item.nBetChip, item.nBetChip, string.Empty);                
             }
         }
         
