@@ -980,15 +980,7 @@ namespace UnityEngine.SceneManagement
     }
 }
 
-namespace UnityEngine.Events
-{
-    public delegate void UnityAction();
-    public class UnityEvent
-    {
-        readonly List<UnityAction> m_calls = new List<UnityAction>();
-        public void AddListener(UnityAction a) => m_calls.Add(a);
-        public void Invoke() { foreach (var a in m_calls.ToArray()) a(); }
-    }
-}
+// Namespaces that src/ names in a using directive and takes nothing from.
+namespace UnityEngine.Events { internal class Namespace { } }
 
 namespace UnityEngine.SocialPlatforms { internal class Namespace { } }
