@@ -15,6 +15,9 @@ public class EventDelegate
     string m_methodName;
     Action m_action;
 
+    public MonoBehaviour target => m_target;
+    public string methodName => m_methodName;
+
     public EventDelegate() { }
     public EventDelegate(Action action) { m_action = action; }
     public void Set(MonoBehaviour target, string methodName) { m_target = target; m_methodName = methodName; }
@@ -157,9 +160,7 @@ public class UIToggle : MonoBehaviour
     public List<EventDelegate> onChange = new List<EventDelegate>();
     [SerializeField] bool m_value;
 
-    public static UIToggle GetActiveToggle(int group) =>
-        UnityEngine.Object.FindObjectOfType<UIToggle>() == null ? null
-        : AllToggles().FirstOrDefault(t => t.group == group && t.m_value);
+    public static UIToggle GetActiveToggle(int group) => AllToggles().FirstOrDefault(t => t.group == group && t.m_value);
 
     static IEnumerable<UIToggle> AllToggles() =>
         UnityEngine.Engine.s_objects.Where(g => g.IsLive).SelectMany(g => g.m_components.OfType<UIToggle>()).ToList();
@@ -292,17 +293,21 @@ public class UICenterOnChild : MonoBehaviour
     }
 }
 
+/// Keeps its lines and prints them into its label.
 public class UITextList : MonoBehaviour
 {
-    public readonly List<string> lines = new List<string>();
+    public UILabel textLabel;
     public int paragraphHistory = 100;
     public float scrollValue;
+    public readonly List<string> lines = new List<string>();
     public void Add(string text)
     {
         lines.Add(text);
         if (lines.Count > paragraphHistory) lines.RemoveAt(0);
+        Print();
     }
-    public void Clear() => lines.Clear();
+    public void Clear() { lines.Clear(); Print(); }
+    void Print() { if (textLabel) textLabel.text = string.Join("\n", lines); }
 }
 
 // ---------------------------------------------------------------- tweens

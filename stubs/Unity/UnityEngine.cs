@@ -23,6 +23,12 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         public static int MainThreadId { get; private set; } = Environment.CurrentManagedThreadId;
 
+        /// A prefab (or a part of one): outside the scene.
+        public static bool IsAsset(GameObject go) => go.IsAsset;
+
+        /// Every object of the world, prefabs included.
+        public static GameObject[] Objects => s_objects.ToArray();
+
         internal static float Now => (float)s_clock.Elapsed.TotalSeconds;
 
         /// Runs the methods marked [RuntimeInitializeOnLoadMethod] in the given assembly, as Unity does at start.
@@ -38,7 +44,7 @@ namespace UnityEngine
         /// Queues an action for the frame loop's thread (network events are raised there, as on Unity's main thread).
         public static void Post(Action a) { lock (s_posted) s_posted.Enqueue(a); }
 
-        /// One frame: posted events, Start, Update, coroutines, invokes, LateUpdate, then the frame's destroys.
+        /// One frame: Start, Update, coroutines, invokes, LateUpdate, the frame's destroys, then posted events and loads.
         public static void Step()
         {
             double now = s_clock.Elapsed.TotalSeconds;
@@ -47,12 +53,6 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.frameCount++;
 
-            while (true)
-            {
-                Action a;
-                lock (s_posted) { if (s_posted.Count == 0) break; a = s_posted.Dequeue(); }
-                Guard(a);
-            }
             var behaviours = LiveBehaviours();
             foreach (var b in behaviours)
                 if (b.IsRunning && !b.m_started) { b.m_started = true; b.Call("Start"); }
@@ -63,6 +63,13 @@ namespace UnityEngine
             foreach (var b in behaviours)
                 if (b.IsRunning && b.m_started) b.Call("LateUpdate");
             FlushDestroys();
+            // end of frame: network events and scene loads, as Unity delivers them between frames
+            while (true)
+            {
+                Action a;
+                lock (s_posted) { if (s_posted.Count == 0) break; a = s_posted.Dequeue(); }
+                Guard(a);
+            }
         }
 
         /// Runs frames in real time for the given seconds.

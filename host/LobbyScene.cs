@@ -1,0 +1,187 @@
+// The Lobby scene: the table with its blocks, the dealers, the dice, the chat, the panels (inactive at load) and,
+// when emulated, the emulated server. What a component references and the builder leaves empty gets a placeholder.
+using System.Linq;
+using System.Xml.Linq;
+using UnityEngine;
+using static SceneKit;
+
+public static class LobbyScene
+{
+    /// emulated: the ServerManager object is active (Lobby played against the emulated server).
+    public static void Build(bool emulated)
+    {
+        // managers first: they wake before the lobby reads them
+        Add<Global>("Global");
+        Add<DataManager>("DataManager");
+        Add<TableManager>("TableManager");
+        Add<WebSocketManager>("WebSocketManager");
+        Add<SoundManager>("SoundManager");
+        BuildMsgBox();
+        var common = Add<CommonManager>("CommonManager");
+        common.objDisconnect = Obj("Disconnect", common, false);
+        BuildEffectManager();
+
+        var root = Obj("UI Root");
+        var lobby = Add<LobbyManager>("LobbyManager", root.transform);
+        var t = lobby.transform;
+
+        lobby.m_MorePanel = Add<MorePanel>("MorePanel", t, false);
+        lobby.m_RoomPanel = Add<RoomPanel>("RoomPanel", t, false);
+        lobby.m_ChargeChipPanel = Add<ChargeChipPanel>("ChargeChipPanel", t, false);
+        lobby.m_ShowPanel = Add<ShowPanel>("ShowPanel", t, false);
+        lobby.m_ShowPanel.m_Lotto.transBallRoot = Add<UIGrid>("BallRoot", lobby.m_ShowPanel).transform;
+        lobby.m_LottoPanel = Add<LottoPanel>("LottoPanel", t, false);
+        lobby.m_RankerPanel = Add<RankerPanel>("RankerPanel", t, false);
+        lobby.m_RanksPanel = Add<RanksPanel>("RanksPanel", t, false);
+        lobby.m_EventRanksPanel = Add<EventRanksPanel>("EventRanksPanel", t, false);
+        lobby.m_MatePanel = Add<MatePanel>("MatePanel", t, false);
+        lobby.m_GiftPanel = Add<GiftPanel>("GiftPanel", t, false);
+        lobby.m_ItemPanel = Add<ItemPanel>("ItemPanel", t, false);
+        lobby.m_ExchangeTonPanel = Add<ExchangeTonPanel>("ExchangeTonPanel", t, false);
+        lobby.m_FriendPanel = Add<FriendPanel>("FriendPanel", t, false);
+        lobby.m_Admin.m_AssetRankPanel = Add<AdminAssetRankPanel>("AdminAssetRankPanel", t, false);
+        lobby.m_Admin.m_AdminPanel = Add<AdminPanel>("AdminPanel", t, false);
+        lobby.m_NoticePanel = Add<NoticePanel>("NoticePanel", t);
+        lobby.m_NoticePanel.pfLabel = Prefab("Notice", typeof(UILabel));
+        lobby.m_JackpotPanel = Add<JackpotPanel>("JackpotPanel", t);
+        lobby.objWaitPanel = Obj("WaitPanel", t, false);
+        lobby.labelWaitMsg = Label("labelWaitMsg", lobby.objWaitPanel.transform);
+        lobby.m_LuckyBag = Add<LuckyBag>("LuckyBag", t, false);
+        lobby.m_DiceLog.objLog = Obj("DiceLog", t, false);
+        lobby.m_DiceLog.gridDiceLog = Add<UIGrid>("gridDiceLog", lobby.m_DiceLog.objLog.transform);
+        lobby.m_DiceLog.pfDiceLog = Prefab("DiceLog", typeof(DiceLog));
+        var diceLog = lobby.m_DiceLog.pfDiceLog.GetComponent<DiceLog>();
+        diceLog.sprDices = Enumerable.Range(0, 3).Select(i => Add<UISprite>("Dice_" + i, diceLog)).ToArray();
+        lobby.m_Lotto.pWinner = Add<LottoWinner>("LottoWinner", t);
+        lobby.m_Lotto.pWinner.wrapH = Add<UIWrapContent>("wrapH", lobby.m_Lotto.pWinner);
+        lobby.m_Lotto.pWinner.wrapH.gameObject.AddComponent<UICenterOnChild>();
+        lobby.m_Lotto.pWinner.pfSlot = Prefab("Winner", typeof(UILabel));
+        lobby.m_Ranker.labelLive = Label("labelLive", t);
+        lobby.m_Ranker.labelLive.gameObject.AddComponent<TweenScale>();
+
+        // my prize: chips drop into a grid, then fly to my chip count
+        lobby.m_UserPrize.objRoot = Obj("UserPrize", t, false);
+        lobby.m_UserPrize.objRoot.AddComponent<TweenPosition>();
+        lobby.m_UserPrize.objRoot.AddComponent<TweenScale>();
+        lobby.m_UserPrize.gridChip = Add<UIGrid>("gridChip", lobby.m_UserPrize.objRoot.transform);
+        lobby.m_UserPrize.gridChip.hideInactive = true;
+        lobby.m_UserPrize.pfChip = Prefab("PrizeChip", typeof(UISprite), typeof(TweenPosition), typeof(TweenAlpha));
+
+        lobby.m_BetTimer.sprTimes = new[] { Add<UISprite>("BetTime_1", t), Add<UISprite>("BetTime_10", t) };
+
+        // chip units, named as their value
+        lobby.gridChipUnit = Add<UIGrid>("gridChipUnit", t);
+        foreach (var unit in new[] { "1", "10", "100", "1000" })
+        {
+            var toggle = Add<UIToggle>(unit, lobby.gridChipUnit);
+            toggle.group = 1;
+            toggle.gameObject.AddComponent<UIButton>();
+        }
+        lobby.tgAutoBet = Add<UIToggle>("tgAutoBet", t);
+        lobby.tgAutoBet.onChange.Add(Delegate(lobby, "OnToggleAutoBet"));
+
+        // the table: a block for each block of the table
+        lobby.transBlock = Obj("Blocks", t).transform;
+        var xml = XDocument.Parse(Resources.Load<TextAsset>("Table/tb_Dice_Block").text);
+        foreach (var no in xml.Descendants("Object").Select(o => (int)o.Attribute("nNo")))
+            BuildBlock(no, lobby.transBlock);
+
+        lobby.m_ChatWindow = BuildChat(t);
+        lobby.m_DealerControl = BuildDealers(t);
+        lobby.m_DicePanel = BuildDice(t);
+
+        var server = Add<ServerManager>("EmulServer", t, emulated);
+        lobby.m_Admin.m_EmulServer = server;
+        Add<UIToggle>("Connect", server).gameObject.AddComponent<UIButton>();
+
+        FillPlaceholders();
+    }
+
+    static EventDelegate Delegate(MonoBehaviour target, string method)
+    {
+        var d = new EventDelegate();
+        d.Set(target, method);
+        return d;
+    }
+
+    static void BuildMsgBox()
+    {
+        var box = Add<MsgBox>("MsgBox");
+        box.objMsgRoot = Obj("MsgRoot", box, false);
+        for (int i = 0; i < box.objTab.Length; i++)
+            box.objTab[i] = Obj(((eBoxTabType)i).ToString(), box.objMsgRoot.transform);
+        box.m_Box.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.BOX].transform);
+        box.m_Bar.labelText = Label("labelText", box.objTab[(int)eBoxTabType.BAR].transform);
+        box.m_Input.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.INPUT].transform);
+        box.m_Waiting.labelText = Label("labelText", box.objTab[(int)eBoxTabType.WAITING].transform);
+    }
+
+    static void BuildEffectManager()
+    {
+        var effect = Add<EffectManager>("EffectManager");
+        effect.prefabChip = Prefab("FlyChip", typeof(ChipMove), typeof(TweenPosition));
+        effect.prefabChip.GetComponent<ChipMove>().twPos = effect.prefabChip.GetComponent<TweenPosition>();
+        effect.pfGetInChip = Prefab("GetInChip");
+        Obj("Goal", effect.pfGetInChip.transform);
+    }
+
+    static void BuildBlock(int no, Transform parent)
+    {
+        var block = Add<Block>("Block_" + no, parent);
+        block.pfChip = Prefab("Chip", typeof(UISprite));
+        block.objBetRoot = Obj("BetRoot", block);
+        block.objBetRoot.AddComponent<UISprite>();
+        block.labelMyBet = Label("labelMyBet", block.objBetRoot.transform);
+        block.pcEdge = block.gameObject.AddComponent<PolygonCollider2D>();
+        block.pcEdge.points = new[] { new Vector2(-50, -50), new Vector2(-50, 50), new Vector2(50, 50), new Vector2(50, -50) };
+        block.objAnswer = Obj("Answer", block);
+        block.labelCount = Label("labelCount", block);
+        block.labelCount.gameObject.SetActive(false);
+        block.gridBlockChip = Add<UIGrid>("gridBlockChip", block);
+        block.gridBlockChip.cellHeight = 8;
+    }
+
+    static ChatWindow BuildChat(Transform parent)
+    {
+        var chat = Add<ChatWindow>("ChatWindow", parent);
+        var tab = Add<UIToggle>("Tab_All", chat);
+        tab.group = 6;
+        tab.value = true;
+        chat.inputChat_N = Add<UIInput>("inputChat_N", chat);
+        chat.inputChat_N.label = Label("label", chat.inputChat_N);
+        return chat;
+    }
+
+    static DealerControl BuildDealers(Transform parent)
+    {
+        var control = Add<DealerControl>("DealerControl", parent);
+        control.m_Dealers = new Dealer[2];
+        for (int i = 0; i < 2; i++)
+        {
+            var dealer = Add<Dealer>("Dealer_" + i, control);
+            dealer.gameObject.AddComponent<Animator>();
+            dealer.gameObject.AddComponent<TweenRotation>();
+            dealer.objHairs = Enumerable.Range(0, 3).Select(h => Obj("Hair_" + h, dealer)).ToArray();
+            control.m_Dealers[i] = dealer;
+        }
+        control.transLookTarget = Obj("LookTarget", Obj("LookRoot", control).transform).transform;
+        return control;
+    }
+
+    static DicePanel BuildDice(Transform parent)
+    {
+        var panel = Add<DicePanel>("DicePanel", parent, false);
+        panel.transRotate = Obj("Rotate", panel).transform;
+        panel.m_Dices = new DiceControl[3];
+        for (int i = 0; i < 3; i++)
+        {
+            var dice = Add<DiceControl>("Dice", Obj("DiceRoot_" + i, panel.transRotate).transform);
+            dice.gameObject.AddComponent<Collider>();
+            dice.gameObject.AddComponent<Rigidbody>();
+            dice.mrDice = dice.gameObject.AddComponent<MeshRenderer>();
+            dice.materials = new[] { new Material { name = "Dice" }, new Material { name = "Dice_Double" } };
+            panel.m_Dices[i] = dice;
+        }
+        return panel;
+    }
+}
