@@ -598,6 +598,7 @@ public class ServerManager : MonoBehaviour
             pktJackpotList pkt_jackpots = new pktJackpotList();
             pktJackpot jackpot = new pktJackpot();
             jackpot.szName = szName;
+            jackpot.nBlockNo = nBlock;
             jackpot.nPrizeChip = (int)fPrizeChip;
             pkt_jackpots.pJackpots = new pktJackpot[1];
             pkt_jackpots.pJackpots[0] = jackpot;
