@@ -316,9 +316,9 @@ public abstract class UITweener : MonoBehaviour
     public float duration = 1f, delay;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     float m_factor;
-    int m_direction = 1;
     bool m_playing;
 
+    public AnimationOrTween.Direction direction { get; private set; } = AnimationOrTween.Direction.Forward;
     public float tweenFactor => m_factor;
     public bool isPlaying => m_playing;
 
@@ -326,21 +326,21 @@ public abstract class UITweener : MonoBehaviour
     public void PlayReverse() => Play(false);
     public void Play(bool forward)
     {
-        m_direction = forward ? 1 : -1;
+        direction = forward ? AnimationOrTween.Direction.Forward : AnimationOrTween.Direction.Reverse;
         m_playing = true;
         enabled = true;
     }
 
     public void ResetToBeginning()
     {
-        m_factor = m_direction > 0 ? 0f : 1f;
+        m_factor = direction == AnimationOrTween.Direction.Reverse ? 1f : 0f;
         Sample(m_factor);
     }
 
     void Update()
     {
         if (!m_playing) return;
-        m_factor += m_direction * (duration > 0 ? Time.deltaTime / duration : 1f);
+        m_factor += (int)direction * (duration > 0 ? Time.deltaTime / duration : 1f);
         if (m_factor >= 1f || m_factor <= 0f)
         {
             m_factor = Mathf.Clamp01(m_factor);

@@ -237,7 +237,7 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || f.Name.Contains("k__BackingField")) return false;
+            if (f.IsInitOnly || f.IsLiteral || f.GetCustomAttribute<NonSerializedAttribute>() != null || f.Name.Contains("k__BackingField")) return false;
             return f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
         }
 
@@ -360,7 +360,6 @@ namespace UnityEngine
 
         internal void Deactivate()
         {
-            if (!m_activeSelf && activeInHierarchy) return;
             foreach (var c in m_components.ToArray())
                 if (c is MonoBehaviour mb && mb.m_awoken)
                 {
