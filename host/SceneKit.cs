@@ -94,7 +94,7 @@ public static class SceneKit
                          && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && depth < 3)
                 {
                     if (v == null) f.SetValue(target, v = Activator.CreateInstance(ft, true));
-                    if (!ft.IsArray) Fill(v, owner, parent, depth + 1);
+                    Fill(v, owner, parent, depth + 1);
                 }
             }
     }

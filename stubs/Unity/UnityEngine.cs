@@ -164,7 +164,6 @@ namespace UnityEngine
         {
             if (obj && !Engine.s_destroyQueue.Contains(obj)) Engine.s_destroyQueue.Add(obj);
         }
-        public static void Destroy(Object obj, float t) => CoroutineHost.Delay(t, () => Destroy(obj));
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -592,18 +591,6 @@ namespace UnityEngine
             foreach (var p in m_invokes.ToArray())
                 if (Time.time >= p.Value && m_invokes.Remove(p)) Call(p.Key);
         }
-    }
-
-    /// Runs delayed actions for the engine itself (Destroy with a delay).
-    internal class CoroutineHost : MonoBehaviour
-    {
-        static CoroutineHost s_host;
-        internal static void Delay(float t, Action a)
-        {
-            if (!s_host) { var go = new GameObject("~EngineHost"); DontDestroyOnLoad(go); s_host = go.AddComponent<CoroutineHost>(); }
-            s_host.StartCoroutine(Wait(t, a));
-        }
-        static IEnumerator Wait(float t, Action a) { yield return new WaitForSeconds(t); a(); }
     }
 
     // ---------------------------------------------------------------- transform

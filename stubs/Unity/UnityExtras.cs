@@ -23,7 +23,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
@@ -41,7 +40,6 @@ namespace UnityEngine.Networking
                     var bytes = await resp.Content.ReadAsByteArrayAsync();
                     Engine.Post(() =>
                     {
-                        responseCode = (long)resp.StatusCode;
                         downloadHandler.data = bytes;
                         result = resp.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
                         if (!resp.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
