@@ -74,7 +74,7 @@ public static class SceneKit
         for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
             foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (f.IsInitOnly || f.GetCustomAttribute<NonSerializedAttribute>() != null || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
+                if (!UnityEngine.Object.IsSerialized(f)) continue;
                 var ft = f.FieldType;
                 var v = f.GetValue(target);
                 if (v is UnityEngine.Object uo && uo) continue;

@@ -195,9 +195,7 @@ public class EmulatorRuleTests
 {
     static List<int> Answer(params int[] dice)
     {
-        Lobby.Private<int[]>(Lobby.Server, "m_nDices").SetValue(dice[0], 0);
-        Lobby.Private<int[]>(Lobby.Server, "m_nDices").SetValue(dice[1], 1);
-        Lobby.Private<int[]>(Lobby.Server, "m_nDices").SetValue(dice[2], 2);
+        dice.CopyTo(Lobby.Private<int[]>(Lobby.Server, "m_nDices"), 0);
         Lobby.Invoke(Lobby.Server, "CalcAnswerList");
         return Lobby.Private<List<int>>(Lobby.Server, "m_AnswerBlockList").OrderBy(n => n).ToList();
     }

@@ -234,7 +234,8 @@ namespace UnityEngine
                 }
         }
 
-        internal static bool IsSerialized(FieldInfo f)
+        /// Unity's rule: public or [SerializeField], not [NonSerialized], readonly or const.
+        public static bool IsSerialized(FieldInfo f)
         {
             if (f.IsInitOnly || f.IsLiteral || f.GetCustomAttribute<NonSerializedAttribute>() != null || f.Name.Contains("k__BackingField")) return false;
             return f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
