@@ -25,17 +25,22 @@ public static class LobbyScene
         var lobby = Add<LobbyManager>("LobbyManager", root.transform);
         var t = lobby.transform;
 
-        lobby.m_MorePanel = Add<MorePanel>("MorePanel", t, false);
-        lobby.m_RoomPanel = Add<RoomPanel>("RoomPanel", t, false);
+        lobby.m_MorePanel = BuildMore(t);
+        lobby.m_RoomPanel = BuildRooms(t);
         lobby.m_ChargeChipPanel = Add<ChargeChipPanel>("ChargeChipPanel", t, false);
-        lobby.m_ShowPanel = Add<ShowPanel>("ShowPanel", t, false);
-        lobby.m_ShowPanel.m_Lotto.transBallRoot = Add<UIGrid>("BallRoot", lobby.m_ShowPanel).transform;
-        lobby.m_LottoPanel = Add<LottoPanel>("LottoPanel", t, false);
+        lobby.m_ShowPanel = BuildShow(t);
+        lobby.m_LottoPanel = BuildLotto(t);
         lobby.m_RankerPanel = Add<RankerPanel>("RankerPanel", t, false);
+        lobby.m_RankerPanel.ranklist = new[] { RankList<Ranker_List>(lobby.m_RankerPanel.transform, 1), RankList<Ranker_List>(lobby.m_RankerPanel.transform, 2) };
+        lobby.m_RankerPanel.tgAutoReset = Toggle("tgAutoReset", lobby.m_RankerPanel, "OnToggleAutoReset");
+        lobby.m_RankerPanel.tgAutoStop = Toggle("tgAutoStop", lobby.m_RankerPanel, "OnToggleAutoStop");
         lobby.m_RanksPanel = Add<RanksPanel>("RanksPanel", t, false);
         lobby.m_EventRanksPanel = Add<EventRanksPanel>("EventRanksPanel", t, false);
         lobby.m_MatePanel = Add<MatePanel>("MatePanel", t, false);
         lobby.m_GiftPanel = Add<GiftPanel>("GiftPanel", t, false);
+        lobby.m_GiftPanel.grid = Add<UIGrid>("gridGift", lobby.m_GiftPanel);
+        lobby.m_GiftPanel.pfSlot = Prefab("Gift", typeof(GiftSlot));
+        lobby.m_GiftPanel.pfSlot.GetComponent<GiftSlot>().objReceiveBtn = Add<UIButton>("ReceiveBtn", lobby.m_GiftPanel.pfSlot.transform).gameObject;
         lobby.m_ItemPanel = Add<ItemPanel>("ItemPanel", t, false);
         lobby.m_ExchangeTonPanel = Add<ExchangeTonPanel>("ExchangeTonPanel", t, false);
         lobby.m_FriendPanel = Add<FriendPanel>("FriendPanel", t, false);
@@ -52,6 +57,7 @@ public static class LobbyScene
         lobby.m_DiceLog.pfDiceLog = Prefab("DiceLog", typeof(DiceLog));
         var diceLog = lobby.m_DiceLog.pfDiceLog.GetComponent<DiceLog>();
         diceLog.sprDices = Enumerable.Range(0, 3).Select(i => Add<UISprite>("Dice_" + i, diceLog)).ToArray();
+        Prize(lobby.m_Lotto.pPrize = Add<DigitalPrize>("LottoPrize", t));
         lobby.m_Lotto.pWinner = Add<LottoWinner>("LottoWinner", t);
         lobby.m_Lotto.pWinner.wrapH = Add<UIWrapContent>("wrapH", lobby.m_Lotto.pWinner);
         lobby.m_Lotto.pWinner.wrapH.gameObject.AddComponent<UICenterOnChild>();
@@ -93,6 +99,7 @@ public static class LobbyScene
         var server = Add<ServerManager>("EmulServer", t, emulated);
         lobby.m_Admin.m_EmulServer = server;
         Add<UIToggle>("Connect", server).gameObject.AddComponent<UIButton>();
+        Add<TelegramPlugin>("TelegramPlugin");      // the Telegram web app's events arrive at this object
 
         FillPlaceholders();
     }
@@ -102,6 +109,90 @@ public static class LobbyScene
         var d = new EventDelegate();
         d.Set(target, method);
         return d;
+    }
+
+    static UIToggle Toggle(string name, MonoBehaviour target, string method, int group = 0)
+    {
+        var toggle = Add<UIToggle>(name, target);
+        toggle.group = group;
+        toggle.onChange.Add(Delegate(target, method));
+        return toggle;
+    }
+
+    /// A prize in digits, one sprite a digit.
+    static void Prize(DigitalPrize prize) =>
+        prize.sprPrizes = Enumerable.Range(0, 7).Select(i => Add<UISprite>("Digit_" + i, prize)).ToArray();
+
+    /// A ranker list whose slots carry Ranker_Slot.
+    static T RankList<T>(Transform parent, int no) where T : MonoBehaviour
+    {
+        var list = Add<T>("RankList_" + no, parent);
+        typeof(T).GetField("pfSlot").SetValue(list, Prefab("Ranker", typeof(Ranker_Slot)));
+        return list;
+    }
+
+    static LottoPanel BuildLotto(Transform parent)
+    {
+        var panel = Add<LottoPanel>("LottoPanel", parent, false);
+        Prize(panel.m_Prize = Add<DigitalPrize>("Prize", panel));
+        panel.m_Buy.transNumbers = Obj("Numbers", panel).transform;
+        for (int n = 1; n <= 14; n++)
+            Label("Label_1", Add<UIToggle>("Num_" + n, panel.m_Buy.transNumbers));
+        panel.m_Buy.tlPaper = Add<UITextList>("tlPaper", panel);
+        panel.m_Buy.tlPaper.textLabel = Label("labelPaper", panel.m_Buy.tlPaper);
+        var buy = Add<UIToggle>("Tab_Buy", panel);
+        buy.group = 71;
+        buy.value = true;
+        Toggle("Tab_History", panel, "OnToggleHistory", 71);
+        Toggle("tgUniqueNumber", panel, "OnToggleUniqueNumber");
+        foreach (var button in new[] { "Unit_1", "Unit_2", "Increase", "Decrease" })
+            Add<UIButton>(button, panel);
+        panel.m_History.grid = Add<UIGrid>("gridHistory", panel);
+        panel.m_History.pfSlot = Prefab("LottoHistory", typeof(LottoHistorySlot));
+        return panel;
+    }
+
+    static ShowPanel BuildShow(Transform parent)
+    {
+        var show = Add<ShowPanel>("ShowPanel", parent, false);
+        show.m_Lotto.objRoot = Obj("Lotto", show);
+        show.m_Lotto.transBallRoot = Add<UIGrid>("BallRoot", show.m_Lotto.objRoot.transform).transform;
+        for (int n = 1; n <= 14; n++)
+            Add<LottoBall>("Ball_" + n, show.m_Lotto.transBallRoot).gameObject.AddComponent<Collider2D>();
+        show.m_Lotto.pfWinBall = Prefab("WinBall", typeof(LottoBall));
+        show.m_Lotto.gridWinBall = Add<UIGrid>("gridWinBall", show.m_Lotto.objRoot.transform);
+        show.m_Lotto.tlPaper = Add<UITextList>("tlPaper", show.m_Lotto.objRoot.transform);
+        show.m_Lotto.tlPaper.textLabel = Label("labelPaper", show.m_Lotto.tlPaper);
+        Add<LottoGoal>("Goal", show.m_Lotto.objRoot.transform);
+        show.m_Ranking.objRoot = Obj("Ranking", show);
+        show.m_Ranking.ranklist = new[] { RankList<RankShower_List>(show.m_Ranking.objRoot.transform, 1), RankList<RankShower_List>(show.m_Ranking.objRoot.transform, 2) };
+        return show;
+    }
+
+    static RoomPanel BuildRooms(Transform parent)
+    {
+        var panel = Add<RoomPanel>("RoomPanel", parent, false);
+        Toggle("Triple_0", panel, "OnToggleChart", 81).value = true;
+        Toggle("Sum_1", panel, "OnToggleChart", 81);
+        panel.gridRooms = Add<UIGrid>("gridRooms", panel);
+        panel.pfSlot = Prefab("Room", typeof(RoomSlot));
+        panel.pfSlot.GetComponent<RoomSlot>().pfDot = Prefab("Dot", typeof(RoomDot));
+        return panel;
+    }
+
+    static MorePanel BuildMore(Transform parent)
+    {
+        var more = Add<MorePanel>("MorePanel", parent, false);
+        more.tgBgm = Toggle("tgBgm", more, "OnToggleBgm");
+        more.tgSound = Toggle("tgSound", more, "OnToggleEffect");
+        more.tgJackpot = Toggle("tgJackpot", more, "OnToggleJackpot");
+        more.pbBgm = Add<UISlider>("pbBgm", more);
+        more.pbBgm.onChange.Add(Delegate(more, "OnChangeBgmVolume"));
+        more.pbSound = Add<UISlider>("pbSound", more);
+        more.pbSound.onChange.Add(Delegate(more, "OnChangeSoundVolume"));
+        more.rbTableColor = Add<RadioButton>("rbTableColor", more);
+        more.rbTableColor.toggles = new[] { Toggle("Green", more, "OnToggleTableColor", 91), Toggle("Blue", more, "OnToggleTableColor", 91) };
+        return more;
     }
 
     static void BuildMsgBox()

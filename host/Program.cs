@@ -86,20 +86,33 @@ public static class GameHost
             ?? throw new ArgumentException("no " + type.Name + " in the scene");
     }
 
+    /// An object by its name, or by a path below a named object ("gridRooms/#1": its child at index 1).
     static GameObject FindObject(string name)
     {
-        var all = Engine.Objects.Where(g => g.name == name && !Engine.IsAsset(g)).ToList();
-        return all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault()
+        var parts = name.Split('/');
+        var all = Engine.Objects.Where(g => g.name == parts[0] && !Engine.IsAsset(g)).ToList();
+        var go = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault()
             ?? throw new ArgumentException("no object " + name);
+        foreach (var part in parts.Skip(1))
+            go = (part.StartsWith("#") ? go.transform.GetChild(int.Parse(part.Substring(1))) : go.transform.Find(part)
+                  ?? throw new ArgumentException("no object " + name)).gameObject;
+        return go;
     }
 
     /// What a tap on a button bound to Type.Method does: the tapped object is current, the method runs on the
     /// active instance; a tapped toggle then flips (its onChange runs the method when bound to it).
+    /// A method that takes a string is sent name as it, as Unity's SendMessage from the web page does.
     public static void Call(string target, string name)
     {
         int dot = target.LastIndexOf('.');
         var type = FindType(target.Substring(0, dot));
         string method = target.Substring(dot + 1);
+        var send = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(string) }, null);
+        if (send != null && type.GetMethod(method, Type.EmptyTypes) == null)
+        {
+            send.Invoke(Instance(type), new object[] { name });
+            return;
+        }
         var tapped = name != null ? FindObject(name) : null;
         var component = tapped?.GetComponent(type) ?? Instance(type);
         tapped ??= component.gameObject;

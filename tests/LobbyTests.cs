@@ -9,15 +9,19 @@ using Xunit;
 /// The Lobby as the host starts it, on the emulated server, with the betting time shortened in the inspector.
 static class Lobby
 {
-    public static void Start(int bettingSeconds = 3)
+    /// The emulator's cycles of 1 and 3 minutes or less draw the first lotto after 5 s and show the ranker after 15 s.
+    public static void Start(int bettingSeconds = 3, int lottoMinutes = 100, int rankerMinutes = 100)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "SocialDiceTests", Guid.NewGuid().ToString("N"));
         GameHost.Start("Lobby");
         GameHost.Set("ServerManager.DURATION_SEC_BETTING", bettingSeconds.ToString());
-        GameHost.Set("ServerManager.CYCLE_MIN_LOTTO", "100");
-        GameHost.Set("ServerManager.CYCLE_MIN_RANKER", "100");
+        GameHost.Set("ServerManager.CYCLE_MIN_LOTTO", lottoMinutes.ToString());
+        GameHost.Set("ServerManager.CYCLE_MIN_RANKER", rankerMinutes.ToString());
         Engine.Run(0.3f);
     }
+
+    /// The emulator's record of the player.
+    public static ServerManager.cUser Me => (ServerManager.cUser)Private<System.Collections.IDictionary>(Server, "m_mapDbUser")["User_1"];
 
     public static void Connect()
     {
@@ -53,7 +57,7 @@ static class Lobby
         Engine.Objects.Where(g => g.name == objectName && g.activeInHierarchy).Select(g => g.GetComponent<UILabel>().text).First();
 
     public static T Private<T>(object o, string field) =>
-        (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
     public static object Invoke(object o, string method, params object[] args) =>
         o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);

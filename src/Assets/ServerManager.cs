@@ -179,6 +179,7 @@ public class ServerManager : MonoBehaviour
 
     public void OnPacket_GotoRoom(pktGotoRoomReq pkt)
     {
+        m_mapUser[szSID] = m_mapDbUser[szSID];
         pktGotoRoomAck ack = new pktGotoRoomAck();
         ack.nSecondToBet = (int)(m_dtBettingStart - DateTime.Now).TotalSeconds;
         ack.eStatus = m_eStatus;
@@ -647,6 +648,7 @@ public class ServerManager : MonoBehaviour
     }
 
     List<pktLotto_Result> m_LottoRoundList = new List<pktLotto_Result>();
+    List<int> m_nMyWinRounds = new List<int>();
     DateTime m_dtLotto;
 
     void LottoAnnounce()
@@ -700,6 +702,7 @@ public class ServerManager : MonoBehaviour
         {
             if (m_mapUser.ContainsKey(szSID) && win.Key == szSID)
             {
+                m_nMyWinRounds.Add(m_Lotto.nRound);
                 MakeSendNewGift(GiftType.Lotto_C, win.Value);
             }
         }
@@ -806,6 +809,8 @@ public class ServerManager : MonoBehaviour
                 pkt2.nRound = m_Lotto.nRound;
                 pkt2.nPrize = m_Lotto.nTotalPrize;
                 pkt2.nSellPaper = m_Lotto.nSellPaper;
+                pkt2.nPriceChip = LOTTO_PRICE_CHIP;
+                pkt2.nPriceMine = m_Lotto.nPriceMine;
 
                 {
                     string msgPack = Packing("BroadLottoBuy", pkt2);
@@ -831,6 +836,7 @@ public class ServerManager : MonoBehaviour
         }
 
         ack.pRounds = outList.ToArray();
+        ack.nMyWinRounds = m_nMyWinRounds.ToArray();
 
         string msgPack = Packing("LottoHistory", ack);
         MonoSingleton<WebSocketManager>.instance.m_Parser.EmulMessageReceived(msgPack);
@@ -1085,7 +1091,7 @@ public class ServerManager : MonoBehaviour
 
         pktGift gift = new pktGift();
         gift.nSn = m_nGiftSn;
-        gift.szDate = DateTime.Now.AddHours(-9).ToString("MM-dd HH:mm");
+        gift.szDate = DateTime.Now.AddHours(-9).ToString("yyyy-MM-dd HH:mm");
         gift.eType = eType;
         gift.nPrize = nPrize;
         gift.bUnitChip = eType == GiftType.Lotto_C || eType == GiftType.SYSTEM ? true : false;

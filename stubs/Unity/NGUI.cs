@@ -188,7 +188,13 @@ public class UIToggle : MonoBehaviour
 
 public class UIProgressBar : MonoBehaviour
 {
-    public float value;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+    [SerializeField] float m_value;
+    public float value
+    {
+        get => m_value;
+        set { if (m_value == value) return; m_value = value; EventDelegate.Execute(onChange); }
+    }
 }
 
 public class UISlider : UIProgressBar { }

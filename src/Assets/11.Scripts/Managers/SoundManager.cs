@@ -71,10 +71,12 @@ public class SoundManager : MonoSingleton<SoundManager>
     public void SetMuteBgm(bool mute)
     {
         m_audioBgm.mute = mute;
+        PlayerPrefsManager.MUTE_BGM = mute;
     }
 
     public void SetMuteEffect(bool mute)
     {
         m_audioEffect.mute = mute;
+        PlayerPrefsManager.MUTE_SOUND = mute;
     }
 }
