@@ -10,15 +10,10 @@ public static class LobbyScene
     /// emulated: the ServerManager object is active (Lobby played against the emulated server).
     public static void Build(bool emulated)
     {
-        // managers first: they wake before the lobby reads them
-        Add<Global>("Global");
-        Add<DataManager>("DataManager");
-        Add<TableManager>("TableManager");
-        Add<WebSocketManager>("WebSocketManager");
-        Add<SoundManager>("SoundManager");
-        BuildMsgBox();
-        var common = Add<CommonManager>("CommonManager");
-        common.objDisconnect = Obj("Disconnect", common, false);
+        // managers first: they wake before the lobby reads them (played directly, the Lobby builds what the Login
+        // scene would have kept)
+        if (Object.FindObjectOfType<Global>(true) == null)
+            LoginScene.BuildManagers();
         BuildEffectManager();
 
         var root = Obj("UI Root");
@@ -99,7 +94,6 @@ public static class LobbyScene
         var server = Add<ServerManager>("EmulServer", t, emulated);
         lobby.m_Admin.m_EmulServer = server;
         Add<UIToggle>("Connect", server).gameObject.AddComponent<UIButton>();
-        Add<TelegramPlugin>("TelegramPlugin");      // the Telegram web app's events arrive at this object
 
         FillPlaceholders();
     }
@@ -193,18 +187,6 @@ public static class LobbyScene
         more.rbTableColor = Add<RadioButton>("rbTableColor", more);
         more.rbTableColor.toggles = new[] { Toggle("Green", more, "OnToggleTableColor", 91), Toggle("Blue", more, "OnToggleTableColor", 91) };
         return more;
-    }
-
-    static void BuildMsgBox()
-    {
-        var box = Add<MsgBox>("MsgBox");
-        box.objMsgRoot = Obj("MsgRoot", box, false);
-        for (int i = 0; i < box.objTab.Length; i++)
-            box.objTab[i] = Obj(((eBoxTabType)i).ToString(), box.objMsgRoot.transform);
-        box.m_Box.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.BOX].transform);
-        box.m_Bar.labelText = Label("labelText", box.objTab[(int)eBoxTabType.BAR].transform);
-        box.m_Input.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.INPUT].transform);
-        box.m_Waiting.labelText = Label("labelText", box.objTab[(int)eBoxTabType.WAITING].transform);
     }
 
     static void BuildEffectManager()

@@ -45,7 +45,8 @@ public static class GameHost
     public static void Start(string scene, bool online = false)
     {
         Engine.Reset();
-        Engine.SceneBuilders["Lobby"] = () => LobbyScene.Build(!online);
+        Engine.SceneBuilders["Lobby"] = () => LobbyScene.Build(scene == "Lobby" && !online);
+        Engine.SceneBuilders["Login"] = LoginScene.Build;
         Engine.Init(typeof(LobbyManager).Assembly);
         SceneManager.LoadScene(scene);
         Engine.Step();

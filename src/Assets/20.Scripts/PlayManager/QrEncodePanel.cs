@@ -31,6 +31,7 @@ public class QrEncodePanel : MonoBehaviour
     void Awake()
     {
         objUiRoot.SetActive(false);
+        if (m_qrController != null) m_qrController.onQREncodeFinished += OnQrEncodeFinished;
     }
 
     public void OnClickClose()

@@ -70,6 +70,7 @@ public class ExchangeTonPanel : MonoBehaviour
         TonManager.onConnectError       += onConnectError;
         TonManager.onSendedTransaction  += onSendedTransaction;
         TonManager.onSendTransactionError += onSendTransactionError;
+        if (m_Qr.m_qrController != null) m_Qr.m_qrController.onQREncodeFinished += OnQrEncodeFinished;
 
         TonManager.instance.InitTonConnect(manifestUrl, redirectionUrl);
         
