@@ -31,12 +31,17 @@ public static class LobbyScene
         lobby.m_RankerPanel.tgAutoStop = Toggle("tgAutoStop", lobby.m_RankerPanel, "OnToggleAutoStop");
         lobby.m_RanksPanel = Add<RanksPanel>("RanksPanel", t, false);
         lobby.m_EventRanksPanel = Add<EventRanksPanel>("EventRanksPanel", t, false);
-        lobby.m_MatePanel = Add<MatePanel>("MatePanel", t, false);
+        lobby.m_MatePanel = BuildMate(t);
         lobby.m_GiftPanel = Add<GiftPanel>("GiftPanel", t, false);
         lobby.m_GiftPanel.grid = Add<UIGrid>("gridGift", lobby.m_GiftPanel);
         lobby.m_GiftPanel.pfSlot = Prefab("Gift", typeof(GiftSlot));
         lobby.m_GiftPanel.pfSlot.GetComponent<GiftSlot>().objReceiveBtn = Add<UIButton>("ReceiveBtn", lobby.m_GiftPanel.pfSlot.transform).gameObject;
-        lobby.m_ItemPanel = Add<ItemPanel>("ItemPanel", t, false);
+        lobby.m_ItemPanel = BuildItems(t);
+        lobby.m_EmoticonBoard = Add<EmoticonBoard>("EmoticonBoard", t);
+        lobby.m_EmoticonBoard.pfIcon = Prefab("Emoticon", typeof(EmoticonSlot));
+        lobby.m_EmoticonBoard.objPremiums = Enumerable.Range(1, 3).Select(i => Obj("Premium_" + i, lobby.m_EmoticonBoard, false)).ToArray();
+        foreach (var premium in lobby.m_EmoticonBoard.objPremiums) Label("NameLabel", premium.transform);
+        lobby.labelShouterName = Label("labelShouterName", Obj("Shouter", t, false).transform);
         lobby.m_ExchangeTonPanel = Add<ExchangeTonPanel>("ExchangeTonPanel", t, false);
         lobby.m_FriendPanel = Add<FriendPanel>("FriendPanel", t, false);
         lobby.m_Admin.m_AssetRankPanel = Add<AdminAssetRankPanel>("AdminAssetRankPanel", t, false);
@@ -163,6 +168,55 @@ public static class LobbyScene
         return show;
     }
 
+    static MatePanel BuildMate(Transform parent)
+    {
+        var mate = Add<MatePanel>("MatePanel", parent, false);
+        Prize(mate.m_Prize = Add<DigitalPrize>("Prize", mate));
+        mate.m_Tomorrow.inputCount = PadInput("inputCount", mate);
+        mate.m_Tomorrow.inputBet = PadInput("inputBet", mate);
+        mate.objNumberPad = Obj("NumberPad", mate);
+        for (int n = 0; n <= 9; n++)
+            Add<UIButton>("Number_" + n, mate.objNumberPad.transform);
+        mate.m_History.objRoot = Obj("History", mate, false);
+        mate.m_History.grid = Add<UIGrid>("gridMate", mate.m_History.objRoot.transform);
+        mate.m_History.pfSlot = Prefab("MateRound", typeof(MateSlot));
+        return mate;
+    }
+
+    /// An input that the number pad types into (tapped, it is the pad's current input).
+    static UIInput PadInput(string name, Component parent)
+    {
+        var input = Add<UIInput>(name, parent);
+        input.label = Label("label", input);
+        input.gameObject.AddComponent<UISprite>();
+        input.gameObject.AddComponent<UIEventTrigger>();
+        return input;
+    }
+
+    static ItemPanel BuildItems(Transform parent)
+    {
+        var panel = Add<ItemPanel>("ItemPanel", parent, false);
+        panel.m_pShopList.eFrom = ItemFromType.Shop;
+        panel.m_pShopList.grid = Add<UIGrid>("gridShop", panel);
+        var items = XDocument.Parse(Resources.Load<TextAsset>("Table/tb_Dice_Item").text).Descendants("Object");
+        foreach (var no in items.Where(o => (int)o.Attribute("nPrice") > 0).Select(o => (int)o.Attribute("nNo")))
+            ItemSlotOn(Obj("Item_" + no, panel.m_pShopList.grid));  // the shop's slots, one an item on sale
+        panel.m_pInvenList.grid = Add<UIGrid>("gridInven", panel);
+        panel.pfSlot = ItemSlotOn(Prefab("Item")).gameObject;
+        panel.pfSlotNft = ItemSlotOn(Prefab("ItemNft")).gameObject;
+        panel.m_ItemInfo = Add<ItemInfo>("ItemInfo", panel);
+        foreach (var count in new[] { 1, 5, 10 })
+            Add<UIButton>("Btn", Obj("x" + count, panel.m_ItemInfo).transform);
+        return panel;
+    }
+
+    static ItemSlot ItemSlotOn(GameObject go)
+    {
+        var slot = go.AddComponent<ItemSlot>();
+        slot.objBgBtn = Add<UIButton>("BgBtn", slot).gameObject;
+        return slot;
+    }
+
     static RoomPanel BuildRooms(Transform parent)
     {
         var panel = Add<RoomPanel>("RoomPanel", parent, false);
@@ -222,6 +276,12 @@ public static class LobbyScene
         tab.value = true;
         chat.inputChat_N = Add<UIInput>("inputChat_N", chat);
         chat.inputChat_N.label = Label("label", chat.inputChat_N);
+        chat.m_Shout.InputShout_U = Add<UnityEngine.UI.InputField>("InputShout_U", Obj("ShoutRoot", chat, false).transform);
+        chat.objEmoticonPanel = Obj("EmoticonPanel", chat, false);
+        foreach (var no in new[] { 11, 12, 13, 511, 512, 513 })     // free, then premium (item 51)
+            Add<UIButton>("Emoticon_" + no, chat.objEmoticonPanel.transform);
+        foreach (var no in new[] { 1, 2, 3, 4 })
+            Add<UIButton>("Emotion_" + no, chat);
         return chat;
     }
 
@@ -235,6 +295,9 @@ public static class LobbyScene
             dealer.gameObject.AddComponent<Animator>();
             dealer.gameObject.AddComponent<TweenRotation>();
             dealer.objHairs = Enumerable.Range(0, 3).Select(h => Obj("Hair_" + h, dealer)).ToArray();
+            dealer.m_Main.objDoubleChance = Obj("DoubleChance", dealer, false);
+            Add<TMPro.TextMeshPro>("Text", dealer.m_Main.objDoubleChance.transform);
+            dealer.m_Main.objEmotions = Enumerable.Range(1, 4).Select(e => Obj("Face_" + e, dealer, false)).ToArray();
             control.m_Dealers[i] = dealer;
         }
         control.transLookTarget = Obj("LookTarget", Obj("LookRoot", control).transform).transform;

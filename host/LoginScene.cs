@@ -51,7 +51,12 @@ public static class LoginScene
         box.objMsgRoot = Obj("MsgRoot", box, false);
         for (int i = 0; i < box.objTab.Length; i++)
             box.objTab[i] = Obj(((eBoxTabType)i).ToString(), box.objMsgRoot.transform);
-        box.m_Box.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.BOX].transform);
+        var tab = box.objTab[(int)eBoxTabType.BOX].transform;
+        box.m_Box.labelMsgText = Label("labelMsgText", tab);
+        box.m_Box.objOkBtn = Obj("OkBtn", tab);
+        box.m_Box.labelOkBtnText = Label("labelOkBtnText", box.m_Box.objOkBtn.transform);
+        box.m_Box.objCancelBtn = Obj("CancelBtn", tab);
+        box.m_Box.labelCancelBtnText = Label("labelCancelBtnText", box.m_Box.objCancelBtn.transform);
         box.m_Bar.labelText = Label("labelText", box.objTab[(int)eBoxTabType.BAR].transform);
         box.m_Input.labelMsgText = Label("labelMsgText", box.objTab[(int)eBoxTabType.INPUT].transform);
         box.m_Waiting.labelText = Label("labelText", box.objTab[(int)eBoxTabType.WAITING].transform);

@@ -122,6 +122,7 @@ public static class GameHost
         var toggle = tapped.GetComponent<UIToggle>();
         UIToggle.current = toggle;
         UIInput.current = tapped.GetComponent<UIInput>();
+        UIEventTrigger.current = tapped.GetComponent<UIEventTrigger>();
 
         bool viaToggle = toggle != null && toggle.onChange.Any(d => d.target == component && d.methodName == method);
         if (!viaToggle)

@@ -5,12 +5,14 @@
 // The sign-ins it stands for (the wallet's QR, Telegram, e-mail) sign in whoever asks.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -26,7 +28,20 @@ public class GameServer
         public string szReferrer = "";
         public Dictionary<int, int> mapBet = new Dictionary<int, int>();
         public int TotalBet => mapBet.Values.Sum();
+        public Dictionary<int, Item> mapItem = new Dictionary<int, Item>();     // by item number
+        public List<string> szLottos = new List<string>();
+        public int[] nRankScores = new int[2];
+        public int nMateCount, nMateBet;
     }
+
+    public class Item { public int nSn, nItemNo, nCount; }
+
+    /// The item table that the game ships (src/Assets/Resources/Table/tb_Dice_Item.xml): price, amount, type.
+    static readonly Dictionary<int, XElement> ITEMS = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "tb_Dice_Item.xml"))
+        .Descendants("Object").ToDictionary(o => (int)o.Attribute("nNo"));
+    static readonly int[] SHOP_ITEMS = ITEMS.Values.Where(o => (int)o.Attribute("nPrice") > 0).Select(o => (int)o.Attribute("nNo")).ToArray();
+    const int LOTTO_PRICE = 30, MINT_PRICE = 300;
+    int m_nLottoPool;
 
     class Client
     {
@@ -140,7 +155,34 @@ public class GameServer
         return token;
     }
 
-    Player NewPlayer() => new Player { szNickname = "Player_" + (m_mapToken.Count + 1) };
+    /// A new record: chips, mine and a few of each kind of item the game names (chip boxes, chat items, tickets).
+    Player NewPlayer(string szNickname)
+    {
+        var p = new Player { szNickname = szNickname };
+        foreach (var no in new[] { 1, 2, 51, 52, 53, 61, 62, 71, 72 }) AddItem(p, no, 3);
+        return p;
+    }
+
+    Player NewPlayer() => NewPlayer("Player_" + (m_mapToken.Count + 1));
+
+    Item AddItem(Player p, int nItemNo, int nCount)
+    {
+        if (!p.mapItem.TryGetValue(nItemNo, out var item)) p.mapItem[nItemNo] = item = new Item { nSn = nItemNo, nItemNo = nItemNo };   // one stack a kind
+        item.nCount += nCount;
+        return item;
+    }
+
+    /// Takes one of an item: the item as it is left, or null when there is none.
+    static Item UseItem(Player p, int nItemNo)
+    {
+        if (p == null || !p.mapItem.TryGetValue(nItemNo, out var item) || item.nCount <= 0) return null;
+        if (--item.nCount == 0) p.mapItem.Remove(nItemNo);
+        return item;
+    }
+
+    static int Table(int nItemNo, string key) => ITEMS.TryGetValue(nItemNo, out var o) ? (int)o.Attribute(key) : 0;
+
+    static int MateBlock(DateTime day) => 11 + day.DayOfYear % 4;
 
     object Rooms() => ROOM_NAMES.Select((name, i) => new
     {
@@ -156,9 +198,11 @@ public class GameServer
         p.eUserType,
         pAsset = Asset(p),
         nTotalProfit = 0,
-        szLottosList = new string[0],
-        pRankLives = new[] { new { nStageCnt = 0, nScore = 0 }, new { nStageCnt = 0, nScore = 0 } },
+        szLottosList = p.szLottos,
+        pRankLives = p.nRankScores.Select(n => new { nStageCnt = 0, nScore = n }),
         pRooms = Rooms(),
+        nShopItems = SHOP_ITEMS,
+        pInvens = p.mapItem.Values,
         szReferralCode = p.szNickname,
         p.szMentorName,
     };
@@ -192,7 +236,7 @@ public class GameServer
                 break;
             case "GetTokenEmail":
                 var email = (string)data["szEmail"] ?? "";
-                var byEmail = SignIn("mail_" + email, () => new Player { szNickname = email.Split('@')[0] });
+                var byEmail = SignIn("mail_" + email, () => NewPlayer(email.Split('@')[0]));
                 Answer(client, cmd, new { szAccessToken = byEmail, m_mapToken[byEmail].szNickname });
                 break;
             case "LoginToken":     // a token it does not hold (a restart forgets them) gets a new record
@@ -203,7 +247,7 @@ public class GameServer
                 Answer(client, cmd, LoginAck(me));
                 break;
             case "AdminLogin":
-                client.player = m_mapToken[SignIn("admin", () => new Player { szNickname = "Admin", eUserType = 8 })];
+                client.player = m_mapToken[SignIn("admin", () => { var admin = NewPlayer("Admin"); admin.eUserType = 8; return admin; })];
                 Answer(client, cmd, LoginAck(client.player));
                 break;
             case "MentorSet":
@@ -233,7 +277,94 @@ public class GameServer
                 client.nRoom = -1;
                 break;
             case "TodayInfo":
-                Answer(client, cmd, new { szDate = DateTime.UtcNow.ToString("yyyy-MM-dd"), nMateBlockNo = 11 + DateTime.UtcNow.DayOfYear % 4 });
+                Answer(client, cmd, new { szDate = DateTime.UtcNow.ToString("yyyy-MM-dd"), nMateBlockNo = MateBlock(DateTime.UtcNow) });
+                break;
+            case "BlockCountList":  // how many players bet on each block at the table
+                var counts = m_clients.Where(c => c.nRoom == client.nRoom && c.player != null).SelectMany(c => c.player.mapBet.Where(b => b.Value > 0).Select(b => b.Key));
+                Answer(client, cmd, new { pBlocks = counts.GroupBy(no => no).Select(g => new { nBlockNo = g.Key, nCount = g.Count() }) });
+                break;
+            case "ItemUse":
+                var used = UseItem(me, (int)data["nItemNo"]);
+                if (used == null) { Refuse(client, cmd, "Item Empty"); break; }
+                Answer(client, cmd, used);
+                break;
+            case "ItemBuy":
+                int nBuyNo = (int)data["nItemNo"], nBuyCount = (int)data["nCount"], nCost = Table(nBuyNo, "nPrice") * nBuyCount;
+                if (me == null || !SHOP_ITEMS.Contains(nBuyNo) || nBuyCount < 1) { Refuse(client, cmd, "Invalid Item"); break; }
+                if (nCost > me.nChip - me.TotalBet) { Refuse(client, cmd, "Insufficient Chip"); break; }
+                me.nChip -= nCost;
+                Answer(client, cmd, new { pItem = AddItem(me, nBuyNo, nBuyCount), nMyChip = me.nChip });
+                break;
+            case "ChipboxUnpack":
+                int nBoxNo = (int)data["nItemNo"];
+                var box = Table(nBoxNo, "eType") == 1 ? UseItem(me, nBoxNo) : null;
+                if (box == null) { Refuse(client, cmd, "Item Empty"); break; }
+                me.nChip += Table(nBoxNo, "nAmount");
+                Answer(client, cmd, new { pItem = box, nMyChip = me.nChip });
+                break;
+            case "ItemMintQrStart":     // the wallet mints and pays: its stand-in never does (no ItemMintQrFinish)
+                if (me == null || !me.mapItem.ContainsKey((int)data["nItemNo"])) { Refuse(client, cmd, "Item Empty"); break; }
+                if (me.nChip - me.TotalBet < MINT_PRICE) { Refuse(client, cmd, "Insufficient Chip"); break; }
+                Answer(client, cmd, new { tradeId = "mint_" + data["nSn"], imageHash = "", metaHash = "" });
+                break;
+            case "ItemBurnQrStart":     // an NFT to redeem: none is ever minted here
+                Answer(client, cmd, new { tokenId = 0 });
+                break;
+            case "UserNftItemList":
+                Answer(client, cmd, new { pItems = new Item[0] });
+                break;
+            case "RankList":    // the two ranker lists (1: profit rate, 2: profit) from the records' live scores
+                Answer(client, cmd, new
+                {
+                    ranklists = new[] { 1, 2 }.Select(type => new
+                    {
+                        eType = type,
+                        nMinStage = 100,
+                        pRanks = m_mapToken.Values.OrderByDescending(p => p.nRankScores[type - 1])
+                            .Select((p, i) => new { nRank = i + 1, szName = p.szNickname, nScore = p.nRankScores[type - 1] }).Take((int?)data["nCount"] ?? 50),
+                        pMyRank = me == null ? null : new { nRank = 0, szName = me.szNickname, nScore = me.nRankScores[type - 1] },
+                    }),
+                });
+                break;
+            case "RankerReset":
+                int eType = (int)data["eType"];
+                if (me == null || eType < 1 || eType > 2) { Refuse(client, cmd, "Invalid Type"); break; }
+                me.nRankScores[eType - 1] = 0;
+                Answer(client, cmd, new { data = new { nError = 0, eType } });
+                break;
+            case "LottoBuy":
+                if (me == null) { Refuse(client, cmd, "Not Logged In"); break; }
+                if ((bool)data["bByChip"] ? me.nChip - me.TotalBet < LOTTO_PRICE : me.nMine < LOTTO_PRICE) { Refuse(client, cmd, "Insufficient Chip"); break; }
+                if ((bool)data["bByChip"]) me.nChip -= LOTTO_PRICE; else me.nMine -= LOTTO_PRICE;
+                me.szLottos.Add((string)data["szLottoNumber"]);
+                m_nLottoPool += LOTTO_PRICE;
+                Answer(client, cmd, new { szLottoNumber = me.szLottos.Last(), pAsset = Asset(me) });
+                var sold = Pack("BroadLottoBuy", new { nRound = 1, nPrize = m_nLottoPool, nPriceChip = LOTTO_PRICE, nPriceMine = LOTTO_PRICE, nSellPaper = m_mapToken.Values.Sum(p => p.szLottos.Count) });
+                foreach (var c in m_clients.Where(c => c.nRoom >= 0)) Send(c, sold);
+                break;
+            case "LottoBuyerList":
+                Answer(client, cmd, new { pBuyers = m_mapToken.Values.Where(p => p.szLottos.Count > 0).Select(p => new { szName = p.szNickname, nCount = p.szLottos.Count }) });
+                break;
+            case "MateInfo":    // tomorrow's mate block: players guess how often it wins, with chips for the pool
+                var mates = m_mapToken.Values.Where(p => p.nMateBet > 0).ToList();
+                Answer(client, cmd, new
+                {
+                    pToday = new { nBlockNo = MateBlock(DateTime.UtcNow) },
+                    pTomorrow = new { nBlockNo = MateBlock(DateTime.UtcNow.AddDays(1)), nPrize = mates.Sum(p => p.nMateBet), nMyCount = me?.nMateCount ?? 0, nMyBet = me?.nMateBet ?? 0, nUserCnt = mates.Count },
+                });
+                break;
+            case "MateBet":
+                int nMateBet = (int)data["nMyBetChip"], nMateCount = (int)data["nMyCount"];
+                if (me == null || me.nMateBet > 0 || nMateBet < 1) { Refuse(client, cmd, "Invalid Bet"); break; }
+                if (nMateBet > me.nChip - me.TotalBet) { Refuse(client, cmd, "Insufficient Chip"); break; }
+                me.nChip -= nMateBet;
+                (me.nMateBet, me.nMateCount) = (nMateBet, nMateCount);
+                Answer(client, cmd, new { pAsset = Asset(me) });
+                var pool = m_mapToken.Values.Where(p => p.nMateBet > 0).ToList();
+                Push(Pack("BroadMateBet", new { nPrize = pool.Sum(p => p.nMateBet), nUserCnt = pool.Count }));
+                break;
+            case "MateHistory":     // no mate round has ended here
+                Answer(client, cmd, new { pRounds = new object[0] });
                 break;
             case "BlockBet":
                 Bet(client, (int)data["nBlockNo"], (int)data["nBetChip"]);

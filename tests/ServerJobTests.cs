@@ -1,0 +1,285 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// The Lobby played directly online (logged in as the stand-in server's admin), with the server in the test process.
+public class ServerJobTests
+{
+    static DataManager Data => Online.Data;
+    static ItemPanel Items => Lobby.Manager.m_ItemPanel;
+    static GameServer.Player Me => Online.Server.Find("Admin");
+
+    static void StartLobby()
+    {
+        Online.Start("Lobby");
+        Engine.Run(10f, () => Online.InLobby);
+    }
+
+    static void Until(Func<bool> done) => Engine.Run(3f, done);
+
+    internal static void Tap(string target, string name = null)
+    {
+        GameHost.Call(target, name);
+        Engine.Run(0.3f);
+    }
+
+    static void OpenItemInfo(string slot)
+    {
+        Tap("LobbyManager.OnClickItemPanel");
+        Until(() => Items.m_pInvenList.grid.transform.childCount > 0);     // the inventory, after UserNftItemList
+        Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
+    }
+
+    [Fact]
+    public void J20_block_counts_show_how_many_bet_on_each_block_and_the_mate_block()
+    {
+        StartLobby();
+        Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
+        Engine.Run(3f, () => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
+        Tap("Block.OnClickPlus", "Block_11");
+        Engine.Run(3f, () => Me.mapBet.Count > 0);
+
+        Tap("LobbyManager.OnClickBlockCount");
+
+        Assert.Equal("1", Lobby.Block(11).labelCount.text);
+        Assert.True(Lobby.Block(11).labelCount.gameObject.activeSelf);
+        Assert.False(Lobby.Block(12).labelCount.gameObject.activeSelf);
+        Assert.True(Lobby.Manager.objMateBlock.activeSelf);
+        Assert.Equal(Lobby.Manager.GetBlockCenterPos(Data.pTodayInfo.nMateBlockNo), Lobby.Manager.objMateBlock.transform.position);
+    }
+
+    [Fact]
+    public void J22_a_free_emoticon_and_a_premium_one_for_an_item_reach_the_emoticon_board()
+    {
+        StartLobby();
+
+        Tap("ChatWindow.OnClickEmoticon", "Emoticon_12");
+        Tap("ChatWindow.OnClickEmoticon", "Emoticon_513");
+        Until(() => Lobby.Manager.m_EmoticonBoard.objPremiums[2].activeSelf);
+
+        var slot = Lobby.Manager.m_EmoticonBoard.GetComponentsInChildren<EmoticonSlot>().Single();
+        Assert.Equal("imoticon_02", slot.sprIcon.spriteName);
+        var premium = Lobby.Manager.m_EmoticonBoard.objPremiums[2];
+        Assert.True(premium.activeSelf);
+        Assert.Equal("Admin", premium.transform.Find("NameLabel").GetComponent<UILabel>().text);
+        Assert.Equal(2, Data.mapInven[51].nCount);
+        Assert.Equal(2, Me.mapItem[51].nCount);
+    }
+
+    [Fact]
+    public void J23_J24_a_shout_and_a_dealer_emotion_spend_their_item_and_show_the_sender()
+    {
+        StartLobby();
+
+        Tap("ChatWindow.OnClickItemShout");
+        GameHost.Set("ChatWindow.m_Shout.InputShout_U", "Hello table");
+        Tap("ChatWindow.OnSubmitShout_Ugui");
+        Until(() => Lobby.Manager.labelShouterName.text == "Admin");
+
+        Assert.Equal("Admin", Lobby.Manager.labelShouterName.text);
+        Assert.True(Lobby.Manager.labelShouterName.transform.parent.gameObject.activeSelf);
+        Assert.Equal("Hello table", Lobby.Private<string>(Lobby.Manager.m_DealerControl.m_Dealer, "m_szTempShoutMsg"));
+        Assert.Equal(2, Me.mapItem[52].nCount);
+
+        Tap("ChatWindow.OnClickEmotion", "Emotion_2");
+        Until(() => Lobby.Manager.m_DealerControl.m_Dealer.m_Main.objEmotions[1].activeSelf);
+        Assert.True(Lobby.Manager.m_DealerControl.m_Dealer.m_Main.objEmotions[1].activeSelf);
+        Assert.Equal(2, Me.mapItem[53].nCount);
+        Assert.Equal("X2", Lobby.Manager.m_ChatWindow.m_ItemCount.labelEmotion.label.text);
+    }
+
+    [Fact]
+    public void J25_the_item_tab_shows_my_chat_item_counts_and_full_screen_is_only_for_the_Telegram_app()
+    {
+        StartLobby();
+
+        Tap("ChatWindow.OnClickItemTab");
+        Tap("ChatWindow.OnClickFullScreen");
+
+        var counts = Lobby.Manager.m_ChatWindow.m_ItemCount;
+        Assert.Equal(new[] { "X3", "X3", "X3" }, new[] { counts.labelShout, counts.labelEmotion, counts.labelEmoticon }.Select(l => l.label.text));
+        Assert.False(Screen.fullScreen);
+    }
+
+    [Fact]
+    public void J27_my_ranker_record_is_reset_on_the_server_and_the_auto_toggles_are_kept()
+    {
+        StartLobby();
+        Tap("LobbyManager.OnClickRankerPanel");
+        Me.nRankScores[0] = 150;
+
+        Tap("Ranker_List.OnClickMyRankInit", "RankList_1");
+        Until(() => Me.nRankScores[0] == 0);
+        Tap("RankerPanel.OnToggleAutoReset", "tgAutoReset");
+        Tap("RankerPanel.OnToggleAutoStop", "tgAutoStop");
+
+        Assert.Equal(0, Me.nRankScores[0]);
+        Assert.Equal("Your records have been erased", MonoSingleton<MsgBox>.instance.m_Bar.labelText.text);
+        Assert.True(PlayerPrefsManager.RANKER_AUTO_RESET);
+        Assert.True(PlayerPrefsManager.RANKER_AUTO_STOP);
+    }
+
+    [Fact]
+    public void J32_the_lotto_buyer_list_shows_the_buyers_and_their_tickets()
+    {
+        StartLobby();
+        Tap("LobbyManager.OnClickLotto");
+        Tap("LottoPanel.OnClickAuto");
+        Tap("LottoPanel.OnClickBuy");
+        Tap("LottoPanel.OnClickRandomBuy");
+
+        Tap("LottoPanel.OnClickBuyerPanelOpen");
+        Until(() => Lobby.Manager.m_LottoPanel.m_Buyer.tlBuyer.lines.Count > 0);
+        Assert.Equal("Admin x 2", Lobby.Manager.m_LottoPanel.m_Buyer.tlBuyer.lines.Single());
+        Assert.Equal(9940, Me.nChip);
+        Tap("LottoPanel.OnClickBuyerPanelClose");
+        Assert.False(Lobby.Manager.m_LottoPanel.m_Buyer.objRoot.activeSelf);
+    }
+
+    [Fact]
+    public void J34_a_mate_bet_from_the_pad_takes_my_chips_and_the_pool_follows_the_tables_bets()
+    {
+        StartLobby();
+        var mate = Lobby.Manager.m_MatePanel;
+        GameHost.Call("LobbyManager.OnClickMatePanel", null);
+        Engine.Run(3f, () => mate.gameObject.activeSelf);
+        Assert.True(mate.gameObject.activeSelf);
+
+        Tap("MatePanel.OnClickInput", "inputCount");
+        Tap("MatePanel.OnClickNumber", "Number_4");
+        Tap("MatePanel.OnClickInput", "inputBet");
+        Tap("MatePanel.OnClickNumber", "Number_2");
+        Tap("MatePanel.OnClickNumber", "Number_5");
+        Tap("MatePanel.OnClickBet");
+
+        Assert.Equal((4, 25), (Me.nMateCount, Me.nMateBet));
+        Assert.Equal("9,975", mate.labelMyChip.text);
+        Assert.Equal("1", mate.m_Tomorrow.labelUserCnt.text);
+        Assert.True(mate.objCompleted.activeSelf);
+        Online.Server.Push("{\"Cmd\":\"BroadMateBet\",\"data\":{\"nPrize\":725,\"nUserCnt\":3},\"Error\":\"\"}");
+        Engine.Run(0.3f);
+        Assert.Equal("3", mate.m_Tomorrow.labelUserCnt.text);
+        Assert.Equal("digital_Num_7", mate.m_Prize.sprPrizes[2].spriteName);
+
+        Tap("MatePanel.OnClickHistoryTab");
+        Assert.True(mate.m_History.objRoot.activeSelf);
+        Assert.Equal(0, mate.m_History.grid.transform.childCount);     // no mate round has ended
+    }
+
+    [Fact]
+    public void J36_a_shop_item_bought_with_its_confirmation_costs_price_times_count_and_a_refused_one_nothing()
+    {
+        StartLobby();
+        OpenItemInfo("gridShop/Item_52");
+        Tap("ItemInfo.OnClickCount", "x5/Btn");
+        Tap("ItemPanel.OnClickBuy");
+        Assert.Equal("Are you sure you want to Buy?\n(Cost 500Chip)", MonoSingleton<MsgBox>.instance.m_Box.labelMsgText.text);
+        Tap("MsgBox.OnClickOk");
+        Until(() => Data.pAsset.nChip == 9500);
+
+        Assert.Equal(9500, Data.pAsset.nChip);
+        Assert.Equal("9,500", Lobby.Text("labelMyChip"));
+        Assert.Equal(8, Data.mapInven[52].nCount);
+
+        Me.nChip = 100;                 // the server's record has less than the client shows
+        OpenItemInfo("gridShop/Item_61");
+        Tap("ItemPanel.OnClickBuy");
+        Tap("MsgBox.OnClickOk");
+        Assert.Equal(100, Me.nChip);
+        Assert.Equal(9500, Data.pAsset.nChip);
+        Assert.Equal(3, Data.mapInven[61].nCount);
+    }
+
+    [Fact]
+    public void J37_an_item_is_used_and_a_chip_box_unpacked_into_chips_with_the_chip_effect()
+    {
+        StartLobby();
+        OpenItemInfo("gridInven/61_Inven");
+        Tap("ItemPanel.OnClickUse");
+        Tap("MsgBox.OnClickOk");
+        Until(() => Data.mapInven[61].nCount == 2);
+        Assert.Equal(2, Data.mapInven[61].nCount);
+
+        OpenItemInfo("gridInven/2_Inven");
+        Tap("ItemPanel.OnClickUse");
+        Assert.Equal("Are you sure you want to Unpack?", MonoSingleton<MsgBox>.instance.m_Box.labelMsgText.text);
+        Tap("MsgBox.OnClickOk");
+        Until(() => Data.pAsset.nChip == 11000);
+
+        Assert.Equal("11,000", Lobby.Text("labelMyChip"));
+        Assert.Equal(2, Data.mapInven[2].nCount);
+        Assert.Equal("CHIP_FLY", MonoSingleton<SoundManager>.instance.m_audioEffect.clip.name);
+        Assert.False(Items.m_ItemInfo.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J38_minting_shows_the_wallets_QR_and_only_a_pushed_finish_completes_it()
+    {
+        StartLobby();
+        OpenItemInfo("gridInven/53_Inven");
+        Tap("ItemPanel.OnClickMinting");
+        Tap("MsgBox.OnClickOk");
+        Until(() => Online.Qr.objUiRoot.activeSelf);
+
+        var qr = Online.Qr;
+        Assert.True(qr.objUiRoot.activeSelf);
+        Assert.Equal("Minting", qr.labelTitle.text);
+        Assert.InRange((qr.m_dtExpired - DateTime.Now).TotalSeconds, 170, 180);
+        Assert.True(Items.m_ItemInfo.objNfting.activeSelf);
+        Engine.Run(1f);
+        Assert.True(Data.mapInven.ContainsKey(53));      // the wallet stand-in never signs
+
+        Online.Server.Push("{\"Cmd\":\"ItemMintQrFinish\",\"data\":{\"nSn\":53,\"nItemNo\":53,\"nMyChip\":9700},\"Error\":\"\"}");
+        Until(() => !Data.mapInven.ContainsKey(53));
+        Assert.False(Data.mapInven.ContainsKey(53));
+        Assert.Equal("9,700", Lobby.Text("labelMyChip"));
+        Assert.False(qr.objUiRoot.activeSelf);
+        Assert.False(Items.m_ItemInfo.objNfting.activeSelf);
+    }
+
+    [Fact]
+    public void J39_J40_redeeming_without_a_token_ends_at_once_and_the_inventory_is_listed_with_the_NFTs()
+    {
+        StartLobby();
+        OpenItemInfo("gridInven/72_Inven");
+
+        Tap("ItemPanel.OnClickRedeem");
+        Assert.False(Online.Qr.objUiRoot.activeSelf);
+        Assert.False(Items.m_ItemInfo.objNfting.activeSelf);
+        Assert.False(Items.m_ItemInfo.gameObject.activeSelf);
+
+        Data.mapInven.Remove(71);
+        Tap("ItemPanel.OnClickRefresh");
+        var listed = Items.m_pInvenList.grid.GetComponentsInChildren<ItemSlot>().Select(s => s.m_pItem.nItemNo).ToArray();
+        Assert.Equal(new[] { 1, 2, 51, 52, 53, 61, 62, 72 }, listed);
+    }
+}
+
+public class ItemRuleTests
+{
+    [Fact]
+    public void Item_info_offers_buying_in_the_shop_and_use_and_minting_in_the_inventory_but_never_for_chip_in_only_items()
+    {
+        Online.Start("Lobby");
+        Engine.Run(10f, () => Online.InLobby);
+        var info = Lobby.Manager.m_ItemPanel.m_ItemInfo;
+        Online.Data.mapInven[11] = new pktItem { nSn = 11, nItemNo = 11 };       // Chip Essence: chip-in only
+        ServerJobTests.Tap("LobbyManager.OnClickItemPanel", null);
+        Engine.Run(3f, () => Lobby.Manager.m_ItemPanel.m_pInvenList.grid.transform.childCount > 0);
+
+        bool[] Buttons(string slot)
+        {
+            ServerJobTests.Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
+            return new[] { info.objBuyBtn, info.objUseBtn, info.objMintingBtn, info.objRedeemBtn }.Select(o => o.activeSelf).ToArray();
+        }
+        Assert.Equal(new[] { true, false, false, false }, Buttons("gridShop/Item_53"));
+        Assert.Equal(new[] { false, true, true, false }, Buttons("gridInven/1_Inven"));
+        Assert.Equal(new[] { false, false, false, false }, Buttons("gridInven/11_Inven"));
+        Assert.True(MonoSingleton<TableManager>.instance.IsTbItemSealed(11));
+        Assert.False(MonoSingleton<TableManager>.instance.IsTbItemSealed(53));
+        Assert.True(MonoSingleton<TableManager>.instance.IsTbItemCountable(53));
+        Assert.False(MonoSingleton<TableManager>.instance.IsTbItemCountable(61));
+    }
+
+}
