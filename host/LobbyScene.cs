@@ -23,14 +23,17 @@ public static class LobbyScene
         lobby.m_MorePanel = BuildMore(t);
         lobby.m_RoomPanel = BuildRooms(t);
         lobby.m_ChargeChipPanel = Add<ChargeChipPanel>("ChargeChipPanel", t, false);
+        lobby.m_ChargeChipPanel.objNumberPad = NumberPad(lobby.m_ChargeChipPanel);
+        var exchange = Add<ExchangePanel>("ExchangePanel", t, false);     // the older NUMI exchange
+        exchange.objNumberPad = NumberPad(exchange);
         lobby.m_ShowPanel = BuildShow(t);
         lobby.m_LottoPanel = BuildLotto(t);
         lobby.m_RankerPanel = Add<RankerPanel>("RankerPanel", t, false);
         lobby.m_RankerPanel.ranklist = new[] { RankList<Ranker_List>(lobby.m_RankerPanel.transform, 1), RankList<Ranker_List>(lobby.m_RankerPanel.transform, 2) };
         lobby.m_RankerPanel.tgAutoReset = Toggle("tgAutoReset", lobby.m_RankerPanel, "OnToggleAutoReset");
         lobby.m_RankerPanel.tgAutoStop = Toggle("tgAutoStop", lobby.m_RankerPanel, "OnToggleAutoStop");
-        lobby.m_RanksPanel = Add<RanksPanel>("RanksPanel", t, false);
-        lobby.m_EventRanksPanel = Add<EventRanksPanel>("EventRanksPanel", t, false);
+        lobby.m_RanksPanel = BuildRanks(t);
+        lobby.m_EventRanksPanel = BuildEventRanks(t);
         lobby.m_MatePanel = BuildMate(t);
         lobby.m_GiftPanel = Add<GiftPanel>("GiftPanel", t, false);
         lobby.m_GiftPanel.grid = Add<UIGrid>("gridGift", lobby.m_GiftPanel);
@@ -43,12 +46,19 @@ public static class LobbyScene
         foreach (var premium in lobby.m_EmoticonBoard.objPremiums) Label("NameLabel", premium.transform);
         lobby.labelShouterName = Label("labelShouterName", Obj("Shouter", t, false).transform);
         lobby.m_ExchangeTonPanel = Add<ExchangeTonPanel>("ExchangeTonPanel", t, false);
-        lobby.m_FriendPanel = Add<FriendPanel>("FriendPanel", t, false);
+        lobby.m_FriendPanel = BuildFriends(t);
         lobby.m_Admin.m_AssetRankPanel = Add<AdminAssetRankPanel>("AdminAssetRankPanel", t, false);
+        var assets = lobby.m_Admin.m_AssetRankPanel;
+        assets.tgButtons = Enumerable.Range(1, 4).Select(i => Toggle("Asset_" + i, assets, "OnToggleAsset", 25)).ToArray();
+        (assets.scrollView, assets.grid) = ScrollGrid("Assets", assets);
+        assets.pfSlot = Prefab("AssetRank", typeof(AssetRankSlot));
         lobby.m_Admin.m_AdminPanel = Add<AdminPanel>("AdminPanel", t, false);
         lobby.m_NoticePanel = Add<NoticePanel>("NoticePanel", t);
         lobby.m_NoticePanel.pfLabel = Prefab("Notice", typeof(UILabel));
         lobby.m_JackpotPanel = Add<JackpotPanel>("JackpotPanel", t);
+        lobby.m_JackpotPanel.objRoot = Obj("Root", lobby.m_JackpotPanel, false);
+        lobby.m_JackpotPanel.m_Luckys = Enumerable.Range(1, 3).Select(i => Obj("Lucky_" + i, lobby.m_JackpotPanel.objRoot.transform).transform)
+            .Select(l => new JackpotPanel.cLucky { labelRank = Label("labelRank", l), labelName = Label("labelName", l), labelPrize = Label("labelPrize", l) }).ToArray();
         lobby.objWaitPanel = Obj("WaitPanel", t, false);
         lobby.labelWaitMsg = Label("labelWaitMsg", lobby.objWaitPanel.transform);
         lobby.m_LuckyBag = Add<LuckyBag>("LuckyBag", t, false);
@@ -168,15 +178,92 @@ public static class LobbyScene
         return show;
     }
 
+    /// A panel's number pad: buttons Number_0 ... Number_9 (a path names one: ChargeChipPanel/NumberPad/Number_5).
+    static GameObject NumberPad(Component panel)
+    {
+        var pad = Obj("NumberPad", panel);
+        for (int n = 0; n <= 9; n++)
+            Add<UIButton>("Number_" + n, pad.transform);
+        return pad;
+    }
+
+    /// Tabs in a group: toggles name_1 ... name_count (a tap's name gives the tab's number).
+    static UIToggle[] Tabs(Component panel, string name, int count, int group)
+    {
+        var tabs = Enumerable.Range(1, count).Select(i => Add<UIToggle>(name + "_" + i, panel)).ToArray();
+        foreach (var tab in tabs) tab.group = group;
+        tabs[0].value = true;
+        return tabs;
+    }
+
+    static GameObject[] Views(Component panel, int count) => Enumerable.Range(1, count).Select(i => Obj("View_" + i, panel)).ToArray();
+
+    /// A list that scrolls: its grid inside the scroll view, so that its end can come into view.
+    static (UIScrollView, UIGrid) ScrollGrid(string name, Component parent)
+    {
+        var view = Add<UIScrollView>("sv" + name, parent);
+        var grid = Add<UIGrid>("grid" + name, view);
+        grid.arrangement = UIGrid.Arrangement.Vertical;
+        return (view, grid);
+    }
+
+    static RanksPanel BuildRanks(Transform parent)
+    {
+        var ranks = Add<RanksPanel>("RanksPanel", parent, false);
+        ranks.tgButtons = Tabs(ranks, "Rank", 3, 21);
+        ranks.objViews = Views(ranks, 3);
+        ranks.m_Profit.grid = Add<UIGrid>("gridProfit", ranks);
+        ranks.m_Profit.pfSlot = Prefab("ProfitRank", typeof(ProfitRankSlot));
+        ranks.m_Jackpot.grid = Add<UIGrid>("gridJackpot", ranks);
+        ranks.m_Jackpot.pfSlot = Prefab("JackpotRank", typeof(JackpotRankSlot));
+        ranks.m_Jackpot.tgButtons = Enumerable.Range(1, 4).Select(i => Toggle("Period_" + i, ranks, "OnJackpotToggle", 22)).ToArray();
+        (ranks.m_Lotto.scrollView, ranks.m_Lotto.grid) = ScrollGrid("Lotto", ranks);
+        ranks.m_Lotto.pfSlot = Prefab("LottoRank", typeof(LottoRankSlot));
+        Toggle("Lotto_Weekly", ranks, "OnLottoToggle", 23);
+        Toggle("Lotto_Monthly", ranks, "OnLottoToggle", 23);
+        return ranks;
+    }
+
+    static EventRanksPanel BuildEventRanks(Transform parent)
+    {
+        var events = Add<EventRanksPanel>("EventRanksPanel", parent, false);
+        events.tgButtons = Tabs(events, "Event", 3, 24);
+        events.objViews = Views(events, 3);
+        events.m_DailyJackpot.grid = Add<UIGrid>("gridDailyJackpot", events);
+        events.m_DailyJackpot.pfSlot = Prefab("DailyJackpot", typeof(DailyJackpotSlot));
+        events.m_WeeklyMine.grid = Add<UIGrid>("gridWeeklyMine", events);
+        events.m_WeeklyMine.pfSlot = Prefab("WeeklyMine", typeof(WeeklyMineSlot));
+        events.m_MonthlyMentor.grid = Add<UIGrid>("gridMonthlyMentor", events);
+        events.m_MonthlyMentor.pfSlot = Prefab("MonthlyMentor", typeof(MonthlyMentorSlot));
+        return events;
+    }
+
+    static FriendPanel BuildFriends(Transform parent)
+    {
+        var friends = Add<FriendPanel>("FriendPanel", parent, false);
+        friends.tgButtons = Tabs(friends, "Friend", 2, 26);
+        friends.objViews = Views(friends, 2);
+        friends.m_Friend.grid = Add<UIGrid>("gridFriend", friends);
+        friends.m_Friend.pfSlot = Prefab("Friend", typeof(FriendSlot));
+        var friend = friends.m_Friend.pfSlot.GetComponent<FriendSlot>();
+        friend.objBgBtn = Add<UIButton>("BgBtn", friend).gameObject;
+        friends.m_SendChip.grid = Add<UIGrid>("gridSendChip", friends);
+        friends.m_SendChip.pfSlot = Prefab("SendChip", typeof(SendChipSlot));
+        var sent = friends.m_SendChip.pfSlot.GetComponent<SendChipSlot>();
+        sent.labelName = Label("labelName", sent);
+        sent.btnName = Add<UIButton>("btnName", sent.labelName);     // a tap on the name: its label's text
+        friends.m_Invite.objRoot = Obj("Invite", friends, false);
+        friends.m_Invite.labelUrl = Label("labelUrl", friends.m_Invite.objRoot.transform);
+        return friends;
+    }
+
     static MatePanel BuildMate(Transform parent)
     {
         var mate = Add<MatePanel>("MatePanel", parent, false);
         Prize(mate.m_Prize = Add<DigitalPrize>("Prize", mate));
         mate.m_Tomorrow.inputCount = PadInput("inputCount", mate);
         mate.m_Tomorrow.inputBet = PadInput("inputBet", mate);
-        mate.objNumberPad = Obj("NumberPad", mate);
-        for (int n = 0; n <= 9; n++)
-            Add<UIButton>("Number_" + n, mate.objNumberPad.transform);
+        mate.objNumberPad = NumberPad(mate);
         mate.m_History.objRoot = Obj("History", mate, false);
         mate.m_History.grid = Add<UIGrid>("gridMate", mate.m_History.objRoot.transform);
         mate.m_History.pfSlot = Prefab("MateRound", typeof(MateSlot));

@@ -22,7 +22,7 @@ public class GameServer
     {
         public string szNickname;
         public int eUserType = 1;           // UserType.USER_NORMAL; 8 is USER_ADMIN_SUPER
-        public int nChip = 10000;
+        public int nChip = START_CHIP;
         public int nMine = 20;
         public string szMentorName = "";
         public string szReferrer = "";
@@ -32,6 +32,10 @@ public class GameServer
         public List<string> szLottos = new List<string>();
         public int[] nRankScores = new int[2];
         public int nMateCount, nMateBet;
+        public double fNumi;
+        public List<object> pSendLogs = new List<object>();                   // newest first
+        public List<(int nPrize, DateTime dt)> jackpots = new List<(int, DateTime)>(), lottoWins = new List<(int, DateTime)>();
+        public int Profit => nChip - START_CHIP;
     }
 
     public class Item { public int nSn, nItemNo, nCount; }
@@ -40,8 +44,9 @@ public class GameServer
     static readonly Dictionary<int, XElement> ITEMS = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "tb_Dice_Item.xml"))
         .Descendants("Object").ToDictionary(o => (int)o.Attribute("nNo"));
     static readonly int[] SHOP_ITEMS = ITEMS.Values.Where(o => (int)o.Attribute("nPrice") > 0).Select(o => (int)o.Attribute("nNo")).ToArray();
-    const int LOTTO_PRICE = 30, MINT_PRICE = 300;
+    const int LOTTO_PRICE = 30, MINT_PRICE = 300, START_CHIP = 10000, NUMI_TO_CHIP = 100, TON_TO_POINT = 1000;
     int m_nLottoPool;
+    JObject m_luckyRound;       // the last lucky bag pushed, until someone shoots it
 
     class Client
     {
@@ -134,10 +139,70 @@ public class GameServer
         JsonConvert.SerializeObject(new { Cmd = cmd, data, Error = error });
 
     /// The operator's push: sends the message as it is to every client.
+    /// The winners it names (jackpots, lotto, a lucky bag) go into the records, for the rank lists.
     public void Push(string json)
     {
         lock (m_lock)
+        {
+            var msg = JObject.Parse(json);
+            var data = msg["data"] as JObject;
+            switch ((string)msg["Cmd"])
+            {
+                case "BroadJackpotList":
+                    foreach (var j in data?["pJackpots"] ?? new JArray())
+                        Named((string)j["szName"]).jackpots.Add(((int)j["nPrizeChip"], DateTime.UtcNow));
+                    break;
+                case "BroadLottoAnnounce":
+                    var next = data?["pNextInfo"];
+                    foreach (var name in ((string)next?["szWinners"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+                        Named(name).lottoWins.Add(((int?)next["nWinPrize"] ?? 0, DateTime.UtcNow));
+                    break;
+                case "BroadLuckyAnnounce":
+                    m_luckyRound = data;
+                    break;
+            }
             foreach (var c in m_clients) Send(c, json);
+        }
+    }
+
+    /// The record of a player that a push names (one it does not hold yet is added).
+    Player Named(string szName) => Find(szName) ?? m_mapToken[SignIn("name_" + szName, () => NewPlayer(szName))];
+
+    /// Players ranked by a score (highest first, or lowest when reversed), from a rank on.
+    IEnumerable<(int nRank, Player p, int nScore)> Ranked(Func<Player, int> score, bool bReverse = false, int nFromRank = 0, int nCount = 50, Func<Player, bool> where = null)
+    {
+        var players = m_mapToken.Values.Distinct().Where(where ?? (_ => true));
+        var ordered = bReverse ? players.OrderBy(score) : players.OrderByDescending(score);
+        return ordered.Select((p, i) => (i + 1, p, score(p))).Where(r => r.Item1 > nFromRank).Take(nCount);
+    }
+
+    static int Since(List<(int nPrize, DateTime dt)> wins, TimeSpan span) => wins.Where(w => DateTime.UtcNow - w.dt < span).Sum(w => w.nPrize);
+
+    static readonly TimeSpan[] PERIODS = { TimeSpan.FromDays(1), TimeSpan.FromDays(30), TimeSpan.FromDays(365), TimeSpan.FromHours(1) };  // PeriodType
+
+    /// An event ranking: its end date, my line and the ranks, by a score.
+    object EventRank(Player me, bool bReverse, int nCount, DateTime end, Func<Player, int> score) => new
+    {
+        szDate = end.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+        bHide = false,
+        pMyRank = me == null ? null : new { nRank = Ranked(score, nCount: int.MaxValue).First(r => r.p == me).nRank, szName = me.szNickname, nPoint = score(me), nPrize = 0 },
+        pRanks = Ranked(score, bReverse && me?.eUserType >= 8, 0, nCount).Select(r => new { r.nRank, szName = r.p.szNickname, nPoint = r.nScore, nPrize = 0 }),
+    };
+
+    void SendChip(Client client, Player me, string szName, int nChip)
+    {
+        var to = Find(szName);
+        string error = me == null ? "Not Logged In" : to == null || to == me ? "User Not Found"
+            : nChip < 1 || nChip > me.nChip - me.TotalBet ? "Insufficient Chip" : "";
+        if (error == "")
+        {
+            me.nChip -= nChip;
+            to.nChip += nChip;
+            var date = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            me.pSendLogs.Insert(0, new { szName, szDate = date, nChip });
+            to.pSendLogs.Insert(0, new { szName = me.szNickname, szDate = date, nChip });
+        }
+        Send(client, Pack("SendChip", new { nMyChip = me?.nChip ?? 0 }, error));
     }
 
     void Answer(Client client, string cmd, object data) => Send(client, Pack(cmd, data));
@@ -362,6 +427,101 @@ public class GameServer
                 Answer(client, cmd, new { pAsset = Asset(me) });
                 var pool = m_mapToken.Values.Where(p => p.nMateBet > 0).ToList();
                 Push(Pack("BroadMateBet", new { nPrize = pool.Sum(p => p.nMateBet), nUserCnt = pool.Count }));
+                break;
+            case "ProfitRankList":
+                bool bAdmin = me?.eUserType >= 8;
+                Answer(client, cmd, new
+                {
+                    pMyRank = me == null ? null : Ranked(p => p.Profit, nCount: int.MaxValue).Where(r => r.p == me).Select(r => new { szName = me.szNickname, r.nRank, nProfit = r.nScore }).First(),
+                    pRanks = Ranked(p => p.Profit, bAdmin && (bool)data["bAdminReverse"], 0, (int)data["nCount"]).Select(r => new { szName = r.p.szNickname, r.nRank, nProfit = r.nScore }),
+                });
+                break;
+            case "JackpotRankList":     // jackpots won in the period, from the pushed jackpot lists
+                var period = PERIODS[(int)data["eType"]];
+                Answer(client, cmd, new
+                {
+                    pRanks = Ranked(p => Since(p.jackpots, period), false, 0, (int)data["nCount"], p => Since(p.jackpots, period) > 0)
+                        .Select(r => new { szName = r.p.szNickname, r.nRank, nReward = r.nScore, szDate = r.p.jackpots.Last().dt.ToString("yyyy-MM-ddTHH:mm:ssZ") }),
+                });
+                break;
+            case "LottoRankList":       // lotto prizes of the week (0) or the month (1), a page from a rank on
+                var days = TimeSpan.FromDays((int)data["eType"] == 1 ? 30 : 7);
+                var lottoRanks = Ranked(p => Since(p.lottoWins, days), false, (int)data["nFromRank"], (int)data["nCount"], p => Since(p.lottoWins, days) > 0)
+                    .Select(r => new { szName = r.p.szNickname, r.nRank, nPrize = r.nScore, szDate = r.p.lottoWins.Last().dt.ToString("yyyy-MM-ddTHH:mm:ssZ") }).ToArray();
+                Answer(client, cmd, new { pRanks = lottoRanks.Length > 0 ? lottoRanks : null });     // none: null, the end of the list
+                break;
+            case "AdminUserRank":       // by 1 chips, 2 mine, 3 profit, 4 items; live: the connected players
+                if ((me?.eUserType ?? 0) < 8) { Refuse(client, cmd, "Not Admin"); break; }
+                var online = m_clients.Select(c => c.player).ToList();
+                Func<Player, int>[] keys = { p => p.nChip, p => p.nMine, p => p.Profit, p => p.mapItem.Values.Sum(i => i.nCount) };
+                Answer(client, cmd, new
+                {
+                    pRanks = Ranked(keys[Math.Clamp((int)data["eType"], 1, 4) - 1], (bool)data["bAdminReverse"], (int)data["nFromRank"], (int)data["nCount"], p => !(bool)data["bLive"] || online.Contains(p))
+                        .Select(r => new { szName = r.p.szNickname, r.nRank, r.p.nChip, r.p.nMine, nProfit = r.p.Profit, nItem = r.p.mapItem.Values.Sum(i => i.nCount), szCountryCode = "", bLive = online.Contains(r.p) }),
+                });
+                break;
+            case "DailyJackpotRank":
+                Answer(client, cmd, EventRank(me, (bool)data["bAdminReverse"], (int)data["nCount"], DateTime.UtcNow.Date.AddDays(1), p => Since(p.jackpots, DateTime.UtcNow - DateTime.UtcNow.Date)));
+                break;
+            case "WeeklyMineRank":
+                Answer(client, cmd, EventRank(me, (bool)data["bAdminReverse"], (int)data["nCount"], DateTime.UtcNow.Date.AddDays(7 - (int)DateTime.UtcNow.DayOfWeek), p => p.nMine));
+                break;
+            case "MonthlyMentorRank":   // how many players named each as their mentor
+                var month = DateTime.UtcNow.Date.AddDays(1 - DateTime.UtcNow.Day).AddMonths(1);
+                Answer(client, cmd, EventRank(me, (bool)data["bAdminReverse"], (int)data["nCount"], month, p => m_mapToken.Values.Distinct().Count(q => q.szMentorName == p.szNickname)));
+                break;
+            case "FriendList":          // who named me as mentor or came by my referral code, and my mentor
+                if (me == null) { Refuse(client, cmd, "Not Logged In"); break; }
+                var invited = m_mapToken.Values.Distinct().Where(p => p != me && (p.szMentorName == me.szNickname || p.szReferrer == me.szNickname)).ToList();
+                var friends = invited.Select(p => new { szName = p.szNickname, eType = 0 }).ToList();
+                if (Find(me.szMentorName) != null) friends.Add(new { szName = me.szMentorName, eType = 1 });
+                Answer(client, cmd, new
+                {
+                    nInviteCnt = invited.Count,
+                    nRewardChip = 0,
+                    pFriends = friends.Select(f => new { f.szName, f.eType, szLastLogout = m_clients.Any(c => c.player == Find(f.szName)) ? "" : DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") }),
+                });
+                break;
+            case "SearchUser":
+                if (Find((string)data["szName"]) == null) { Refuse(client, cmd, "User Not Found"); break; }
+                Answer(client, cmd, new { });
+                break;
+            case "SendChip":
+                SendChip(client, me, (string)data["szName"], (int)data["nChip"]);
+                break;
+            case "SendChipLog":
+                Answer(client, cmd, new { pLogs = me?.pSendLogs.Take((int)data["nCount"]) ?? Enumerable.Empty<object>() });
+                break;
+            case "LuckyShot":           // the first shot at the pushed lucky bag wins its mine
+                if (me == null || m_luckyRound == null || client.nRoom < 0) break;
+                me.nMine += (int?)m_luckyRound["nPrizeMine"] ?? 0;
+                ToRoom(client.nRoom, Pack("BroadLuckyResult", new { pUsers = new[] { new { nRank = 1, szName = me.szNickname, nPrizeMine = (int?)m_luckyRound["nPrizeMine"] ?? 0 } } }));
+                m_luckyRound = null;
+                break;
+            case "GetPoint":            // the admin's test event: 100 NUMI into the wallet record
+                if ((me?.eUserType ?? 0) < 8) { Refuse(client, cmd, "Not Admin"); break; }
+                me.fNumi += 100;
+                Answer(client, cmd, new { eventCode = (string)data["eventCode"] });
+                break;
+            case "NumiBalance":
+                Answer(client, cmd, new { fNumi = me?.fNumi ?? 0, nMyChip = me?.nChip ?? 0, fExRate = NUMI_TO_CHIP });
+                break;
+            case "ChargeChipQr":        // the wallet pays: its stand-in never does (no ChargeChipFinish)
+                if (me == null || !double.TryParse((string)data["szAmountIn"], out var fIn) || fIn <= 0 || fIn > me.fNumi) { Refuse(client, cmd, "Invalid Amount"); break; }
+                Answer(client, cmd, new { szTradeId = "charge_" + Guid.NewGuid().ToString("N") });
+                break;
+            case "AdminCheat":          // "Chip N" sets my chips; "FreeUser N" frees user N (the client then exits)
+                var cheat = ((string)data["szCheat"] ?? "").Split(' ');
+                if ((me?.eUserType ?? 0) < 8 || cheat.Length != 2 || !int.TryParse(cheat[1], out int nArg) || (cheat[0] != "Chip" && cheat[0] != "FreeUser"))
+                { Send(client, Pack(cmd, new { szResult = "" }, "Invalid Cheat")); break; }
+                if (cheat[0] == "Chip") me.nChip = nArg;
+                Answer(client, cmd, new { szResult = string.Join(" ", cheat) + " : OK" });
+                break;
+            case "GetAmountOut":        // TON to points
+                Answer(client, cmd, new { type = (string)data["type"], amountOut = (double)data["quantity"] * TON_TO_POINT, exRate = TON_TO_POINT });
+                break;
+            case "BuyPointWithTonToken":    // a trade for the wallet to pay: its stand-in never does
+                Answer(client, cmd, new { tradeId = "ton_" + Guid.NewGuid().ToString("N"), exRate = TON_TO_POINT, point = (double)data["amountOut"], receiveAddress = "0:" + new string('0', 64) });
                 break;
             case "MateHistory":     // no mate round has ended here
                 Answer(client, cmd, new { pRounds = new object[0] });
