@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,15 +6,7 @@ using Xunit;
 /// The components that nothing in the game places, each placed as a scene would hold it (woken on activation).
 public class ComponentTests
 {
-    static string Logged(Action action)
-    {
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
+    static string Logged(Action action) => Online.Printed(action);
 
     static void AssertNear(Vector3 expected, Vector3 actual) =>
         Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");

@@ -49,6 +49,31 @@ static class Online
     public static MsgBox Box => MonoSingleton<MsgBox>.instance;
     public static DataManager Data => MonoSingleton<DataManager>.instance;
 
+    /// The Lobby played directly online, logged in as the server's admin, at a table.
+    public static void StartLobby()
+    {
+        Start("Lobby");
+        Engine.Run(10f, () => InLobby);
+    }
+
+    /// A tap, then frames: until the answer is in (at most 3 s), or 0.3 s.
+    public static void Tap(string target, string name = null, Func<bool> until = null)
+    {
+        GameHost.Call(target, name);
+        Engine.Run(until == null ? 0.3f : 3f, until);
+    }
+
+    /// What an action prints (the OpenURL and Debug stand-ins print).
+    public static string Printed(Action action)
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
     public static void GuestIntoLobby()
     {
         Start();
@@ -150,8 +175,7 @@ public class LoginJobTests
     [Fact]
     public void J5_the_Lobby_played_directly_online_logs_in_as_the_admin_and_sits_at_a_table()
     {
-        Online.Start("Lobby");
-        Engine.Run(10f, () => Online.InLobby);
+        Online.StartLobby();
 
         Assert.True(Online.InLobby);
         Assert.Equal("Admin", Lobby.Text("labelNickname"));
@@ -194,19 +218,15 @@ public class LoginJobTests
     public void J9_the_app_buttons_open_the_app_and_the_download_addresses()
     {
         Online.Start();
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try
+        var output = Online.Printed(() =>
         {
             GameHost.Call("LoginManager.OnClickOpenApk", null);
             GameHost.Call("LoginManager.OnClickDownloadApk", null);
             GameHost.Call("LoginManager.OnClickDownloadPC", null);
-        }
-        finally { Console.SetOut(console); }
+        });
 
         Assert.Equal(new[] { "OpenURL: dicetest://gameClient", "OpenURL: http://127.0.0.1:1/download/Dice_10405.apk",
-            "OpenURL: http://127.0.0.1:1/download/Dice_10405.zip" }, output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()));
+            "OpenURL: http://127.0.0.1:1/download/Dice_10405.zip" }, output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()));
     }
 
     [Fact]

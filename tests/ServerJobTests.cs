@@ -10,19 +10,11 @@ public class ServerJobTests
     static ItemPanel Items => Lobby.Manager.m_ItemPanel;
     static GameServer.Player Me => Online.Server.Find("Admin");
 
-    static void StartLobby()
-    {
-        Online.Start("Lobby");
-        Engine.Run(10f, () => Online.InLobby);
-    }
-
     static void Until(Func<bool> done) => Engine.Run(3f, done);
 
-    internal static void Tap(string target, string name = null)
-    {
-        GameHost.Call(target, name);
-        Engine.Run(0.3f);
-    }
+    static void StartLobby() => Online.StartLobby();
+
+    static void Tap(string target, string name = null) => Online.Tap(target, name);
 
     static void OpenItemInfo(string slot)
     {
@@ -261,16 +253,15 @@ public class ItemRuleTests
     [Fact]
     public void Item_info_offers_buying_in_the_shop_and_use_and_minting_in_the_inventory_but_never_for_chip_in_only_items()
     {
-        Online.Start("Lobby");
-        Engine.Run(10f, () => Online.InLobby);
+        Online.StartLobby();
         var info = Lobby.Manager.m_ItemPanel.m_ItemInfo;
         Online.Data.mapInven[11] = new pktItem { nSn = 11, nItemNo = 11 };       // Chip Essence: chip-in only
-        ServerJobTests.Tap("LobbyManager.OnClickItemPanel", null);
+        Online.Tap("LobbyManager.OnClickItemPanel", null);
         Engine.Run(3f, () => Lobby.Manager.m_ItemPanel.m_pInvenList.grid.transform.childCount > 0);
 
         bool[] Buttons(string slot)
         {
-            ServerJobTests.Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
+            Online.Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
             return new[] { info.objBuyBtn, info.objUseBtn, info.objMintingBtn, info.objRedeemBtn }.Select(o => o.activeSelf).ToArray();
         }
         Assert.Equal(new[] { true, false, false, false }, Buttons("gridShop/Item_53"));

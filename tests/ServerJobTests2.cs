@@ -12,17 +12,9 @@ public class ServerJobTests2
     static string StatusBar => MonoSingleton<MsgBox>.instance.m_Bar.labelText.text;
     static string Dialog => MonoSingleton<MsgBox>.instance.m_Box.labelMsgText.text;
 
-    static void StartLobby()
-    {
-        Online.Start("Lobby");
-        Engine.Run(10f, () => Online.InLobby);
-    }
+    static void StartLobby() => Online.StartLobby();
 
-    static void Tap(string target, string name = null, Func<bool> until = null)
-    {
-        GameHost.Call(target, name);
-        Engine.Run(until == null ? 0.3f : 3f, until);
-    }
+    static void Tap(string target, string name = null, Func<bool> until = null) => Online.Tap(target, name, until);
 
     static void Push(string cmd, string data)
     {
@@ -167,12 +159,8 @@ public class ServerJobTests2
         Tap("FriendPanel.OnClickInviteClose");
         Assert.False(Lobby_.m_FriendPanel.m_Invite.objRoot.activeSelf);
 
-        var output = new System.IO.StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try { GameHost.Call("AdminPanel.OnClickServerResult", null); }
-        finally { Console.SetOut(console); }
-        Assert.Contains("OpenURL: https://t.me/share/url?url=https%3A%2F%2Fgame.example%2Fplay%3Fref%3DAdmin", output.ToString());
+        Assert.Contains("OpenURL: https://t.me/share/url?url=https%3A%2F%2Fgame.example%2Fplay%3Fref%3DAdmin",
+            Online.Printed(() => GameHost.Call("AdminPanel.OnClickServerResult", null)));
     }
 
     [Fact]
@@ -302,8 +290,7 @@ public class AdminOnlyRuleTests
     [Fact]
     public void Only_an_admin_reverses_the_rankings_and_asks_for_the_asset_ranking()
     {
-        Online.Start("Lobby");
-        Engine.Run(10f, () => Online.InLobby);
+        Online.StartLobby();
         Online.Server.Find("Admin").nChip = 12000;
         Online.Data.eUSER_TYPE = UserType.USER_NORMAL;
         var ranks = Lobby.Manager.m_RanksPanel;

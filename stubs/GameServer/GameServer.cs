@@ -171,7 +171,7 @@ public class GameServer
     /// Players ranked by a score (highest first, or lowest when reversed), from a rank on.
     IEnumerable<(int nRank, Player p, int nScore)> Ranked(Func<Player, int> score, bool bReverse = false, int nFromRank = 0, int nCount = 50, Func<Player, bool> where = null)
     {
-        var players = m_mapToken.Values.Distinct().Where(where ?? (_ => true));
+        var players = m_mapToken.Values.Where(where ?? (_ => true));
         var ordered = bReverse ? players.OrderBy(score) : players.OrderByDescending(score);
         return ordered.Select((p, i) => (i + 1, p, score(p))).Where(r => r.Item1 > nFromRank).Take(nCount);
     }
@@ -468,11 +468,11 @@ public class GameServer
                 break;
             case "MonthlyMentorRank":   // how many players named each as their mentor
                 var month = DateTime.UtcNow.Date.AddDays(1 - DateTime.UtcNow.Day).AddMonths(1);
-                Answer(client, cmd, EventRank(me, (bool)data["bAdminReverse"], (int)data["nCount"], month, p => m_mapToken.Values.Distinct().Count(q => q.szMentorName == p.szNickname)));
+                Answer(client, cmd, EventRank(me, (bool)data["bAdminReverse"], (int)data["nCount"], month, p => m_mapToken.Values.Count(q => q.szMentorName == p.szNickname)));
                 break;
             case "FriendList":          // who named me as mentor or came by my referral code, and my mentor
                 if (me == null) { Refuse(client, cmd, "Not Logged In"); break; }
-                var invited = m_mapToken.Values.Distinct().Where(p => p != me && (p.szMentorName == me.szNickname || p.szReferrer == me.szNickname)).ToList();
+                var invited = m_mapToken.Values.Where(p => p != me && (p.szMentorName == me.szNickname || p.szReferrer == me.szNickname)).ToList();
                 var friends = invited.Select(p => new { szName = p.szNickname, eType = 0 }).ToList();
                 if (Find(me.szMentorName) != null) friends.Add(new { szName = me.szMentorName, eType = 1 });
                 Answer(client, cmd, new
