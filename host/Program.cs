@@ -31,10 +31,10 @@ public static class GameHost
         {
             while (Time.realtimeSinceStartup >= s_waitUntil && lines.TryTake(out var line, line0 ? 2000 : 0))
             {
-                line0 = false;
                 var output = Execute(line);
                 if (output.Length > 0) Console.Write(output);
             }
+            line0 = false;
             Engine.Step();
             System.Threading.Thread.Sleep(10);
         }

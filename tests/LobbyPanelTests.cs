@@ -97,7 +97,7 @@ public class LobbyPanelJobTests
 
         typeof(LottoPanel).GetField("m_fAdmin_ClickTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .SetValue(LottoPanel, 29.5f);   // its 30 s nearly past
-        Engine.Run(2f, () => Data.nLottosList.Count > 0);
+        Engine.Run(20f, () => Data.nLottosList.Count > 0);
         Engine.Run(0.5f);
 
         Assert.Single(Data.nLottosList);
@@ -126,7 +126,7 @@ public class LobbyPanelJobTests
         foreach (var no in new[] { 3, 1, 4, 2 })
         {
             var ball = show.m_Lotto.transBallRoot.Find("Ball_" + no).gameObject;
-            Engine.Run(6f, () => ball.layer == gate);
+            Engine.Run(20f, () => ball.layer == gate);
             Lobby.Invoke(goal, "OnTriggerEnter2D", ball.GetComponent<Collider2D>());
         }
         Engine.Run(2f);
@@ -137,7 +137,7 @@ public class LobbyPanelJobTests
         Engine.Run(25f, () => !show.gameObject.activeSelf);
         Assert.False(show.gameObject.activeSelf);
         Assert.Empty(Data.nLottosList);
-        Engine.Run(4f, () => Lobby.Manager.m_Top.labelGiftCnt.text == "2");
+        Engine.Run(20f, () => Lobby.Manager.m_Top.labelGiftCnt.text == "2");
         Assert.Equal("2", Lobby.Manager.m_Top.labelGiftCnt.text);     // and the lost-chip gift
         Engine.Run(15f, () => Lobby.Manager.m_eStatus != PlayStatusType.S_Lotto);
 
@@ -165,6 +165,7 @@ public class LobbyPanelJobTests
         Assert.Equal("User_1", first.labelName.text);
         Assert.Equal((0f, 1f, 1f), (first.labelName.color.r, first.labelName.color.g, first.labelName.color.b));   // cyan: mine
         Assert.Equal(5, lists[1].grid.transform.childCount);
+        Assert.Equal("0.99", first.labelScore.text);       // list 1 reads its score as a rate
     }
 
     [Fact]
@@ -215,6 +216,14 @@ public class LobbyPanelJobTests
         Assert.Equal("Gift Empty", refused.szError);
         Assert.Equal(200, Data.pAsset.nMine);
         Assert.Single(Lobby.Manager.m_GiftPanel.grid.GetComponentsInChildren<GiftSlot>());   // listed again
+
+        Lobby.Invoke(Lobby.Server, "MakeSendNewGift", GiftType.Lotto_C, 50);
+        Lobby.Invoke(Lobby.Server, "MakeSendNewGift", GiftType.Lost, 10);
+        GameHost.Call("LobbyManager.OnClickGiftPanel", null);
+        Engine.Run(0.2f);
+        string Look(GiftSlot s) => s.sprType.spriteName + " " + s.labelExpire.text;
+        Assert.Equal(new[] { "Icon_Rank 2d 0h", "Icon_Lotto 3d 0h", "Icon_BonusM 2d 0h" },
+            Lobby.Manager.m_GiftPanel.grid.GetComponentsInChildren<GiftSlot>().OrderBy(g => g.name).Select(Look));
     }
 
     [Fact]

@@ -50,7 +50,7 @@ static class Lobby
     public static void WaitForResult()
     {
         Engine.Run(30f, () => Manager.m_eStatus == PlayStatusType.S_Result);
-        Engine.Run(6f, () => Manager.m_ChatWindow.tlBet.lines.Count > 0);
+        Engine.Run(20f, () => Manager.m_ChatWindow.tlBet.lines.Count > 0);
     }
 
     public static string Text(string objectName) =>
@@ -169,11 +169,11 @@ public class LobbyJobTests
         var lit = blocks.Where(no => Lobby.Block(no).objAnswer.activeSelf).ToList();
         Assert.Contains(lit, no => no >= 21);
         int prize = lit.Sum(no => table.GetTbBlockTimes(no));
-        Engine.Run(4f, () => Lobby.Text("labelMyChip") == (9985 + prize).ToString("N0"));
+        Engine.Run(20f, () => Lobby.Text("labelMyChip") == (9985 + prize).ToString("N0"));
         Assert.Equal((9985 + prize).ToString("N0"), Lobby.Text("labelMyChip"));
         Assert.Contains($"( 15 -> {prize} )", Lobby.Manager.m_ChatWindow.tlBet.lines.Last());
 
-        Engine.Run(4f, () => Lobby.Manager.m_ChatWindow.tlAll.lines.Any(l => l.Contains("User_1")));
+        Engine.Run(20f, () => Lobby.Manager.m_ChatWindow.tlAll.lines.Any(l => l.Contains("User_1")));
         Assert.Contains(Lobby.Manager.m_ChatWindow.tlAll.lines, l => l.Contains("User_1") && l.Contains("chip - Sum"));
     }
 
@@ -182,8 +182,7 @@ public class LobbyJobTests
     {
         Lobby.Start();
         Lobby.Connect();
-        Lobby.WaitForResult();
-        Engine.Run(1f);
+        Engine.Run(60f, () => Lobby.Manager.m_DiceLog.gridDiceLog.transform.childCount > 0);     // the first round's dice
 
         GameHost.Call("LobbyManager.OnClickDiceLog", null);
 

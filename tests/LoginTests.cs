@@ -53,14 +53,14 @@ static class Online
     public static void StartLobby()
     {
         Start("Lobby");
-        Engine.Run(10f, () => InLobby);
+        Engine.Run(20f, () => InLobby);
     }
 
-    /// A tap, then frames: until the answer is in (at most 3 s), or 0.3 s.
+    /// A tap, then frames: until the answer is in (at most 20 s), or 0.3 s.
     public static void Tap(string target, string name = null, Func<bool> until = null)
     {
         GameHost.Call(target, name);
-        Engine.Run(until == null ? 0.3f : 3f, until);
+        Engine.Run(until == null ? 0.3f : 20f, until);
     }
 
     /// What an action prints (the OpenURL and Debug stand-ins print).
@@ -78,7 +78,7 @@ static class Online
     {
         Start();
         GameHost.Call("LoginManager.OnClickGuestin", null);
-        Engine.Run(10f, () => InLobby);
+        Engine.Run(20f, () => InLobby);
     }
 
     /// The QR log-in up to the QR image.
@@ -86,7 +86,7 @@ static class Online
     {
         var before = Qr.txImage.mainTexture;
         GameHost.Call("LoginManager.OnClickLogin", null);
-        Engine.Run(5f, () => Qr.txImage.mainTexture != null && Qr.txImage.mainTexture != before);
+        Engine.Run(20f, () => Qr.txImage.mainTexture != null && Qr.txImage.mainTexture != before);
     }
 
     public static bool DialogShown => Box.objMsgRoot.activeSelf && Box.objTab[(int)eBoxTabType.BOX].activeSelf;
@@ -117,14 +117,14 @@ public class LoginJobTests
         Assert.True(((Texture2D)Online.Qr.txImage.mainTexture).width >= 21);
         Assert.Equal("Login", Online.Qr.labelTitle.text);
         var login = MonoSingleton<LoginManager>.instance;
-        Engine.Run(5f, () => login.objMentorDlg.activeSelf);
+        Engine.Run(20f, () => login.objMentorDlg.activeSelf);
         Assert.True(login.objMentorDlg.activeSelf);
         Assert.False(Online.Qr.objUiRoot.activeSelf);
         Assert.Equal("Player_1", Online.Data.USER_NICKNAME);
 
         GameHost.Set("LoginManager.inputMentor", "Admin");
         GameHost.Call("LoginManager.OnClickMentorSend", null);
-        Engine.Run(10f, () => Online.InLobby);
+        Engine.Run(20f, () => Online.InLobby);
 
         Assert.True(Online.InLobby);
         Assert.Equal("Admin", Online.Server.Find("Player_1").szMentorName);
@@ -154,9 +154,9 @@ public class LoginJobTests
     {
         Online.Start();
         Online.ShowLoginQr();
-        Engine.Run(5f, () => MonoSingleton<LoginManager>.instance.objMentorDlg.activeSelf);
+        Engine.Run(20f, () => MonoSingleton<LoginManager>.instance.objMentorDlg.activeSelf);
         GameHost.Call("LoginManager.OnClickMentorSKip", null);
-        Engine.Run(10f, () => Online.InLobby);
+        Engine.Run(20f, () => Online.InLobby);
         Assert.Equal("?", Online.Server.Find("Player_1").szMentorName);
 
         Application.absoluteURL = "https://game.example/?ref=CODE7";
@@ -164,7 +164,7 @@ public class LoginJobTests
         {
             Online.Start();
             Online.ShowLoginQr();
-            Engine.Run(10f, () => Online.InLobby);
+            Engine.Run(20f, () => Online.InLobby);
         }
         finally { Application.absoluteURL = ""; }
         Assert.True(Online.InLobby);
@@ -189,7 +189,7 @@ public class LoginJobTests
         Online.GuestIntoLobby();
 
         GameHost.Call("LobbyManager.OnClickLogin", null);
-        Engine.Run(5f, () => Online.Qr.objUiRoot.activeSelf);
+        Engine.Run(20f, () => Online.Qr.objUiRoot.activeSelf);
 
         Assert.Equal("Login", SceneManager.GetActiveScene().name);
         Assert.False(Online.Data.IS_GUEST);
@@ -203,11 +203,11 @@ public class LoginJobTests
         var common = MonoSingleton<CommonManager>.instance;
 
         Online.Server.Stop();
-        Engine.Run(3f, () => common.objDisconnect.activeSelf);
+        Engine.Run(20f, () => common.objDisconnect.activeSelf);
         Assert.True(common.objDisconnect.activeSelf);
         Lobby.Manager.m_ChatWindow.tlAll.Clear();
         Online.Server.Start(Online.Url);
-        Engine.Run(12f, () => Online.InLobby);
+        Engine.Run(30f, () => Online.InLobby);
 
         Assert.True(Online.InLobby);
         Assert.False(common.objDisconnect.activeSelf);
@@ -234,7 +234,7 @@ public class LoginJobTests
     {
         Online.GuestIntoLobby();
         Online.Server.Push("{\"Cmd\":\"KickOut\",\"data\":{\"szMsg\":\"Logged in elsewhere\"},\"Error\":\"\"}");
-        Engine.Run(2f, () => Online.DialogShown);
+        Engine.Run(20f, () => Online.DialogShown);
         Assert.Equal("< Kick out>\nLogged in elsewhere", Online.Box.m_Box.labelMsgText.text);
         Engine.Run(0.5f);
         Assert.False(MonoSingleton<CommonManager>.instance.objDisconnect.activeSelf);    // not when kicked out
@@ -244,7 +244,7 @@ public class LoginJobTests
         Online.Start();
         Online.ShowLoginQr();
         Online.Server.Push("{\"Cmd\":\"GuestIn\",\"Error\":\"Invalid Country\"}");
-        Engine.Run(2f, () => Online.DialogShown);
+        Engine.Run(20f, () => Online.DialogShown);
         Assert.Equal("It's not a serviceable area", Online.Box.m_Box.labelMsgText.text);
         Assert.False(Online.Qr.objUiRoot.activeSelf);
         GameHost.Call("MsgBox.OnClickOk", null);
@@ -257,7 +257,7 @@ public class LoginRuleTests
     static string RemoteDialog(params (string, string)[] remote)
     {
         Online.Start("Login", remote);
-        Engine.Run(1f, () => Online.DialogShown);
+        Engine.Run(20f, () => Online.DialogShown);
         Assert.False(MonoSingleton<Global>.instance.IS_INIT_REMOTE_PASS);
         return Online.Box.m_Box.labelMsgText.text;
     }

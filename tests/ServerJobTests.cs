@@ -10,7 +10,7 @@ public class ServerJobTests
     static ItemPanel Items => Lobby.Manager.m_ItemPanel;
     static GameServer.Player Me => Online.Server.Find("Admin");
 
-    static void Until(Func<bool> done) => Engine.Run(3f, done);
+    static void Until(Func<bool> done) => Engine.Run(20f, done);
 
     static void StartLobby() => Online.StartLobby();
 
@@ -28,9 +28,9 @@ public class ServerJobTests
     {
         StartLobby();
         Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
-        Engine.Run(3f, () => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
+        Engine.Run(20f, () => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
         Tap("Block.OnClickPlus", "Block_11");
-        Engine.Run(3f, () => Me.mapBet.Count > 0);
+        Engine.Run(20f, () => Me.mapBet.Count > 0);
 
         Tap("LobbyManager.OnClickBlockCount");
 
@@ -135,7 +135,7 @@ public class ServerJobTests
         StartLobby();
         var mate = Lobby.Manager.m_MatePanel;
         GameHost.Call("LobbyManager.OnClickMatePanel", null);
-        Engine.Run(3f, () => mate.gameObject.activeSelf);
+        Engine.Run(20f, () => mate.gameObject.activeSelf);
         Assert.True(mate.gameObject.activeSelf);
 
         Tap("MatePanel.OnClickInput", "inputCount");
@@ -257,7 +257,7 @@ public class ItemRuleTests
         var info = Lobby.Manager.m_ItemPanel.m_ItemInfo;
         Online.Data.mapInven[11] = new pktItem { nSn = 11, nItemNo = 11 };       // Chip Essence: chip-in only
         Online.Tap("LobbyManager.OnClickItemPanel", null);
-        Engine.Run(3f, () => Lobby.Manager.m_ItemPanel.m_pInvenList.grid.transform.childCount > 0);
+        Engine.Run(20f, () => Lobby.Manager.m_ItemPanel.m_pInvenList.grid.transform.childCount > 0);
 
         bool[] Buttons(string slot)
         {

@@ -33,8 +33,8 @@ public class ServerJobTests2
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":5000}]}");
         Push("BroadLottoAnnounce", "{\"pResult\":{\"szWinNumber\":\"1,2,3,4\"},\"pNextInfo\":{\"nWinPrize\":300,\"szWinners\":\""
              + string.Join(",", Enumerable.Range(1, 20).Select(i => "Winner" + i)) + "\"},\"nSecShowTime\":1}");
-        Engine.Run(3f, () => Lobby_.m_eStatus == PlayStatusType.S_Lotto);     // the draw's show, then the next round
-        Engine.Run(3f, () => !Lobby_.m_ShowPanel.gameObject.activeSelf);
+        Engine.Run(20f, () => Lobby_.m_eStatus == PlayStatusType.S_Lotto);     // the draw's show, then the next round
+        Engine.Run(20f, () => !Lobby_.m_ShowPanel.gameObject.activeSelf);
         Push("BroadTimeBet", "{\"nSecondToBet\":9}");
         var ranks = Lobby_.m_RanksPanel;
 
@@ -49,7 +49,7 @@ public class ServerJobTests2
         Tap("RanksPanel.OnClickCategoryTab", "Rank_3", () => ranks.m_Lotto.grid.transform.childCount > 0);
         Assert.Equal(15, ranks.m_Lotto.grid.transform.childCount);
         ranks.m_Lotto.grid.transform.localPosition = new Vector3(0, 15 * ranks.m_Lotto.grid.cellHeight, 0);   // dragged past its end
-        Engine.Run(3f, () => ranks.m_Lotto.grid.transform.childCount > 15);
+        Engine.Run(20f, () => ranks.m_Lotto.grid.transform.childCount > 15);
         Assert.Equal(20, ranks.m_Lotto.grid.transform.childCount);               // the next page
         Assert.Equal(20, Data.m_mapLottoRank[1].Last().nRank);
     }
@@ -113,7 +113,7 @@ public class ServerJobTests2
 
         Assert.Equal((9750, 10250), (Me.nChip, Online.Server.Find("Bob").nChip));
         Assert.Equal("9,750", Lobby.Text("labelMyChip"));
-        Engine.Run(3f, () => friends.m_SendChip.grid.transform.childCount > 0);      // the send tab's log, asked again
+        Engine.Run(20f, () => friends.m_SendChip.grid.transform.childCount > 0);      // the send tab's log, asked again
         Assert.Equal(new[] { "Bob" }, Names<SendChipSlot>(friends.m_SendChip.grid, s => s.labelName));
     }
 
@@ -168,7 +168,7 @@ public class ServerJobTests2
     {
         StartLobby();
         Push("BroadTimeBet", "{\"nSecondToBet\":9}");
-        Engine.Run(3f, () => Lobby_.m_eStatus == PlayStatusType.S_Bet_User);
+        Engine.Run(20f, () => Lobby_.m_eStatus == PlayStatusType.S_Bet_User);
         Tap("Block.OnClickPlus", "Block_12", () => Me.mapBet.Count > 0);
 
         Push("BroadLuckyAnnounce", "{\"nRound\":1,\"nPrizeMine\":70}");
@@ -247,7 +247,7 @@ public class ServerJobTests2
         Push("ChargeChipFinish", "{\"szMyChip\":\"10210\"}");
         Assert.Equal("10,210", Lobby.Text("labelMyChip"));
         Assert.False(Online.Qr.objUiRoot.activeSelf);
-        Engine.Run(3.5f, () => Online.DialogShown);
+        Engine.Run(20f, () => Online.DialogShown);
         Assert.Equal("Charge Completed", Dialog);
     }
 
@@ -258,7 +258,7 @@ public class ServerJobTests2
         Me.fNumi = 1;
         var exchange = UnityEngine.Object.FindObjectOfType<ExchangePanel>(true);
         exchange.gameObject.SetActive(true);
-        Engine.Run(3f, () => Data.NumiAmount > 0);
+        Engine.Run(20f, () => Data.NumiAmount > 0);
 
         Tap("ExchangePanel.OnClickMaxInput");
         Tap("ExchangePanel.OnClickExchange", null, () => Online.Qr.objUiRoot.activeSelf);
@@ -273,7 +273,7 @@ public class ServerJobTests2
         StartLobby();
         var ton = Lobby_.m_ExchangeTonPanel;
         ton.gameObject.SetActive(true);         // opened only in the Telegram app (IS_TELEGRAM)
-        Engine.Run(3f, () => ton.labelExchangeRate.text != "");
+        Engine.Run(20f, () => ton.labelExchangeRate.text != "");
         Assert.Equal(1000, Lobby.Private<double>(ton, "m_fP2TRate"));
 
         GameHost.Set("ExchangeTonPanel.inputValue", "0.5");

@@ -1020,6 +1020,8 @@ public class ServerManager : MonoBehaviour
         ack.ranklists = new pktRankerList[2];
         ack.ranklists[0] = new pktRankerList();
         ack.ranklists[1] = new pktRankerList();
+        ack.ranklists[0].eType = 1;
+        ack.ranklists[1].eType = 2;
         ack.ranklists[0].nTotalPrize = (int)(m_Ranker.nTotalPrize * RATIO_RATE);
         ack.ranklists[1].nTotalPrize = (int)(m_Ranker.nTotalPrize * (1f - RATIO_RATE));
         ack.ranklists[0].pRanks = m_RankList.ToArray();

@@ -719,7 +719,8 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action<string> deepLinkActivated;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string absoluteURL { get; set; } = "";
+        /// The web page's address (a referral link's ?ref=), from a setting; a test may set it.
+        public static string absoluteURL { get; set; } = Environment.GetEnvironmentVariable("SOCIALDICE_PAGE_URL") ?? "";
         public static string identifier => "com.socialdice.game";
         static string s_dataPath;
         /// PlayerPrefs and saved files live here; a test may point it elsewhere.

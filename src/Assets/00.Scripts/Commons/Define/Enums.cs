@@ -29,10 +29,10 @@ public enum UserType
 
 public enum GiftType
 {
-    SYSTEM = 1,
-    Lotto_C = 2,
-    Lost = 3,
-    Ranker = 4,
+    Lost = 1,
+    Ranker = 2,
+    SYSTEM = 3,
+    Lotto_C = 4,
 }
 
 public enum ItemType
