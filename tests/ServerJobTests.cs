@@ -23,6 +23,39 @@ public class ServerJobTests
         Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
     }
 
+    /// One pushed round: the betting time, my bets of 100 on blocks, then the dice with the winning blocks; until my result is in.
+    static void Round(int[] bets, string blocks)
+    {
+        Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
+        Until(() => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
+        Tap("LobbyManager.OnClickBetChipUnit", "100");
+        foreach (var no in bets) Tap("Block.OnClickPlus", "Block_" + no);
+        Until(() => Me.TotalBet == 100 * bets.Length);
+        int logged = Lobby.Manager.m_ChatWindow.tlBet.lines.Count;
+        Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":" + blocks + ",\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
+        Until(() => Lobby.Manager.m_ChatWindow.tlBet.lines.Count > logged);
+    }
+
+    [Fact]
+    public void J18_a_pushed_round_pays_the_winning_blocks_clears_the_bets_and_the_client_and_the_record_agree()
+    {
+        StartLobby();
+
+        Round(new[] { 11, 51 }, "[11,51]");     // small pays 2 times, triple 1 181 times: a jackpot
+        Until(() => Lobby.Text("labelMyChip") == "28,100");
+        Assert.Equal("28,100", Lobby.Text("labelMyChip"));
+        Assert.Equal(28100, Me.nChip);
+        Assert.Empty(Me.mapBet);
+        Assert.Equal(18100, Me.jackpots.Single().nPrize);
+        Assert.EndsWith("28,100 ( 200 -> 18300 )", Lobby.Manager.m_ChatWindow.tlBet.lines.Last());
+
+        Round(new[] { 12 }, "[11]");
+        Assert.Equal("100", Lobby.Manager.labelMyBet.text);      // this round's bet alone
+        Assert.Equal("28,000", Lobby.Text("labelMyChip"));
+        Assert.Equal(28000, Me.nChip);
+        Assert.Empty(Me.mapBet);
+    }
+
     [Fact]
     public void J20_block_counts_show_how_many_bet_on_each_block_and_the_mate_block()
     {
@@ -99,17 +132,43 @@ public class ServerJobTests
     {
         StartLobby();
         Tap("LobbyManager.OnClickRankerPanel");
-        Me.nRankScores[0] = 150;
+        (Me.nRankPrizes[0], Me.nRankBets[0], Me.nStageCnts[0]) = (150, 100, 3);
 
         Tap("Ranker_List.OnClickMyRankInit", "RankList_1");
-        Until(() => Me.nRankScores[0] == 0);
+        Until(() => Me.nStageCnts[0] == 0);
         Tap("RankerPanel.OnToggleAutoReset", "tgAutoReset");
         Tap("RankerPanel.OnToggleAutoStop", "tgAutoStop");
 
-        Assert.Equal(0, Me.nRankScores[0]);
+        Assert.Equal(0, Me.RankScore(0));
         Assert.Equal("Your records have been erased", MonoSingleton<MsgBox>.instance.m_Bar.labelText.text);
         Assert.True(PlayerPrefsManager.RANKER_AUTO_RESET);
         Assert.True(PlayerPrefsManager.RANKER_AUTO_STOP);
+    }
+
+    [Fact]
+    public void J26_J27_rounds_add_to_my_ranker_lives_and_the_auto_reset_resets_them_after_a_loss_when_the_show_is_far()
+    {
+        StartLobby();
+        Round(new[] { 11, 12 }, "[11]");
+        Until(() => Lobby.Manager.m_Ranker.labelLive.text == "1.00(1) 0(1) ");
+
+        Round(new[] { 12 }, "[11]");
+        Until(() => Lobby.Manager.m_Ranker.labelLive.text == "0.66(2) -100(2) ");
+        Assert.Equal("0.66(2) -100(2) ", Lobby.Manager.m_Ranker.labelLive.text);
+        Assert.True(Data.bRevival_Profit);                 // 100 chips lost overall
+        var panel = Lobby.Manager.m_RankerPanel;
+        Tap("LobbyManager.OnClickRankerPanel", null);
+        Until(() => panel.ranklist[1].mySlot.labelScore.text == "-100");
+        Assert.Equal(("600", "400", "2"), (panel.ranklist[0].labelPrize.text, panel.ranklist[1].labelPrize.text, panel.ranklist[1].mySlot.labelStageCnt.text));
+        Assert.True(panel.objAutoReset.activeSelf);
+        Tap("RankerPanel.OnToggleAutoReset", "tgAutoReset");
+        GameHost.Execute("key Escape");
+
+        Round(new[] { 12 }, "[11]");
+        Until(() => Me.nStageCnts[1] == 0);
+        Assert.Equal((0, 0, 0, 0), (Me.nStageCnts[0], Me.RankScore(0), Me.nStageCnts[1], Me.RankScore(1)));
+        Assert.Equal("0.00(0) 0(0) ", Lobby.Manager.m_Ranker.labelLive.text);
+        Assert.True(Lobby.Manager.m_Ranker.objAutoResetMark.activeSelf);
     }
 
     [Fact]
@@ -134,9 +193,11 @@ public class ServerJobTests
     {
         StartLobby();
         var mate = Lobby.Manager.m_MatePanel;
+        Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":[" + Data.pTodayInfo.nMateBlockNo + "],\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
         GameHost.Call("LobbyManager.OnClickMatePanel", null);
         Engine.Run(20f, () => mate.gameObject.activeSelf);
         Assert.True(mate.gameObject.activeSelf);
+        Assert.Equal("1", mate.m_Today.labelCount.text);     // the rounds today's mate block won
 
         Tap("MatePanel.OnClickInput", "inputCount");
         Tap("MatePanel.OnClickNumber", "Number_4");

@@ -1,7 +1,8 @@
 // Stand-in for the game's WebSocket server (the real one is not here). It listens on this machine at the address
 // of the setting SOCIALDICE_URL_WSS (as Global.URL_WSS reads it; by default ws://127.0.0.1:8080) and answers each
 // request {"Cmd","Data"} with {"Cmd","data","Error"}, computed from the request and one in-memory record a player.
-// It starts no rounds: an operator's `push {json}` line on standard input sends a message to every client.
+// It starts no rounds: an operator's `push {json}` line on standard input sends a message to every client; a pushed
+// BroadTimeDice then settles the round on the records (prizes by the game's block table, ranker lives, jackpots).
 // The sign-ins it stands for (the wallet's QR, Telegram, e-mail) sign in whoever asks.
 using System;
 using System.Collections.Generic;
@@ -30,7 +31,9 @@ public class GameServer
         public int TotalBet => mapBet.Values.Sum();
         public Dictionary<int, Item> mapItem = new Dictionary<int, Item>();     // by item number
         public List<string> szLottos = new List<string>();
-        public int[] nRankScores = new int[2];
+        public int[] nStageCnts = new int[2], nRankPrizes = new int[2], nRankBets = new int[2];   // each ranker list since its reset
+        /// List 1: 100 x prizes / bets; list 2: prizes less bets.
+        public int RankScore(int i) => i == 1 ? nRankPrizes[1] - nRankBets[1] : nRankBets[0] == 0 ? 0 : (int)(100L * nRankPrizes[0] / nRankBets[0]);
         public int nMateCount, nMateBet;
         public double fNumi;
         public List<object> pSendLogs = new List<object>();                   // newest first
@@ -43,15 +46,21 @@ public class GameServer
     /// The item table that the game ships (src/Assets/Resources/Table/tb_Dice_Item.xml): price, amount, type.
     static readonly Dictionary<int, XElement> ITEMS = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "tb_Dice_Item.xml"))
         .Descendants("Object").ToDictionary(o => (int)o.Attribute("nNo"));
+    /// The block table (src/Assets/Resources/Table/tb_Dice_Block.xml): what each block pays, bet x nWinTimes.
+    static readonly Dictionary<int, int> BLOCK_TIMES = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "tb_Dice_Block.xml"))
+        .Descendants("Object").ToDictionary(o => (int)o.Attribute("nNo"), o => (int)o.Attribute("nWinTimes"));
     static readonly int[] SHOP_ITEMS = ITEMS.Values.Where(o => (int)o.Attribute("nPrice") > 0).Select(o => (int)o.Attribute("nNo")).ToArray();
     const int LOTTO_PRICE = 30, MINT_PRICE = 300, START_CHIP = 10000, NUMI_TO_CHIP = 100, TON_TO_POINT = 1000;
     int m_nLottoPool;
     JObject m_luckyRound;       // the last lucky bag pushed, until someone shoots it
+    int m_nRankerPool = 1000;   // the ranker's pool and next show, as the last pushed BroadRankerAnnounce set them
+    DateTime m_dtRanker = DateTime.UtcNow.AddHours(1);
+    readonly Dictionary<DateTime, int> m_mapMateWins = new Dictionary<DateTime, int>();     // rounds the day's mate block won
 
     class Client
     {
         public WebSocket socket;
-        public readonly SemaphoreSlim sendLock = new SemaphoreSlim(1, 1);
+        public Task sending = Task.CompletedTask;   // the messages go out in the order they were sent
         public Player player;               // null: a guest
         public int nRoom = -1;
     }
@@ -126,20 +135,18 @@ public class GameServer
     void Send(Client client, string text)
     {
         var bytes = Encoding.UTF8.GetBytes(text);
-        Task.Run(async () =>
+        client.sending = client.sending.ContinueWith(async _ =>
         {
-            await client.sendLock.WaitAsync();
             try { await client.socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None); }
             catch (Exception) { }
-            finally { client.sendLock.Release(); }
-        });
+        }).Unwrap();
     }
 
     static string Pack(string cmd, object data, string error = "") =>
         JsonConvert.SerializeObject(new { Cmd = cmd, data, Error = error });
 
     /// The operator's push: sends the message as it is to every client.
-    /// The winners it names (jackpots, lotto, a lucky bag) go into the records, for the rank lists.
+    /// The winners it names (jackpots, lotto, a lucky bag) go into the records, for the rank lists; dice settle the round.
     public void Push(string json)
     {
         lock (m_lock)
@@ -160,10 +167,40 @@ public class GameServer
                 case "BroadLuckyAnnounce":
                     m_luckyRound = data;
                     break;
+                case "BroadRankerAnnounce":
+                    m_nRankerPool = (int?)data?["pInfo"]?["nTotalPrize"] ?? 0;
+                    m_dtRanker = DateTime.UtcNow.AddSeconds((int?)data?["pInfo"]?["nSecToOpen"] ?? 0);
+                    break;
             }
             foreach (var c in m_clients) Send(c, json);
+            if ((string)msg["Cmd"] == "BroadTimeDice") Settle(data["blocks"].Select(b => (int)b).ToList());
         }
     }
+
+    /// The server's part of a round (the game's emulator: CalcUsersPrize, trySendJackpot): each bet on a winning
+    /// block pays bet x nWinTimes, a prize of 6 times or more is a jackpot; the bets are cleared and each bettor's
+    /// clients get their UserResult.
+    void Settle(List<int> blocks)
+    {
+        if (blocks.Contains(MateBlock(DateTime.UtcNow))) m_mapMateWins[DateTime.UtcNow.Date] = m_mapMateWins.GetValueOrDefault(DateTime.UtcNow.Date) + 1;
+        foreach (var p in m_mapToken.Values.Where(p => p.TotalBet > 0).ToList())
+        {
+            int nBet = p.TotalBet, nPrize = 0;
+            foreach (var bet in p.mapBet.Where(b => b.Value > 0 && blocks.Contains(b.Key)))
+            {
+                int times = BLOCK_TIMES.GetValueOrDefault(bet.Key);
+                nPrize += bet.Value * times;
+                if (times >= 6) Push(Pack("BroadJackpotList", new { pJackpots = new[] { new { szName = p.szNickname, nBlockNo = bet.Key, nPrizeChip = bet.Value * times } } }));
+            }
+            p.nChip += nPrize - nBet;
+            p.mapBet.Clear();
+            for (int i = 0; i < 2; i++) { p.nStageCnts[i]++; p.nRankPrizes[i] += nPrize; p.nRankBets[i] += nBet; }
+            var result = Pack("UserResult", new { nPrizeChip = nPrize, nMyChip = p.nChip, nTotalProfit = p.Profit, pRankLives = Lives(p) });
+            foreach (var c in m_clients.Where(c => c.player == p)) Send(c, result);
+        }
+    }
+
+    static object Lives(Player p) => new[] { 0, 1 }.Select(i => new { nStageCnt = p.nStageCnts[i], nScore = p.RankScore(i) });
 
     /// The record of a player that a push names (one it does not hold yet is added).
     Player Named(string szName) => Find(szName) ?? m_mapToken[SignIn("name_" + szName, () => NewPlayer(szName))];
@@ -262,9 +299,9 @@ public class GameServer
         p.szNickname,
         p.eUserType,
         pAsset = Asset(p),
-        nTotalProfit = 0,
+        nTotalProfit = p.Profit,
         szLottosList = p.szLottos,
-        pRankLives = p.nRankScores.Select(n => new { nStageCnt = 0, nScore = n }),
+        pRankLives = Lives(p),
         pRooms = Rooms(),
         nShopItems = SHOP_ITEMS,
         pInvens = p.mapItem.Values,
@@ -335,7 +372,7 @@ public class GameServer
                     myBet = Bets(me == null ? new Dictionary<int, int>() : me.mapBet),
                     TotalBet = Bets(RoomBets(nRoom)),
                     pLottoInfo = new { nRound = 1, nPriceChip = 30, nPriceMine = 30 },
-                    pRankerInfo = new { },
+                    pRankerInfo = new { nTotalPrize = m_nRankerPool, nSecToOpen = (int)(m_dtRanker - DateTime.UtcNow).TotalSeconds },
                 });
                 break;
             case "LeaveRoom":
@@ -378,23 +415,24 @@ public class GameServer
             case "UserNftItemList":
                 Answer(client, cmd, new { pItems = new Item[0] });
                 break;
-            case "RankList":    // the two ranker lists (1: profit rate, 2: profit) from the records' live scores
+            case "RankList":    // the two ranker lists (1: profit rate, 2: profit) from the records' live scores, 6:4 of the pool
                 Answer(client, cmd, new
                 {
                     ranklists = new[] { 1, 2 }.Select(type => new
                     {
                         eType = type,
+                        nTotalPrize = type == 1 ? m_nRankerPool * 6 / 10 : m_nRankerPool - m_nRankerPool * 6 / 10,
                         nMinStage = 100,
-                        pRanks = m_mapToken.Values.OrderByDescending(p => p.nRankScores[type - 1])
-                            .Select((p, i) => new { nRank = i + 1, szName = p.szNickname, nScore = p.nRankScores[type - 1] }).Take((int?)data["nCount"] ?? 50),
-                        pMyRank = me == null ? null : new { nRank = 0, szName = me.szNickname, nScore = me.nRankScores[type - 1] },
+                        pRanks = m_mapToken.Values.OrderByDescending(p => p.RankScore(type - 1))
+                            .Select((p, i) => new { nRank = i + 1, szName = p.szNickname, nScore = p.RankScore(type - 1), nStageCnt = p.nStageCnts[type - 1] }).Take((int?)data["nCount"] ?? 50),
+                        pMyRank = me == null ? null : new { nRank = 0, szName = me.szNickname, nScore = me.RankScore(type - 1), nStageCnt = me.nStageCnts[type - 1] },
                     }),
                 });
                 break;
             case "RankerReset":
                 int eType = (int)data["eType"];
                 if (me == null || eType < 1 || eType > 2) { Refuse(client, cmd, "Invalid Type"); break; }
-                me.nRankScores[eType - 1] = 0;
+                me.nStageCnts[eType - 1] = me.nRankPrizes[eType - 1] = me.nRankBets[eType - 1] = 0;
                 Answer(client, cmd, new { data = new { nError = 0, eType } });
                 break;
             case "LottoBuy":
@@ -414,7 +452,7 @@ public class GameServer
                 var mates = m_mapToken.Values.Where(p => p.nMateBet > 0).ToList();
                 Answer(client, cmd, new
                 {
-                    pToday = new { nBlockNo = MateBlock(DateTime.UtcNow) },
+                    pToday = new { nBlockNo = MateBlock(DateTime.UtcNow), nCount = m_mapMateWins.GetValueOrDefault(DateTime.UtcNow.Date) },
                     pTomorrow = new { nBlockNo = MateBlock(DateTime.UtcNow.AddDays(1)), nPrize = mates.Sum(p => p.nMateBet), nMyCount = me?.nMateCount ?? 0, nMyBet = me?.nMateBet ?? 0, nUserCnt = mates.Count },
                 });
                 break;
