@@ -116,6 +116,9 @@ public class LoginJobTests
         Assert.Same(Online.Qr.m_qrController.lastTexture, Online.Qr.txImage.mainTexture);
         Assert.True(((Texture2D)Online.Qr.txImage.mainTexture).width >= 21);
         Assert.Equal("Login", Online.Qr.labelTitle.text);
+        Engine.Run(1f);
+        Assert.True(Online.Qr.objUiRoot.activeSelf);        // polled, until the wallet scans it
+        Online.Server.Scan();
         var login = MonoSingleton<LoginManager>.instance;
         Engine.Run(20f, () => login.objMentorDlg.activeSelf);
         Assert.True(login.objMentorDlg.activeSelf);
@@ -136,17 +139,20 @@ public class LoginJobTests
     {
         Online.Start();
         Online.ShowLoginQr();
-        GameHost.Call("QrEncodePanel.OnClickClose", null);   // before its first poll
+        GameHost.Call("QrEncodePanel.OnClickClose", null);
+        Online.Server.Scan();
         Engine.Run(1f);
         Assert.True(MonoSingleton<LoginManager>.instance.objButtons.activeSelf);
-        Assert.Null(Online.Server.Find("Player_1"));
+        Assert.False(MonoSingleton<LoginManager>.instance.objMentorDlg.activeSelf);     // no one signed in
 
         Online.ShowLoginQr();
         Online.Qr.m_dtExpired = DateTime.Now.AddSeconds(-1);
         Engine.Run(1f);
+        Online.Server.Scan();
+        Engine.Run(1f);
         Assert.Equal("Expired", Online.Qr.labelStatus.text);
         Assert.False(Online.Qr.txImage.gameObject.activeSelf);
-        Assert.Null(Online.Server.Find("Player_1"));
+        Assert.False(MonoSingleton<LoginManager>.instance.objMentorDlg.activeSelf);
     }
 
     [Fact]
@@ -154,6 +160,7 @@ public class LoginJobTests
     {
         Online.Start();
         Online.ShowLoginQr();
+        Online.Server.Scan();
         Engine.Run(20f, () => MonoSingleton<LoginManager>.instance.objMentorDlg.activeSelf);
         GameHost.Call("LoginManager.OnClickMentorSKip", null);
         Engine.Run(20f, () => Online.InLobby);
@@ -164,6 +171,7 @@ public class LoginJobTests
         {
             Online.Start();
             Online.ShowLoginQr();
+            Online.Server.Scan();
             Engine.Run(20f, () => Online.InLobby);
         }
         finally { Application.absoluteURL = ""; }

@@ -283,12 +283,35 @@ public class ServerJobTests
         Engine.Run(1f);
         Assert.True(Data.mapInven.ContainsKey(53));      // the wallet stand-in never signs
 
-        Online.Server.Push("{\"Cmd\":\"ItemMintQrFinish\",\"data\":{\"nSn\":53,\"nItemNo\":53,\"nMyChip\":9700},\"Error\":\"\"}");
-        Until(() => !Data.mapInven.ContainsKey(53));
+        Online.Server.Push("{\"Cmd\":\"ItemMintQrFinish\",\"data\":{\"nSn\":53},\"Error\":\"\"}");
+        Until(() => Data.mapInven.ContainsKey(1001));
         Assert.False(Data.mapInven.ContainsKey(53));
+        Assert.Equal((53, true), (Data.mapInven[1001].nItemNo, Data.mapInven[1001].bNft));     // the NFT, by its token id
+        Assert.Equal((9700, 53, false), (Me.nChip, Me.nfts.Single().nItemNo, Me.mapItem.ContainsKey(53)));
         Assert.Equal("9,700", Lobby.Text("labelMyChip"));
         Assert.False(qr.objUiRoot.activeSelf);
         Assert.False(Items.m_ItemInfo.objNfting.activeSelf);
+    }
+
+    [Fact]
+    public void J39_redeeming_an_NFT_shows_the_redeem_QR_and_only_a_pushed_finish_brings_the_item_back()
+    {
+        StartLobby();
+        Me.nfts.Add(new GameServer.Item { nSn = 1001, nItemNo = 3, nCount = 1 });     // a minted Chip Box L
+        OpenItemInfo("gridInven/3_Inven");
+        Assert.True(Data.mapInven[1001].bNft);
+
+        Tap("ItemPanel.OnClickRedeem");
+        Until(() => Online.Qr.objUiRoot.activeSelf);
+        Assert.Equal(("Redeem", true), (Online.Qr.labelTitle.text, Online.Qr.objUiRoot.activeSelf));
+        Engine.Run(1f);
+        Assert.True(Data.mapInven[1001].bNft);              // the wallet stand-in never burns
+
+        Online.Server.Push("{\"Cmd\":\"ItemBurnQrFinish\",\"data\":{\"addItem\":{\"nSn\":1001}},\"Error\":\"\"}");
+        Until(() => !Data.mapInven.ContainsKey(1001));
+        Assert.Equal((3, 1, false), (Data.mapInven[3].nItemNo, Data.mapInven[3].nCount, Data.mapInven[3].bNft));
+        Assert.Equal((0, 1), (Me.nfts.Count, Me.mapItem[3].nCount));
+        Assert.False(Online.Qr.objUiRoot.activeSelf);
     }
 
     [Fact]

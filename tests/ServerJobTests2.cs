@@ -243,9 +243,12 @@ public class ServerJobTests2
         Assert.InRange((Online.Qr.m_dtExpired - DateTime.Now).TotalSeconds, 170, 180);
         Engine.Run(1f);
         Assert.Equal(10000, Data.pAsset.nChip);         // the wallet stand-in never pays
+        Push("ChargeChipFinish", "{\"szTradeId\":\"charge_9\"}");       // a trade no one opened goes to no one
+        Assert.True(Online.Qr.objUiRoot.activeSelf);
 
-        Push("ChargeChipFinish", "{\"szMyChip\":\"10210\"}");
+        Push("ChargeChipFinish", "{\"szTradeId\":\"charge_1\"}");       // the trade that the server opened
         Assert.Equal("10,210", Lobby.Text("labelMyChip"));
+        Assert.Equal((10210, 0.4), (Me.nChip, Math.Round(Me.fNumi, 6)));
         Assert.False(Online.Qr.objUiRoot.activeSelf);
         Engine.Run(20f, () => Online.DialogShown);
         Assert.Equal("Charge Completed", Dialog);

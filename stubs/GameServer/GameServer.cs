@@ -3,7 +3,9 @@
 // request {"Cmd","Data"} with {"Cmd","data","Error"}, computed from the request and one in-memory record a player.
 // It starts no rounds: an operator's `push {json}` line on standard input sends a message to every client; a pushed
 // BroadTimeDice then settles the round on the records (prizes by the game's block table, ranker lives, jackpots).
-// The sign-ins it stands for (the wallet's QR, Telegram, e-mail) sign in whoever asks.
+// The sign-ins it stands for (Telegram, e-mail) sign in whoever asks. The wallet (a sign-in and billing service) never
+// acts on its own: a line `scan` signs the newest QR waiting in, and a pushed ChargeChipFinish / ItemMintQrFinish /
+// ItemBurnQrFinish completes the open trade that it names, on the record that opened it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,6 +38,7 @@ public class GameServer
         public int RankScore(int i) => i == 1 ? nRankPrizes[1] - nRankBets[1] : nRankBets[0] == 0 ? 0 : (int)(100L * nRankPrizes[0] / nRankBets[0]);
         public int nMateCount, nMateBet;
         public double fNumi;
+        public List<Item> nfts = new List<Item>();                            // minted: nSn is the token id
         public List<object> pSendLogs = new List<object>();                   // newest first
         public List<(int nPrize, DateTime dt)> jackpots = new List<(int, DateTime)>(), lottoWins = new List<(int, DateTime)>();
         public int Profit => nChip - START_CHIP;
@@ -55,6 +58,8 @@ public class GameServer
     JObject m_luckyRound;       // the last lucky bag pushed, until someone shoots it
     int m_nRankerPool = 1000;   // the ranker's pool and next show, as the last pushed BroadRankerAnnounce set them
     DateTime m_dtRanker = DateTime.UtcNow.AddHours(1);
+    readonly Dictionary<string, (Player player, double fIn)> m_mapTrades = new Dictionary<string, (Player, double)>();     // the wallet's open trades
+    int m_nTradeNo, m_nTokenId = 1000;
     readonly Dictionary<DateTime, int> m_mapMateWins = new Dictionary<DateTime, int>();     // rounds the day's mate block won
 
     class Client
@@ -167,6 +172,11 @@ public class GameServer
                 case "BroadLuckyAnnounce":
                     m_luckyRound = data;
                     break;
+                case "ChargeChipFinish":
+                case "ItemMintQrFinish":
+                case "ItemBurnQrFinish":
+                    Finish((string)msg["Cmd"], data);
+                    return;
                 case "BroadRankerAnnounce":
                     m_nRankerPool = (int?)data?["pInfo"]?["nTotalPrize"] ?? 0;
                     m_dtRanker = DateTime.UtcNow.AddSeconds((int?)data?["pInfo"]?["nSecToOpen"] ?? 0);
@@ -197,6 +207,47 @@ public class GameServer
             for (int i = 0; i < 2; i++) { p.nStageCnts[i]++; p.nRankPrizes[i] += nPrize; p.nRankBets[i] += nBet; }
             var result = Pack("UserResult", new { nPrizeChip = nPrize, nMyChip = p.nChip, nTotalProfit = p.Profit, pRankLives = Lives(p) });
             foreach (var c in m_clients.Where(c => c.player == p)) Send(c, result);
+        }
+    }
+
+    /// The wallet's payment for the open trade that the pushed packet names: applied to the record that opened it
+    /// and sent to that player, its other fields from the record.
+    void Finish(string cmd, JObject data)
+    {
+        string key = cmd == "ChargeChipFinish" ? (string)data["szTradeId"] : cmd == "ItemMintQrFinish" ? "mint_" + data["nSn"] : "burn_" + data["addItem"]?["nSn"];
+        if (!m_mapTrades.Remove(key ?? "", out var trade)) { Log("# no open trade " + key); return; }
+        var p = trade.player;
+        object result;
+        if (cmd == "ChargeChipFinish")
+        {
+            p.fNumi -= trade.fIn;
+            p.nChip += (int)(trade.fIn * NUMI_TO_CHIP);
+            result = new { szTradeId = key, szMyChip = p.nChip.ToString(), szAmountIn = trade.fIn.ToString(), szAmountOut = ((int)(trade.fIn * NUMI_TO_CHIP)).ToString() };
+        }
+        else if (cmd == "ItemMintQrFinish")
+        {
+            if (!p.mapItem.Remove((int)data["nSn"], out var item)) { Log("# the item is gone: " + key); return; }
+            p.nfts.Add(new Item { nSn = ++m_nTokenId, nItemNo = item.nItemNo, nCount = item.nCount });
+            p.nChip -= MINT_PRICE;
+            result = new { item.nSn, item.nItemNo, nMyChip = p.nChip };
+        }
+        else
+        {
+            var nft = p.nfts.First(n => "burn_" + n.nSn == key);
+            p.nfts.Remove(nft);
+            result = new { addItem = AddItem(p, nft.nItemNo, nft.nCount) };
+        }
+        foreach (var c in m_clients.Where(c => c.player == p)) Send(c, Pack(cmd, result));
+    }
+
+    /// The wallet's scan (the operator's `scan` line): signs the newest QR waiting in, as a new record.
+    public void Scan()
+    {
+        lock (m_lock)
+        {
+            var qid = m_mapQid.LastOrDefault(q => q.Value == null).Key;
+            if (qid == null) { Log("# no QR waiting"); return; }
+            m_mapQid[qid] = SignIn("qr_" + qid, NewPlayer);
         }
     }
 
@@ -327,11 +378,10 @@ public class GameServer
                 m_mapQid[qid] = null;
                 Answer(client, cmd, new { szQid = qid });
                 break;
-            case "QrPolling":   // the wallet signs the QR's qid in
+            case "QrPolling":   // no token until the wallet has scanned the QR
                 var polled = (string)data["szQid"] ?? "";
                 if (!m_mapQid.ContainsKey(polled)) { Refuse(client, cmd, "Invalid Qid"); break; }
-                m_mapQid[polled] ??= SignIn("qr_" + polled, NewPlayer);
-                Answer(client, cmd, new { szToken = m_mapQid[polled] });
+                Answer(client, cmd, new { szToken = m_mapQid[polled] ?? "" });
                 break;
             case "GetTokenTelegram":
                 Answer(client, cmd, new { accessToken = SignIn("tg_" + (string)data["initData"], NewPlayer), refreshToken = "" });
@@ -404,16 +454,19 @@ public class GameServer
                 me.nChip += Table(nBoxNo, "nAmount");
                 Answer(client, cmd, new { pItem = box, nMyChip = me.nChip });
                 break;
-            case "ItemMintQrStart":     // the wallet mints and pays: its stand-in never does (no ItemMintQrFinish)
+            case "ItemMintQrStart":     // a trade for the wallet to mint and pay (the operator's ItemMintQrFinish)
                 if (me == null || !me.mapItem.ContainsKey((int)data["nItemNo"])) { Refuse(client, cmd, "Item Empty"); break; }
                 if (me.nChip - me.TotalBet < MINT_PRICE) { Refuse(client, cmd, "Insufficient Chip"); break; }
-                Answer(client, cmd, new { tradeId = "mint_" + data["nSn"], imageHash = "", metaHash = "" });
+                Answer(client, cmd, new { tradeId = Open("mint_" + data["nSn"], me), imageHash = "", metaHash = "" });
                 break;
-            case "ItemBurnQrStart":     // an NFT to redeem: none is ever minted here
-                Answer(client, cmd, new { tokenId = 0 });
+            case "ItemBurnQrStart":     // an NFT of mine for the wallet to burn (the operator's ItemBurnQrFinish)
+                int nToken = (int)data["tokenId"];
+                if (me == null || !me.nfts.Any(n => n.nSn == nToken)) { Send(client, Pack(cmd, new { tokenId = 0 }, "Nft Not Found")); break; }
+                Answer(client, cmd, new { tokenId = nToken });
+                Open("burn_" + nToken, me);
                 break;
             case "UserNftItemList":
-                Answer(client, cmd, new { pItems = new Item[0] });
+                Answer(client, cmd, new { pItems = me?.nfts ?? new List<Item>() });
                 break;
             case "RankList":    // the two ranker lists (1: profit rate, 2: profit) from the records' live scores, 6:4 of the pool
                 Answer(client, cmd, new
@@ -544,9 +597,9 @@ public class GameServer
             case "NumiBalance":
                 Answer(client, cmd, new { fNumi = me?.fNumi ?? 0, nMyChip = me?.nChip ?? 0, fExRate = NUMI_TO_CHIP });
                 break;
-            case "ChargeChipQr":        // the wallet pays: its stand-in never does (no ChargeChipFinish)
+            case "ChargeChipQr":        // a trade for the wallet to pay (the operator's ChargeChipFinish)
                 if (me == null || !double.TryParse((string)data["szAmountIn"], out var fIn) || fIn <= 0 || fIn > me.fNumi) { Refuse(client, cmd, "Invalid Amount"); break; }
-                Answer(client, cmd, new { szTradeId = "charge_" + Guid.NewGuid().ToString("N") });
+                Answer(client, cmd, new { szTradeId = Open("charge_" + ++m_nTradeNo, me, fIn) });
                 break;
             case "AdminCheat":          // "Chip N" sets my chips; "FreeUser N" frees user N (the client then exits)
                 var cheat = ((string)data["szCheat"] ?? "").Split(' ');
@@ -580,6 +633,14 @@ public class GameServer
         }
     }
 
+    /// Opens a trade for the wallet (logged for the operator, who pays it with a push).
+    string Open(string key, Player p, double fIn = 0)
+    {
+        m_mapTrades[key] = (p, fIn);
+        Log("> open trade " + key + " (" + p.szNickname + ")");
+        return key;
+    }
+
     static object Bets(Dictionary<int, int> bets) => bets.Where(b => b.Value > 0).Select(b => new { nBlockNo = b.Key, nBetChip = b.Value }).ToArray();
 
     Dictionary<int, int> RoomBets(int nRoom)
@@ -609,11 +670,12 @@ public class GameServer
         var url = Environment.GetEnvironmentVariable("SOCIALDICE_URL_WSS") ?? "ws://127.0.0.1:8080";
         var server = new GameServer();
         server.Start(url);
-        Console.WriteLine("> Game server stand-in at " + url + " (push {json} sends a message to the clients)");
+        Console.WriteLine("> Game server stand-in at " + url + " (push {json} sends a message to the clients, scan signs the newest QR in)");
         string line;
         while ((line = Console.ReadLine()) != null)
         {
             if (line.StartsWith("push ")) server.Push(line.Substring(5));
+            else if (line.Trim() == "scan") server.Scan();
             else if (line.Trim().Length > 0) Console.WriteLine("unknown command: " + line);
         }
         Thread.Sleep(Timeout.Infinite);
