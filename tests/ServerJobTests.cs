@@ -23,6 +23,10 @@ public class ServerJobTests
         Tap("ItemPanel.OnClickItemInfo", slot + "/BgBtn");
     }
 
+    /// The operator's dice: the round's winning blocks.
+    static void Dice(string blocks) =>
+        Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":" + blocks + ",\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
+
     /// One pushed round: the betting time, my bets of 100 on blocks, then the dice with the winning blocks; until my result is in.
     static void Round(int[] bets, string blocks)
     {
@@ -32,7 +36,7 @@ public class ServerJobTests
         foreach (var no in bets) Tap("Block.OnClickPlus", "Block_" + no);
         Until(() => Me.TotalBet == 100 * bets.Length);
         int logged = Lobby.Manager.m_ChatWindow.tlBet.lines.Count;
-        Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":" + blocks + ",\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
+        Dice(blocks);
         Until(() => Lobby.Manager.m_ChatWindow.tlBet.lines.Count > logged);
     }
 
@@ -193,7 +197,7 @@ public class ServerJobTests
     {
         StartLobby();
         var mate = Lobby.Manager.m_MatePanel;
-        Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":[" + Data.pTodayInfo.nMateBlockNo + "],\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
+        Dice("[" + Data.pTodayInfo.nMateBlockNo + "]");
         GameHost.Call("LobbyManager.OnClickMatePanel", null);
         Engine.Run(20f, () => mate.gameObject.activeSelf);
         Assert.True(mate.gameObject.activeSelf);

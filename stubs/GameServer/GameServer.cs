@@ -233,7 +233,7 @@ public class GameServer
         }
         else
         {
-            var nft = p.nfts.First(n => "burn_" + n.nSn == key);
+            var nft = p.nfts.First(n => n.nSn == (int)data["addItem"]["nSn"]);
             p.nfts.Remove(nft);
             result = new { addItem = AddItem(p, nft.nItemNo, nft.nCount) };
         }
