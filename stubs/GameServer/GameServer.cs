@@ -206,7 +206,7 @@ public class GameServer
             p.mapBet.Clear();
             for (int i = 0; i < 2; i++) { p.nStageCnts[i]++; p.nRankPrizes[i] += nPrize; p.nRankBets[i] += nBet; }
             var result = Pack("UserResult", new { nPrizeChip = nPrize, nMyChip = p.nChip, nTotalProfit = p.Profit, pRankLives = Lives(p) });
-            foreach (var c in m_clients.Where(c => c.player == p)) Send(c, result);
+            ToPlayer(p, result);
         }
     }
 
@@ -237,7 +237,7 @@ public class GameServer
             p.nfts.Remove(nft);
             result = new { addItem = AddItem(p, nft.nItemNo, nft.nCount) };
         }
-        foreach (var c in m_clients.Where(c => c.player == p)) Send(c, Pack(cmd, result));
+        ToPlayer(p, Pack(cmd, result));
     }
 
     /// The wallet's scan (the operator's `scan` line): signs the newest QR waiting in, as a new record.
@@ -299,6 +299,12 @@ public class GameServer
     void ToRoom(int nRoom, string text)
     {
         foreach (var c in m_clients.Where(c => c.nRoom == nRoom)) Send(c, text);
+    }
+
+    /// To each client that a player is signed in on.
+    void ToPlayer(Player p, string text)
+    {
+        foreach (var c in m_clients.Where(c => c.player == p)) Send(c, text);
     }
 
     string SignIn(string key, Func<Player> create)
