@@ -65,9 +65,9 @@ public class ServerJobTests
     {
         StartLobby();
         Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
-        Engine.Run(20f, () => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
+        Until(() => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
         Tap("Block.OnClickPlus", "Block_11");
-        Engine.Run(20f, () => Me.mapBet.Count > 0);
+        Until(() => Me.mapBet.Count > 0);
 
         Tap("LobbyManager.OnClickBlockCount");
 
@@ -199,7 +199,7 @@ public class ServerJobTests
         var mate = Lobby.Manager.m_MatePanel;
         Dice("[" + Data.pTodayInfo.nMateBlockNo + "]");
         GameHost.Call("LobbyManager.OnClickMatePanel", null);
-        Engine.Run(20f, () => mate.gameObject.activeSelf);
+        Until(() => mate.gameObject.activeSelf);
         Assert.True(mate.gameObject.activeSelf);
         Assert.Equal("1", mate.m_Today.labelCount.text);     // the rounds today's mate block won
 
