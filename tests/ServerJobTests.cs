@@ -28,7 +28,7 @@ public class ServerJobTests
         Online.Server.Push("{\"Cmd\":\"BroadTimeDice\",\"data\":{\"blocks\":" + blocks + ",\"nDices\":[1,1,1],\"szDiceRand\":\"300,3,18,7\"},\"Error\":\"\"}");
 
     /// One pushed round: the betting time, my bets of 100 on blocks, then the dice with the winning blocks; until my result is in.
-    static void Round(int[] bets, string blocks)
+    internal static void Round(int[] bets, string blocks)
     {
         Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
         Until(() => Lobby.Manager.m_eStatus == PlayStatusType.S_Bet_User);
@@ -169,7 +169,7 @@ public class ServerJobTests
         GameHost.Execute("key Escape");
 
         Round(new[] { 12 }, "[11]");
-        Until(() => Me.nStageCnts[1] == 0);
+        Until(() => Me.nStageCnts[0] == 0 && Me.nStageCnts[1] == 0);     // both lists' RankerReset
         Assert.Equal((0, 0, 0, 0), (Me.nStageCnts[0], Me.RankScore(0), Me.nStageCnts[1], Me.RankScore(1)));
         Assert.Equal("0.00(0) 0(0) ", Lobby.Manager.m_Ranker.labelLive.text);
         Assert.True(Lobby.Manager.m_Ranker.objAutoResetMark.activeSelf);

@@ -29,21 +29,32 @@ public class ServerJobTests2
     public void J44_the_rankings_list_profit_jackpots_per_period_and_lotto_prizes_a_page_at_a_time()
     {
         StartLobby();
-        Me.nChip = 12000;
-        Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":5000}]}");
+        var ranks = Lobby_.m_RanksPanel;
+        Tap("LobbyManager.OnClickRanksPanel", null, () => ranks.m_Profit.grid.transform.childCount > 0);
+        Tap("RanksPanel.OnClickCategoryTab", "Rank_2", () => Data.m_mapJackpotRank.ContainsKey(PeriodType.Daily));
+        Assert.Null(Data.m_mapJackpotRank[PeriodType.Daily].pRanks);             // no jackpot yet: none, not an empty list
+        Tap("RanksPanel.OnClickClose");
+
+        ServerJobTests.Round(new[] { 11, 51 }, "[11,51]");                      // my jackpot: 100 on triple 1
+        Engine.Run(20f, () => Lobby.Text("labelMyChip") == "28,100");
+        ServerJobTests.Round(new[] { 12 }, "[11]");
+        Engine.Run(20f, () => Lobby.Text("labelMyChip") == "28,000");
+        Assert.Equal("28,000", Lobby.Text("labelMyChip"));
+        Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":5500}]}");
         Push("BroadLottoAnnounce", "{\"pResult\":{\"szWinNumber\":\"1,2,3,4\"},\"pNextInfo\":{\"nWinPrize\":300,\"szWinners\":\""
              + string.Join(",", Enumerable.Range(1, 20).Select(i => "Winner" + i)) + "\"},\"nSecShowTime\":1}");
         Engine.Run(20f, () => Lobby_.m_eStatus == PlayStatusType.S_Lotto);     // the draw's show, then the next round
         Engine.Run(20f, () => !Lobby_.m_ShowPanel.gameObject.activeSelf);
         Push("BroadTimeBet", "{\"nSecondToBet\":9}");
-        var ranks = Lobby_.m_RanksPanel;
 
-        Tap("LobbyManager.OnClickRanksPanel", null, () => ranks.m_Profit.grid.transform.childCount > 0);
-        Assert.Equal("Admin", Names<ProfitRankSlot>(ranks.m_Profit.grid, s => s.labelName)[0]);
+        Tap("LobbyManager.OnClickRanksPanel");
+        Tap("RanksPanel.OnClickCategoryTab", "Rank_1", () => Names<ProfitRankSlot>(ranks.m_Profit.grid, s => s.labelStageCnt).FirstOrDefault() == "2");
+        Assert.Equal("Admin", Names<ProfitRankSlot>(ranks.m_Profit.grid, s => s.labelName)[0]);   // two rounds bet in
 
-        Tap("RanksPanel.OnClickCategoryTab", "Rank_2", () => ranks.m_Jackpot.grid.transform.childCount > 0);
-        Assert.Equal(new[] { "Bob" }, Names<JackpotRankSlot>(ranks.m_Jackpot.grid, s => s.labelName));
-        Tap("RanksPanel.OnJackpotToggle", "Period_2");
+        Tap("RanksPanel.OnClickCategoryTab", "Rank_2");
+        Tap("RanksPanel.OnJackpotToggle", "Period_2", () => ranks.m_Jackpot.grid.transform.childCount > 0);
+        Assert.Equal(new[] { "Admin", "Bob" }, Names<JackpotRankSlot>(ranks.m_Jackpot.grid, s => s.labelName));
+        Assert.Equal(new[] { "100", "500" }, Names<JackpotRankSlot>(ranks.m_Jackpot.grid, s => s.labelBetting));  // the prize / the block's times
         Assert.True(Data.m_mapJackpotRank.ContainsKey(PeriodType.Monthly));     // each period asked once, then kept
 
         Tap("RanksPanel.OnClickCategoryTab", "Rank_3", () => ranks.m_Lotto.grid.transform.childCount > 0);

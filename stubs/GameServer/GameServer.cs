@@ -41,6 +41,8 @@ public class GameServer
         public List<Item> nfts = new List<Item>();                            // minted: nSn is the token id
         public List<object> pSendLogs = new List<object>();                   // newest first
         public List<(int nPrize, DateTime dt)> jackpots = new List<(int, DateTime)>(), lottoWins = new List<(int, DateTime)>();
+        public List<(int nBet, DateTime dt)> jackpotBets = new List<(int, DateTime)>();   // each jackpot's bet: its prize / the block's nWinTimes
+        public int nStageCnt;                                                   // the settled rounds it bet in
         public int Profit => nChip - START_CHIP;
     }
 
@@ -162,7 +164,11 @@ public class GameServer
             {
                 case "BroadJackpotList":
                     foreach (var j in data?["pJackpots"] ?? new JArray())
-                        Named((string)j["szName"]).jackpots.Add(((int)j["nPrizeChip"], DateTime.UtcNow));
+                    {
+                        var winner = Named((string)j["szName"]);
+                        winner.jackpots.Add(((int)j["nPrizeChip"], DateTime.UtcNow));
+                        winner.jackpotBets.Add(((int)j["nPrizeChip"] / BLOCK_TIMES.GetValueOrDefault((int)j["nBlockNo"], 1), DateTime.UtcNow));
+                    }
                     break;
                 case "BroadLottoAnnounce":
                     var next = data?["pNextInfo"];
@@ -204,6 +210,7 @@ public class GameServer
             }
             p.nChip += nPrize - nBet;
             p.mapBet.Clear();
+            p.nStageCnt++;
             for (int i = 0; i < 2; i++) { p.nStageCnts[i]++; p.nRankPrizes[i] += nPrize; p.nRankBets[i] += nBet; }
             var result = Pack("UserResult", new { nPrizeChip = nPrize, nMyChip = p.nChip, nTotalProfit = p.Profit, pRankLives = Lives(p) });
             ToPlayer(p, result);
@@ -529,17 +536,15 @@ public class GameServer
                 bool bAdmin = me?.eUserType >= 8;
                 Answer(client, cmd, new
                 {
-                    pMyRank = me == null ? null : Ranked(p => p.Profit, nCount: int.MaxValue).Where(r => r.p == me).Select(r => new { szName = me.szNickname, r.nRank, nProfit = r.nScore }).First(),
-                    pRanks = Ranked(p => p.Profit, bAdmin && (bool)data["bAdminReverse"], 0, (int)data["nCount"]).Select(r => new { szName = r.p.szNickname, r.nRank, nProfit = r.nScore }),
+                    pMyRank = me == null ? null : Ranked(p => p.Profit, nCount: int.MaxValue).Where(r => r.p == me).Select(r => new { szName = me.szNickname, r.nRank, me.nStageCnt, nProfit = r.nScore }).First(),
+                    pRanks = Ranked(p => p.Profit, bAdmin && (bool)data["bAdminReverse"], 0, (int)data["nCount"]).Select(r => new { szName = r.p.szNickname, r.nRank, r.p.nStageCnt, nProfit = r.nScore }),
                 });
                 break;
             case "JackpotRankList":     // jackpots won in the period, from the pushed jackpot lists
                 var period = PERIODS[(int)data["eType"]];
-                Answer(client, cmd, new
-                {
-                    pRanks = Ranked(p => Since(p.jackpots, period), false, 0, (int)data["nCount"], p => Since(p.jackpots, period) > 0)
-                        .Select(r => new { szName = r.p.szNickname, r.nRank, nReward = r.nScore, szDate = r.p.jackpots.Last().dt.ToString("yyyy-MM-ddTHH:mm:ssZ") }),
-                });
+                var jackpotRanks = Ranked(p => Since(p.jackpots, period), false, 0, (int)data["nCount"], p => Since(p.jackpots, period) > 0)
+                    .Select(r => new { szName = r.p.szNickname, r.nRank, nBetting = Since(r.p.jackpotBets, period), nReward = r.nScore, szDate = r.p.jackpots.Last().dt.ToString("yyyy-MM-ddTHH:mm:ssZ") }).ToArray();
+                Answer(client, cmd, new { pRanks = jackpotRanks.Length > 0 ? jackpotRanks : null });     // none: null, as the lotto's
                 break;
             case "LottoRankList":       // lotto prizes of the week (0) or the month (1), a page from a rank on
                 var days = TimeSpan.FromDays((int)data["eType"] == 1 ? 30 : 7);
@@ -554,7 +559,7 @@ public class GameServer
                 Answer(client, cmd, new
                 {
                     pRanks = Ranked(keys[Math.Clamp((int)data["eType"], 1, 4) - 1], (bool)data["bAdminReverse"], (int)data["nFromRank"], (int)data["nCount"], p => !(bool)data["bLive"] || online.Contains(p))
-                        .Select(r => new { szName = r.p.szNickname, r.nRank, r.p.nChip, r.p.nMine, nProfit = r.p.Profit, nItem = r.p.mapItem.Values.Sum(i => i.nCount), szCountryCode = "", bLive = online.Contains(r.p) }),
+                        .Select(r => new { szName = r.p.szNickname, r.nRank, r.p.nChip, r.p.nMine, r.p.nStageCnt, nProfit = r.p.Profit, nItem = r.p.mapItem.Values.Sum(i => i.nCount), szCountryCode = "", bLive = online.Contains(r.p) }),
                 });
                 break;
             case "DailyJackpotRank":

@@ -20,7 +20,7 @@ namespace Best.WebSockets
     {
         readonly Uri m_uri;
         readonly ClientWebSocket m_socket = new ClientWebSocket();
-        readonly SemaphoreSlim m_sendLock = new SemaphoreSlim(1, 1);
+        Task m_sending = Task.CompletedTask;     // each send waits for the one before it: messages leave in order
         bool m_closedRaised;
 
         public OnWebSocketOpenDelegate OnOpen;
@@ -80,13 +80,11 @@ namespace Best.WebSockets
         {
             if (!IsOpen) return;
             var bytes = Encoding.UTF8.GetBytes(message);
-            Task.Run(async () =>
+            m_sending = m_sending.ContinueWith(async _ =>
             {
-                await m_sendLock.WaitAsync();
                 try { await m_socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None); }
                 catch (Exception) { }
-                finally { m_sendLock.Release(); }
-            });
+            }).Unwrap();
         }
 
         public void Close()
