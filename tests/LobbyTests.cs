@@ -158,23 +158,23 @@ public class LobbyJobTests
         Lobby.Start(4);
         Lobby.Connect();
         Lobby.WaitForBetting();
-        var blocks = new[] { 11 }.Concat(Enumerable.Range(21, 14)).ToArray();   // small and every sum: a sum always wins
+        var blocks = new[] { 11, 16 }.Concat(Enumerable.Range(21, 14)).ToArray();   // small, any triple and every sum: a sum or the triple always wins
         foreach (var no in blocks) GameHost.Call("Block.OnClickPlus", "Block_" + no);
         Engine.Run(0.7f);
-        Assert.Equal("9,985", Lobby.Text("labelMyChip"));
+        Assert.Equal("9,984", Lobby.Text("labelMyChip"));
 
         Lobby.WaitForResult();
 
         var table = MonoSingleton<TableManager>.instance;
         var lit = blocks.Where(no => Lobby.Block(no).objAnswer.activeSelf).ToList();
-        Assert.Contains(lit, no => no >= 21);
+        int jackpot = Assert.Single(lit.Where(no => no >= 16));
         int prize = lit.Sum(no => table.GetTbBlockTimes(no));
-        Engine.Run(20f, () => Lobby.Text("labelMyChip") == (9985 + prize).ToString("N0"));
-        Assert.Equal((9985 + prize).ToString("N0"), Lobby.Text("labelMyChip"));
-        Assert.Contains($"( 15 -> {prize} )", Lobby.Manager.m_ChatWindow.tlBet.lines.Last());
+        Engine.Run(20f, () => Lobby.Text("labelMyChip") == (9984 + prize).ToString("N0"));
+        Assert.Equal((9984 + prize).ToString("N0"), Lobby.Text("labelMyChip"));
+        Assert.Contains($"( 16 -> {prize} )", Lobby.Manager.m_ChatWindow.tlBet.lines.Last());
 
         Engine.Run(20f, () => Lobby.Manager.m_ChatWindow.tlAll.lines.Any(l => l.Contains("User_1")));
-        Assert.Contains(Lobby.Manager.m_ChatWindow.tlAll.lines, l => l.Contains("User_1") && l.Contains("chip - Sum"));
+        Assert.Contains(Lobby.Manager.m_ChatWindow.tlAll.lines, l => l.Contains("User_1") && l.Contains("chip - " + table.GetTbBlockExp(jackpot)));
     }
 
     [Fact]
