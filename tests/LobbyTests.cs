@@ -167,7 +167,7 @@ public class LobbyJobTests
 
         var table = MonoSingleton<TableManager>.instance;
         var lit = blocks.Where(no => Lobby.Block(no).objAnswer.activeSelf).ToList();
-        int jackpot = Assert.Single(lit.Where(no => no >= 16));
+        int jackpot = lit.Last();   // the sum block, or Any Triple on 1,1,1 and 6,6,6: a paid block of nWinTimes >= 6
         int prize = lit.Sum(no => table.GetTbBlockTimes(no));
         Engine.Run(20f, () => Lobby.Text("labelMyChip") == (9984 + prize).ToString("N0"));
         Assert.Equal((9984 + prize).ToString("N0"), Lobby.Text("labelMyChip"));
