@@ -167,7 +167,7 @@ public static class LobbyScene
         show.m_Lotto.objRoot = Obj("Lotto", show);
         show.m_Lotto.transBallRoot = Add<UIGrid>("BallRoot", show.m_Lotto.objRoot.transform).transform;
         for (int n = 1; n <= 14; n++)
-            Add<LottoBall>("Ball_" + n, show.m_Lotto.transBallRoot).gameObject.AddComponent<Collider2D>();
+            Add<LottoBall>("Ball_" + n, show.m_Lotto.transBallRoot).gameObject.AddComponent<CircleCollider2D>();
         show.m_Lotto.pfWinBall = Prefab("WinBall", typeof(LottoBall));
         show.m_Lotto.gridWinBall = Add<UIGrid>("gridWinBall", show.m_Lotto.objRoot.transform);
         show.m_Lotto.tlPaper = Add<UITextList>("tlPaper", show.m_Lotto.objRoot.transform);
@@ -399,10 +399,10 @@ public static class LobbyScene
         for (int i = 0; i < 3; i++)
         {
             var dice = Add<DiceControl>("Dice", Obj("DiceRoot_" + i, panel.transRotate).transform);
-            dice.gameObject.AddComponent<Collider>();
+            dice.gameObject.AddComponent<BoxCollider>();
             dice.gameObject.AddComponent<Rigidbody>();
             dice.mrDice = dice.gameObject.AddComponent<MeshRenderer>();
-            dice.materials = new[] { new Material { name = "Dice" }, new Material { name = "Dice_Double" } };
+            dice.materials = new[] { new Material(Shader.Find("Standard")) { name = "Dice" }, new Material(Shader.Find("Standard")) { name = "Dice_Double" } };
             panel.m_Dices[i] = dice;
         }
         return panel;

@@ -1,5 +1,6 @@
 // The Login scene: the log-in buttons and the mentor dialog, and the managers that it keeps into the Lobby scene
 // (the patcher, the message box, the connection with its QR panel and disconnect sign, the Telegram bridge).
+using System.Linq;
 using UnityEngine;
 using static SceneKit;
 
@@ -23,11 +24,20 @@ public static class LoginScene
         var managers = new Component[]
         {
             Add<Global>("Global"), Add<DataManager>("DataManager"), Add<TableManager>("TableManager"),
-            Add<WebSocketManager>("WebSocketManager"), Add<SoundManager>("SoundManager"), BuildMsgBox(),
+            Add<WebSocketManager>("WebSocketManager"), BuildSound(), BuildMsgBox(),
             BuildCommon(), Add<Patcher>("Patcher"),
             Add<TelegramPlugin>("TelegramPlugin"),      // the Telegram web app's events arrive at this object
         };
         foreach (var manager in managers) Object.DontDestroyOnLoad(manager.gameObject);
+    }
+
+    /// The clips the game plays by name (blank: there is no sound here).
+    static SoundManager BuildSound()
+    {
+        var sound = Add<SoundManager>("SoundManager");
+        sound.m_clips = System.Enum.GetNames(typeof(eSound)).Concat(new[] { "Lobby", "Show" })
+                                   .Select(name => AudioClip.Create(name, 1, 1, 44100, false)).ToArray();
+        return sound;
     }
 
     static CommonManager BuildCommon()

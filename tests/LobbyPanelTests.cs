@@ -315,7 +315,12 @@ public class LobbyPanelJobTests
         Engine.Run(1.5f);
         Assert.False(box.objMsgRoot.activeSelf);
         Assert.Equal(0, MonoSingleton<Global>.instance.ROOM_ID);
+        MsgBox.TIME_WAIT_SERVER_REPLY = 0.3f;       // a server wait that the dialog replaces does not hide it
+        box.Waiting();
         GameHost.Call("RoomSlot.OnClickChangeRoom", "gridRooms/#1");
+        Engine.Run(0.6f);
+        MsgBox.TIME_WAIT_SERVER_REPLY = 6f;
+        Assert.True(box.objMsgRoot.activeSelf);
         GameHost.Call("MsgBox.OnClickOk", null);
         Engine.Run(1.5f);
         Assert.Equal(1, MonoSingleton<Global>.instance.ROOM_ID);

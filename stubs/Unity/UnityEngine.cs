@@ -839,7 +839,8 @@ namespace UnityEngine
     // ---------------------------------------------------------------- components without a device
     public class Renderer : Component { public Material material { get; set; } public bool enabled { get; set; } = true; }
     public class MeshRenderer : Renderer { }
-    public class Material : Object { }
+    public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
+    public class Material : Object { public Shader shader { get; set; } public Material(Shader shader) { this.shader = shader; } }
     public class Texture : Object { public int width { get; protected set; } public int height { get; protected set; } }
     public class Texture2D : Texture
     {
@@ -851,8 +852,10 @@ namespace UnityEngine
     }
     public class Mesh : Object { public Bounds bounds { get; set; } }
     public class MeshFilter : Component { public Mesh sharedMesh { get; set; } }
-    public class Collider : Component { public bool isTrigger { get; set; } }
-    public class Collider2D : Behaviour { }
+    public abstract class Collider : Component { public bool isTrigger { get; set; } }
+    public class BoxCollider : Collider { }
+    public abstract class Collider2D : Behaviour { }
+    public class CircleCollider2D : Collider2D { }
     public class PolygonCollider2D : Collider2D { public Vector2[] points = new Vector2[0]; }
     public class AreaEffector2D : Behaviour { }
     public class Rigidbody : Component
@@ -889,7 +892,11 @@ namespace UnityEngine
         public void SetTrigger(string n) => parameters[n] = true;
         public void SetLayerWeight(int layerIndex, float weight) => m_weights[layerIndex] = weight;
     }
-    public class AudioClip : Object { }
+    public class AudioClip : Object
+    {
+        AudioClip() { }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name };
+    }
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }

@@ -78,6 +78,7 @@ public class DealerControl : MonoBehaviour
 		
 		m_Dealers[1 - m_nWorker].Hide();
 		m_Dealers[m_nWorker].Show();
+		SetLootargetRoot();
 	}
 
 	private void Update()

@@ -76,7 +76,8 @@ public class CommonManager : MonoSingleton<CommonManager>
 
 	static bool ForceTerminateOnQuit()
 	{
-		TerminateProcess(GetCurrentProcess(), 0);
+		if (Application.platform == RuntimePlatform.WindowsPlayer)
+			TerminateProcess(GetCurrentProcess(), 0);
 		return true;
 	}
 
@@ -313,13 +314,14 @@ public class CommonManager : MonoSingleton<CommonManager>
     public void ChangeSlide()
     {
         StopCoroutine("coSlide");
-        StartCoroutine(coSlide());
+        StartCoroutine("coSlide");
     }
 
+    Coroutine m_coRoomSlide;
     public void ChangeRoomSlide(int nRoomNo)
     {
-        StopCoroutine("coLoadingSlide");
-        StartCoroutine(coLoadingSlide(nRoomNo));
+        if (m_coRoomSlide != null) StopCoroutine(m_coRoomSlide);
+        m_coRoomSlide = StartCoroutine(coLoadingSlide(nRoomNo));
     }
 
     private const float UPDATE_INTERVAL = 1.0f;

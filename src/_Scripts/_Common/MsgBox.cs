@@ -78,6 +78,7 @@ public class MsgBox : MonoSingleton<MsgBox>
 
     void SetTab(int k)
     {
+        IS_WAIT_SERVER = false;
         NGUITools.SetActive(objMsgRoot, true);
         for (int i = 0; i < objTab.Length; ++i)
         {

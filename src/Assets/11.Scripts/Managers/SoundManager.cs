@@ -35,7 +35,7 @@ public class SoundManager : MonoSingleton<SoundManager>
     {
         AudioClip clip;
         if (!m_mapClip.TryGetValue(name, out clip))
-            m_mapClip[name] = clip = new AudioClip { name = name };
+            Debug.LogWarningFormat("# SoundManager : no clip {0}", name);
         return clip;
     }
 

@@ -103,7 +103,7 @@ public class GunEffectTracker : MonoBehaviour
 
         // 카메라 뒤쪽 → 추적 중단
         if (vp.z < 0f)
-            return trackerObject.position;
+            return trackerObject.position - offset;
 
         // 뷰포트 X, Y 를 반전하고 중심 기준(-0.5~0.5)으로 변환
         float nx = 1f - vp.x - 0.5f;

@@ -57,6 +57,7 @@ public class Define
             if (fXScale > 1.0f || swap)
             {
                 fWidth = fHeight * SCREEN_RATIO_A / SCREEN_RATIO_B;
+                Screen.SetResolution((int)fWidth, (int)fHeight, IS_FULL_SCREEN);
             }
             else
             {
