@@ -46,6 +46,7 @@ public class LobbyPanelJobTests
         Engine.Run(0.2f);
 
         Assert.Equal("- 01 02 03 04 ", LottoPanel.m_Buy.tlPaper.lines.Single());
+        Assert.False((bool)Lobby.Invoke(LottoPanel, "IsUniqueNumber", new[] { 4, 2, 3, 1 }));   // the same numbers drawn in another order
         Assert.Equal("1 ea", LottoPanel.labelMyPaperCnt.text);
         Assert.Equal("9,970", LottoPanel.labelChip.text);       // 20 mine do not pay the 30 of a ticket: chips do
         int pool = Lobby.Private<int>(Lobby.Private<object>(Lobby.Server, "m_Lotto"), "nTotalPrize");
@@ -55,7 +56,7 @@ public class LobbyPanelJobTests
         GameHost.Call("LottoPanel.OnClickAuto", null);
         Assert.Equal(4, LottoPanel.m_Buy.transNumbers.GetComponentsInChildren<UIToggle>().Count(t => t.value));
         GameHost.Call("LottoPanel.OnToggleUniqueNumber", "tgUniqueNumber");
-        Assert.Equal("60", LottoPanel.labelPriceChip.text);
+        Assert.Equal("33", LottoPanel.labelPriceChip.text);     // 30 and a tenth, for one owned ticket
         GameHost.Call("LottoPanel.OnClickRandomBuy", null);
         Engine.Run(0.2f);
 

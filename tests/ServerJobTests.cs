@@ -203,6 +203,8 @@ public class ServerJobTests
         Assert.True(mate.gameObject.activeSelf);
         Assert.Equal("1", mate.m_Today.labelCount.text);     // the rounds today's mate block won
 
+        Tap("MatePanel.OnClickBet");                          // nothing typed yet
+        Assert.Equal("Invalid Number", MonoSingleton<MsgBox>.instance.m_Bar.labelText.text);
         Tap("MatePanel.OnClickInput", "inputCount");
         Tap("MatePanel.OnClickNumber", "Number_4");
         Tap("MatePanel.OnClickInput", "inputBet");

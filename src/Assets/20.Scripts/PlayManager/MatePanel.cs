@@ -154,8 +154,12 @@ public class MatePanel : MonoBehaviour
             return;
         }
 
-        int nCount = Convert.ToInt32(m_Tomorrow.inputCount.value);
-        int nBet = Convert.ToInt32(m_Tomorrow.inputBet.value);
+        int nCount, nBet;
+        if (!int.TryParse(m_Tomorrow.inputCount.value, out nCount) || !int.TryParse(m_Tomorrow.inputBet.value, out nBet))
+        {
+            MonoSingleton<MsgBox>.instance.ShowStatusBar("Invalid Number", 3);
+            return;
+        }
 
         MonoSingleton<WebSocketManager>.instance.Send_MateBetReq(nCount, nBet, (bool bSuccess) =>
         {
@@ -225,6 +229,7 @@ public class MatePanel : MonoBehaviour
         if(m_pHistorys == null)
         {
             NGUITools.DestroyChildren(m_History.grid.transform);
+            m_pHistorys = new pktMate_Result[0];
             MonoSingleton<WebSocketManager>.instance.Request_MateHistoryReq((pktMate_HistoryAck pkt) =>
             {
                 m_pHistorys = pkt.pRounds;

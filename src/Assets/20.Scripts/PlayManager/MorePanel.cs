@@ -30,7 +30,7 @@ public class MorePanel : MonoBehaviour
         pbSound.value = tgSound.value ? m_fSoundVolume : 0f;
 
         tgJackpot.value = PlayerPrefsManager.IS_JACKPOT_SOUND;
-        objJackpotDisable.SetActive(tgSound.value || !MonoSingleton<DataManager>.instance.bRevival_Profit);
+        objJackpotDisable.SetActive(!tgSound.value || !MonoSingleton<DataManager>.instance.bRevival_Profit);
         rbTableColor.Select(PlayerPrefsManager.IS_TABLE_COLOR ? 0 : 1);
     }
 
@@ -115,7 +115,7 @@ public class MorePanel : MonoBehaviour
 
         MonoSingleton<SoundManager>.instance.SetMuteEffect(!tgSound.value);
         pbSound.value = tgSound.value ? m_fSoundVolume : 0f;
-        objJackpotDisable.SetActive(tgSound.value || !MonoSingleton<DataManager>.instance.bRevival_Profit);
+        objJackpotDisable.SetActive(!tgSound.value || !MonoSingleton<DataManager>.instance.bRevival_Profit);
     }
 
     public void OnClickClose()

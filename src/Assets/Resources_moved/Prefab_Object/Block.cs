@@ -103,9 +103,10 @@ public class Block : MonoBehaviour
 		objAnswer.SetActive(false);
 		objBetRoot.SetActive(false);
 
+		m_nBetting = 0;
 		if (isAutoBetting)
 		{
-			if (LobbyManager.instance.m_nBetChipUnit <= DataManager.instance.pAsset.nChip)
+			if (m_nAutoBet <= DataManager.instance.pAsset.nChip)
 			{
 				StartCoroutine(coSendBet(m_nAutoBet, fDelay));
 				m_nBetting = m_nAutoBet;

@@ -279,7 +279,7 @@ public class RanksPanel : MonoBehaviour
 			}
 
 			MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex].AddRange(pRankList);
-			m_Lotto.nLastRanks[m_Lotto.nIndex] = MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex].Last().nRank;
+			m_Lotto.nLastRanks[m_Lotto.nIndex] = MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex].Select(rank => rank.nRank).LastOrDefault();
 
 			if (pRankList != null)
 			{

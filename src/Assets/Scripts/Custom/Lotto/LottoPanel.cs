@@ -235,7 +235,7 @@ public class LottoPanel : MonoBehaviour
 	{
         foreach ( var nLotto in MonoSingleton<DataManager>.instance.nLottosList )
         {
-            if ( nLotto.SequenceEqual( nNumbers ) )
+            if ( nLotto.OrderBy( n => n ).SequenceEqual( nNumbers.OrderBy( n => n ) ) )
                 return false;
         }
 
@@ -319,7 +319,7 @@ public class LottoPanel : MonoBehaviour
 	{
 		float fIncreasePrice = 1.0f;
 		if ( m_bUniueNumber == true )
-			fIncreasePrice += Mathf.Max( ( MonoSingleton<DataManager>.instance.nLottosList.Count / 500.0f + 0.1f ), 1.0f );
+			fIncreasePrice += Mathf.Min( ( MonoSingleton<DataManager>.instance.nLottosList.Count / 500.0f + 0.1f ), 1.0f );
 
 		m_nPriceChip = Mathf.RoundToInt( MonoSingleton<DataManager>.instance.LOTTO_INFO.nPriceChip * fIncreasePrice );
 		m_nPriceMine = Mathf.RoundToInt( MonoSingleton<DataManager>.instance.LOTTO_INFO.nPriceMine * fIncreasePrice );
