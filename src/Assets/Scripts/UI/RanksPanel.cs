@@ -203,14 +203,15 @@ public class RanksPanel : MonoBehaviour
 	}
 	void GetData_Jackpot()
 	{
+		PeriodType eType = m_Jackpot.eType;
 		if (MonoSingleton<DataManager>.instance.IsNeedDownLoad_JackpotRank(m_Jackpot.eType))
 		{
 			MonoSingleton<WebSocketManager>.instance.Request_JackpotRankList(m_Jackpot.eType, (pkt) => {
 
-				MonoSingleton<DataManager>.instance.m_mapJackpotRank[m_Jackpot.eType] = pkt;
-				MonoSingleton<DataManager>.instance.m_mapJackpotRank[m_Jackpot.eType].dtLast = DateTime.UtcNow;
+				MonoSingleton<DataManager>.instance.m_mapJackpotRank[eType] = pkt;
+				MonoSingleton<DataManager>.instance.m_mapJackpotRank[eType].dtLast = DateTime.UtcNow;
 
-				UpdateList(m_Jackpot.eType);
+				UpdateList(eType);
 			});
 		}
 		else
@@ -267,23 +268,24 @@ public class RanksPanel : MonoBehaviour
 
 	void GetData_Lotto()
 	{
+		int nIndex = m_Lotto.nIndex;
 		MonoSingleton<WebSocketManager>.instance.Request_LottoRankList(m_Lotto.nLastRanks[m_Lotto.nIndex], 15, m_Lotto.nIndex, (pRankList) => {
 			if (pRankList == null)
 			{
 				return;
 			}
 
-			if (MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex] == null)
+			if (MonoSingleton<DataManager>.instance.m_mapLottoRank[nIndex] == null)
 			{
-				MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex] = new List<pktLottoRank>();
+				MonoSingleton<DataManager>.instance.m_mapLottoRank[nIndex] = new List<pktLottoRank>();
 			}
 
-			MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex].AddRange(pRankList);
-			m_Lotto.nLastRanks[m_Lotto.nIndex] = MonoSingleton<DataManager>.instance.m_mapLottoRank[m_Lotto.nIndex].Select(rank => rank.nRank).LastOrDefault();
+			MonoSingleton<DataManager>.instance.m_mapLottoRank[nIndex].AddRange(pRankList);
+			m_Lotto.nLastRanks[nIndex] = MonoSingleton<DataManager>.instance.m_mapLottoRank[nIndex].Select(rank => rank.nRank).LastOrDefault();
 
 			if (pRankList != null)
 			{
-				UpdateList(m_Lotto.nIndex);
+				UpdateList(nIndex);
 			}
 		});
 	}
