@@ -31,11 +31,11 @@ public class ServerJobTests2
         StartLobby();
         var ranks = Lobby_.m_RanksPanel;
         Tap("LobbyManager.OnClickRanksPanel", null, () => ranks.m_Profit.grid.transform.childCount > 0);
-        Tap("RanksPanel.OnClickCategoryTab", "Rank_2", () => Data.m_mapJackpotRank.ContainsKey(PeriodType.Daily));
-        Assert.Null(Data.m_mapJackpotRank[PeriodType.Daily].pRanks);             // no jackpot yet: none, not an empty list
         Tap("RanksPanel.OnClickCategoryTab", "Rank_3");
         Push("LottoRankList", "{\"pRanks\":[]}");                             // a server's empty page still lists
         Assert.True(ranks.m_Lotto.bReady);
+        Tap("RanksPanel.OnClickCategoryTab", "Rank_2", () => Data.m_mapJackpotRank.ContainsKey(PeriodType.Daily));
+        Assert.Null(Data.m_mapJackpotRank[PeriodType.Daily].pRanks);             // no jackpot yet: none, not an empty list
         Tap("RanksPanel.OnClickClose");
 
         ServerJobTests.Round(new[] { 11, 51 }, "[11,51]");                      // my jackpot: 100 on triple 1
