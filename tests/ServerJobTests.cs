@@ -210,7 +210,7 @@ public class ServerJobTests
         Tap("MatePanel.OnClickInput", "inputBet");
         Tap("MatePanel.OnClickNumber", "Number_2");
         Tap("MatePanel.OnClickNumber", "Number_5");
-        Tap("MatePanel.OnClickBet");
+        Online.Tap("MatePanel.OnClickBet", null, () => Me.nMateCount > 0);
 
         Assert.Equal((4, 25), (Me.nMateCount, Me.nMateBet));
         Assert.Equal("9,975", mate.labelMyChip.text);
@@ -254,13 +254,13 @@ public class ServerJobTests
     public void J37_an_item_is_used_and_a_chip_box_unpacked_into_chips_with_the_chip_effect()
     {
         StartLobby();
-        OpenItemInfo("gridInven/61_Inven");
+        OpenItemInfo("gridInven/61_Inven_61");
         Tap("ItemPanel.OnClickUse");
         Tap("MsgBox.OnClickOk");
         Until(() => Data.mapInven[61].nCount == 2);
         Assert.Equal(2, Data.mapInven[61].nCount);
 
-        OpenItemInfo("gridInven/2_Inven");
+        OpenItemInfo("gridInven/2_Inven_2");
         Tap("ItemPanel.OnClickUse");
         Assert.Equal("Are you sure you want to Unpack?", MonoSingleton<MsgBox>.instance.m_Box.labelMsgText.text);
         Tap("MsgBox.OnClickOk");
@@ -276,7 +276,7 @@ public class ServerJobTests
     public void J38_minting_shows_the_wallets_QR_and_only_a_pushed_finish_completes_it()
     {
         StartLobby();
-        OpenItemInfo("gridInven/53_Inven");
+        OpenItemInfo("gridInven/53_Inven_53");
         Tap("ItemPanel.OnClickMinting");
         Tap("MsgBox.OnClickOk");
         Until(() => Online.Qr.objUiRoot.activeSelf);
@@ -304,7 +304,7 @@ public class ServerJobTests
     {
         StartLobby();
         Me.nfts.Add(new GameServer.Item { nSn = 1001, nItemNo = 3, nCount = 1 });     // a minted Chip Box L
-        OpenItemInfo("gridInven/3_Inven");
+        OpenItemInfo("gridInven/3_Inven_1001");
         Assert.True(Data.mapInven[1001].bNft);
 
         Tap("ItemPanel.OnClickRedeem");
@@ -324,7 +324,7 @@ public class ServerJobTests
     public void J39_J40_redeeming_without_a_token_ends_at_once_and_the_inventory_is_listed_with_the_NFTs()
     {
         StartLobby();
-        OpenItemInfo("gridInven/72_Inven");
+        OpenItemInfo("gridInven/72_Inven_72");
 
         Tap("ItemPanel.OnClickRedeem");
         Assert.False(Online.Qr.objUiRoot.activeSelf);
@@ -355,8 +355,8 @@ public class ItemRuleTests
             return new[] { info.objBuyBtn, info.objUseBtn, info.objMintingBtn, info.objRedeemBtn }.Select(o => o.activeSelf).ToArray();
         }
         Assert.Equal(new[] { true, false, false, false }, Buttons("gridShop/Item_53"));
-        Assert.Equal(new[] { false, true, true, false }, Buttons("gridInven/1_Inven"));
-        Assert.Equal(new[] { false, false, false, false }, Buttons("gridInven/11_Inven"));
+        Assert.Equal(new[] { false, true, true, false }, Buttons("gridInven/1_Inven_1"));
+        Assert.Equal(new[] { false, false, false, false }, Buttons("gridInven/11_Inven_11"));
         Assert.True(MonoSingleton<TableManager>.instance.IsTbItemSealed(11));
         Assert.False(MonoSingleton<TableManager>.instance.IsTbItemSealed(53));
         Assert.True(MonoSingleton<TableManager>.instance.IsTbItemCountable(53));

@@ -293,6 +293,19 @@ public class ServerJobTests2
         Engine.Run(20f, () => ton.labelExchangeRate.text != "");
         Assert.Equal(1000, Lobby.Private<double>(ton, "m_fP2TRate"));
 
+        Data.NumiAmount = 0.7;                  // the wallet's TON, as read when it connects
+        Tap("ExchangeTonPanel.OnClickMaxInput");
+        Assert.Equal("0.7", ton.inputValue.value);
+        GameHost.Set("ExchangeTonPanel.inputValue", "0");
+        Tap("ExchangeTonPanel.OnClickExchange");
+        Assert.Equal("Invalid Number", StatusBar);
+        Tap("ExchangeTonPanel.OnClickWay");     // chips to TON: no TON is sent
+        GameHost.Set("ExchangeTonPanel.inputValue", "100");
+        Tap("ExchangeTonPanel.OnClickExchange");
+        Engine.Run(1f);
+        Assert.False(Online.DialogShown);
+        Tap("ExchangeTonPanel.OnClickWay");
+
         GameHost.Set("ExchangeTonPanel.inputValue", "0.5");
         Tap("ExchangeTonPanel.OnClickExchange", null, () => Online.DialogShown);
 

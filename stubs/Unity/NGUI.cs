@@ -33,6 +33,12 @@ public class EventDelegate
         if (list == null) return;
         foreach (var d in list.ToArray()) d.Execute();
     }
+
+    /// Adds the delegate unless one for the same target and method is in the list.
+    public static void Add(List<EventDelegate> list, EventDelegate ev)
+    {
+        if (!list.Any(d => d.m_action == null && d.m_target == ev.m_target && d.m_methodName == ev.m_methodName)) list.Add(ev);
+    }
 }
 
 public static class NGUIText

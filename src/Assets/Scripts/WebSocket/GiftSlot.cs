@@ -33,7 +33,7 @@ public class GiftSlot : MonoBehaviour
         sprUnit.spriteName = pGift.bUnitChip == true ? "Unit_Chip" : "Unit_Mileage";
 
         System.TimeSpan span = System.TimeSpan.FromMinutes(pGift.nValidMin);
-        labelExpire.text = (span.Days > 1) ? string.Format("{0}d {1}h", span.Days, span.Hours) : string.Format("{0}h {1}m", span.Hours, span.Minutes);
+        labelExpire.text = (span.Days >= 1) ? string.Format("{0}d {1}h", span.Days, span.Hours) : string.Format("{0}h {1}m", span.Hours, span.Minutes);
 
         objReceived.SetActive(pGift.bReceived);
         objExpired.SetActive(pGift.bReceived == false && pGift.nValidMin <= 0);
@@ -43,6 +43,7 @@ public class GiftSlot : MonoBehaviour
     public void Received()
     {
         objReceived.SetActive(true);
+        objReceiveBtn.SetActive(false);
     }
 
     

@@ -77,7 +77,7 @@ public class ItemPanel : MonoBehaviour
             ItemSlot slot = trans.GetComponent<ItemSlot>();
             EventDelegate ed = new EventDelegate();
             ed.Set(this, "OnClickItemInfo");
-            slot.objBgBtn.GetComponent<UIButton>().onClick.Add(ed);
+            EventDelegate.Add(slot.objBgBtn.GetComponent<UIButton>().onClick, ed);
             int nID = System.Convert.ToInt32(trans.name.Split('_')[1]);
             if (MonoSingleton<TableManager>.instance.m_mapItem.ContainsKey(nID) == true)
             {
@@ -107,7 +107,7 @@ public class ItemPanel : MonoBehaviour
                 
                 ItemSlot slot = NGUITools.AddChild(pItemList.grid.transform, obj).GetComponent<ItemSlot>();
                 slot.InitSet(item.Value, pItemList.eFrom);
-                slot.name = string.Format("{0}_{1}", item.Value.nItemNo, pItemList.eFrom, item.Value.nSn);
+                slot.name = string.Format("{0}_{1}_{2}", item.Value.nItemNo, pItemList.eFrom, item.Value.nSn);
 
                 EventDelegate ed = new EventDelegate();
                 ed.Set(this, "OnClickItemInfo");

@@ -96,7 +96,7 @@ public class ChargeChipPanel : MonoBehaviour
 
     public void OnChangeInput()
     {
-        double fIn  = inputValue.value == string.Empty ? 0 : System.Convert.ToSingle(inputValue.value);
+        double fIn  = inputValue.value == string.Empty ? 0 : System.Convert.ToDouble(inputValue.value);
         double fOut = (fIn * m_nExchanageRate);
         labelOutput.text = fOut.ToString("N0");
     }
@@ -111,7 +111,7 @@ public class ChargeChipPanel : MonoBehaviour
         double fIn  = System.Convert.ToDouble(inputValue.value);
         double fOut = (fIn * m_nExchanageRate);
 
-        if (fIn <= 0 || fIn > DataManager.instance.NumiAmount)
+        if (fOut < 1 || fIn > DataManager.instance.NumiAmount)
         {
             MsgBox.instance.Admin_ShowStatusBar("Invalid Number", 3f);
             return;
@@ -156,7 +156,7 @@ public class ChargeChipPanel : MonoBehaviour
 
     string Truncate(double fValue)
     {
-        return (System.Math.Truncate(fValue * 100) / 100).ToString();
+        return (System.Math.Truncate((decimal)fValue * 100) / 100).ToString();
     }
 
     void SyncPadBuffer()

@@ -88,6 +88,8 @@ public class ExchangePanel : MonoBehaviour
     {
         UpdateStatus();
 
+        m_nCursor = 0;
+        m_szInputPwd = string.Empty;
         inputValue.value = string.Empty;
         OnChangeInput();
     }
@@ -114,7 +116,7 @@ public class ExchangePanel : MonoBehaviour
 
     public void OnChangeInput()
     {
-        double fIn  = inputValue.value == string.Empty ? 0 : System.Convert.ToSingle(inputValue.value);
+        double fIn  = inputValue.value == string.Empty ? 0 : System.Convert.ToDouble(inputValue.value);
         double fOut = (fIn * m_fExchanageRate);
         labelOutput.text = fOut.ToString("F");
     }
@@ -138,6 +140,11 @@ public class ExchangePanel : MonoBehaviour
             inputValue.value = fIn.ToString();
             fOut = (fIn * m_fExchanageRate);
         }
+        if (fIn <= 0)
+        {
+            MsgBox.instance.Admin_ShowStatusBar("Invalid Number", 3f);
+            return;
+        }
         
         Debug.LogFormat("> Send_BuyPoint : {0} => {1}", fIn, fOut);
 
@@ -155,7 +162,7 @@ public class ExchangePanel : MonoBehaviour
 
     string Truncate(double fValue)
     {
-        return (System.Math.Truncate(fValue * 100) / 100).ToString();
+        return (System.Math.Truncate((decimal)fValue * 100) / 100).ToString();
     }
 
     public void OnClickNumber()

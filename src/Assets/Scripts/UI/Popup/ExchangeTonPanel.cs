@@ -238,6 +238,8 @@ public class ExchangeTonPanel : MonoBehaviour
     {
         UpdateStatus();
 
+        m_nCursor = 0;
+        m_szInputPwd = string.Empty;
         inputValue.value = string.Empty;
         OnChangeInput();
     }
@@ -273,7 +275,7 @@ public class ExchangeTonPanel : MonoBehaviour
 
     public void OnChangeInput()
     {
-        double fIn = inputValue.value == string.Empty ? 0 : System.Convert.ToSingle(inputValue.value);
+        double fIn = inputValue.value == string.Empty ? 0 : System.Convert.ToDouble(inputValue.value);
         double fOut = (fIn * m_fExchanageRate);
         labelOutput.text = fOut.ToString("F");
     }
@@ -285,6 +287,14 @@ public class ExchangeTonPanel : MonoBehaviour
 
         double fIn = System.Convert.ToDouble(inputValue.value);
         double fOut = (fIn * m_fExchanageRate);
+
+        if (fIn <= 0 || fIn > (m_bMeta2Game ? DataManager.instance.NumiAmount : DataManager.instance.pAsset.nChip))
+        {
+            MsgBox.instance.Admin_ShowStatusBar("Invalid Number", 3f);
+            return;
+        }
+        if (!m_bMeta2Game)
+            return;
 
         Debug.LogFormat("> Send_BuyPoint : {0} => {1}", fIn, fOut);
 
@@ -303,7 +313,7 @@ public class ExchangeTonPanel : MonoBehaviour
 
     string Truncate(double fValue)
     {
-        return (System.Math.Truncate(fValue * 100) / 100).ToString("N0");
+        return (System.Math.Truncate((decimal)fValue * 100) / 100).ToString("#,0.##");
     }
 
     public void OnClickNumber()
@@ -334,6 +344,7 @@ public class ExchangeTonPanel : MonoBehaviour
     public void OnClickDot()
     {
         m_szInputPwd += ".";
+        inputValue.value = m_szInputPwd;
         m_nCursor++;
 
         Debug.LogFormat("> Cursor (Dot) - : {0}", m_nCursor);
