@@ -370,6 +370,7 @@ public class LobbyRuleTests
         Buy("User_2", "2,4,1,3");
         Buy("User_3", "1,2,3,9");
         Buy("User_3", "1,2,9,10");
+        SetField(lotto, "nPriceMine", 60);      // a price raised by the pool
 
         Lobby.Invoke(Lobby.Server, "LottoAnnounce");
 
@@ -378,6 +379,7 @@ public class LobbyRuleTests
         Assert.Equal(1090 / 5, first.nPrize_2);
         Assert.Equal(1090 - 1090 / 5, first.nPrize_1);
         Assert.Equal(0, (int)Field(lotto, "nTotalPrize"));
+        Assert.Equal(30, (int)Field(lotto, "nPriceMine"));      // back to the minimum with the pool
 
         SetField(lotto, "nTotalPrize", 1000);
         Buy("User_2", "4,3,2,9");
@@ -408,6 +410,10 @@ public class LobbyRuleTests
         Assert.False(ack.bSuccess);
         Assert.Equal("Insufficient Chip", ack.szError);
         Assert.Equal(29, Lobby.Me.myAsset.nChip);
+
+        (Lobby.Me.myAsset.nMine, Lobby.Me.myAsset.nChip) = (40, 100);     // asked in chips: chips, though the mine would pay
+        Lobby.Server.OnPacket_LottoBuy(new pktLotto_BuyReq { szLottoNumber = "1,2,3,7", bByChip = true }, "User_1");
+        Assert.Equal((40, 70), (ack.Data.pAsset.nMine, ack.Data.pAsset.nChip));
     }
 
     [Fact]
@@ -453,6 +459,10 @@ public class LobbyRuleTests
         Global.REMOTE_INFORM = "No time here: none";
         Lobby.Manager.UpdateInform();
         Assert.Equal("No time here: none", label.text);
+
+        Global.REMOTE_INFORM = "[FF0000]Notice: soon[-]";      // a colour tag, no time
+        Lobby.Manager.UpdateInform();
+        Assert.Equal("[FF0000]Notice: soon[-]", label.text);
 
         Global.REMOTE_INFORM = "";
         Lobby.Manager.UpdateInform();

@@ -236,6 +236,15 @@ public class EmulatorRuleTests
         Lobby.Server.m_eStatus = PlayStatusType.S_Bet_Prolog;
         Assert.Equal(-1, Bet(11, ServerManager.INIT_CHIP + 1).nMyBlockBet);
         Assert.Equal(10, Bet(11, 10).nMyBlockBet);
+        Assert.Equal(-1, Bet(12, ServerManager.INIT_CHIP).nMyBlockBet);        // with the 10 already bet
+
+        Lobby.Server.m_eStatus = PlayStatusType.T_Ready;
+        Lobby.Server.OnPacket_AdminPlay(new pktAdminStopReq { bStop = true });     // the admin's stop holds the next round
+        Engine.Run(0.3f);
+        Assert.Equal(PlayStatusType.Stop, Lobby.Server.m_eStatus);
+        Lobby.Server.OnPacket_AdminPlay(new pktAdminStopReq { bStop = false });    // and play starts it
+        Engine.Run(0.3f);
+        Assert.Equal(PlayStatusType.S_Bet_Prolog, Lobby.Server.m_eStatus);
     }
 
     [Fact]

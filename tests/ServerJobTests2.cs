@@ -266,6 +266,19 @@ public class ServerJobTests2
         Assert.False(Online.Qr.objUiRoot.activeSelf);
         Engine.Run(20f, () => Online.DialogShown);
         Assert.Equal("Charge Completed", Dialog);
+
+        var culture = System.Globalization.CultureInfo.CurrentCulture;      // a device that writes 0,4
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            Me.fNumi = 0.4;
+            Tap("ChargeChipPanel.OnClickRefresh", null, () => Data.NumiAmount < 1);
+            Tap("ChargeChipPanel.OnClickMaxInput");
+            Tap("ChargeChipPanel.OnClickCharge", null, () => Online.Qr.m_dtExpired > DateTime.Now.AddSeconds(179));
+            Push("ChargeChipFinish", "{\"szTradeId\":\"charge_2\"}");
+            Assert.Equal(0, Math.Round(Me.fNumi, 6));              // the server read 0.4
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -282,6 +295,8 @@ public class ServerJobTests2
 
         Assert.Equal("Exchange", Online.Qr.labelTitle.text);
         Assert.Equal(10000, Data.pAsset.nChip);
+        Assert.Contains("OpenURL: https://wallet.numine.io/swap/" + HttpManager.GCD + "/" + Global.WEBGL_FLATFORM + "/" + Global.WEBGL_BROWSER + "/" + HttpManager.TOKEN_NAME + "\n",
+            Online.Printed(() => Tap("ExchangePanel.OnClickChargeChip")));     // no wallet app here: its web page
     }
 
     [Fact]

@@ -390,7 +390,7 @@ public class ServerManager : MonoBehaviour
         }
 
         cUser user = m_mapDbUser[nSid];
-        if (nAddChip > user.myAsset.nChip) // 전체 칩이 배팅 칩 보다 부족하면 return false
+        if (nAddChip > user.GetUsableChip()) // 전체 칩이 배팅 칩 보다 부족하면 return false
             return false;
 
         var dictBlockChip = m_mapUserBet[nSid];
@@ -413,6 +413,8 @@ public class ServerManager : MonoBehaviour
         brBetting.nAddBet = nAddChip;
         brBetting.nTotalBet = (int)m_fTotalBet;
         brBetting.szName = user.szNickname;
+        string msgPack = Packing("BroadBlockBet", new pktBroadBlockBet { szBet = string.Join(",", brBetting.szName, brBetting.nBlockNo, brBetting.nAddBet, brBetting.nBlockBet, brBetting.nTotalBet, brBetting.nBetUserCnt) });
+        BroadPacket(MonoSingleton<WebSocketManager>.instance.m_Parser.EmulMessageReceived, msgPack);
         return true;
     }
 
@@ -711,7 +713,7 @@ public class ServerManager : MonoBehaviour
         m_LottoUI.labelWinNumbers.text = string.Join(", ", nAnsNumbers);
         m_LottoUI.labelTotalPrize.text = string.Format("Prize : {0}", m_Lotto.nTotalPrize); // 누적액 + 판매액
         m_LottoUI.labelWins.text = string.Format("{0}x{1}, {2}x{3}", nWinMoney_1, nWinCount_1, nWinMoney_2, nWinCount_2);
-        m_LottoUI.labelCount.text = string.Format("Sell : {0} / {1}", m_LottoPaperList.Count, winnSet.Count);
+        m_LottoUI.labelCount.text = string.Format("Sell : {0} / {1}", m_LottoPaperList.Count, m_LottoPaperList.Select(x => x.szNickname).Distinct().Count());
         // result
         pktLotto_Result pktResult = new pktLotto_Result()
         {
@@ -726,7 +728,7 @@ public class ServerManager : MonoBehaviour
         };
 
         // UI info
-        pktResult.nBuyUserCnt = winnSet.Count;
+        pktResult.nBuyUserCnt = m_LottoPaperList.Select(x => x.szNickname).Distinct().Count();
         m_LottoRoundList.Add(pktResult);
 
         // 추가 둘다 1등 없으면 최소가격 및 이월금 누적, 다시 시작
@@ -740,7 +742,7 @@ public class ServerManager : MonoBehaviour
             m_Lotto.nTotalPrize = 0;
             m_Lotto.nTransferCnt = 0;
         }
-        m_Lotto.nPriceMine = Mathf.Max(LOTTO_PRICE_CHIP, (int)m_Lotto.nTotalPrize / 500);
+        m_Lotto.nPriceMine = Mathf.Max(LOTTO_PRICE_MINE_MIN, (int)m_Lotto.nTotalPrize / 500);
         #region send packet info 
         // send packet
         pktLotto_BroadAnnounce lotto_Announce = new pktLotto_BroadAnnounce();
@@ -773,7 +775,7 @@ public class ServerManager : MonoBehaviour
 
     public void OnPacket_LottoBuy(pktLotto_BuyReq pkt, string szSid = "User_1")
     {
-        if (m_mapDbUser[szSid].myAsset.nMine >= m_Lotto.nPriceMine)
+        if (!pkt.bByChip && m_mapDbUser[szSid].myAsset.nMine >= m_Lotto.nPriceMine)
             m_mapDbUser[szSid].myAsset.nMine -= m_Lotto.nPriceMine;
         else if (m_mapDbUser[szSid].GetUsableChip() >= LOTTO_PRICE_CHIP)
             m_mapDbUser[szSid].myAsset.nChip -= LOTTO_PRICE_CHIP;
@@ -1230,6 +1232,8 @@ public class ServerManager : MonoBehaviour
     public void OnPacket_AdminPlay(pktAdminStopReq pkt)
     {
         m_bStopCmd = pkt.bStop;
+        if (!m_bStopCmd && m_eStatus == PlayStatusType.Stop)
+            m_eStatus = PlayStatusType.T_Ready;
     }
     #endregion
 }

@@ -609,7 +609,7 @@ public class GameServer
                 Answer(client, cmd, new { fNumi = me?.fNumi ?? 0, nMyChip = me?.nChip ?? 0, fExRate = NUMI_TO_CHIP });
                 break;
             case "ChargeChipQr":        // a trade for the wallet to pay (the operator's ChargeChipFinish)
-                if (me == null || !double.TryParse((string)data["szAmountIn"], out var fIn) || fIn <= 0 || fIn > me.fNumi) { Refuse(client, cmd, "Invalid Amount"); break; }
+                if (me == null || !double.TryParse((string)data["szAmountIn"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fIn) || fIn <= 0 || fIn > me.fNumi) { Refuse(client, cmd, "Invalid Amount"); break; }
                 Answer(client, cmd, new { szTradeId = Open("charge_" + ++m_nTradeNo, me, fIn) });
                 break;
             case "AdminCheat":          // "Chip N" sets my chips; "FreeUser N" frees user N (the client then exits)

@@ -107,6 +107,10 @@ public class HttpManager : MonoSingleton<HttpManager>
         {
             UnityEngine.Application.OpenURL(szAppLink);
         }
+        else
+        {
+            UnityEngine.Application.OpenURL(szAppLink);
+        }
     }
 
     public void onDeepLinkActivated(string szUrl)

@@ -397,7 +397,7 @@ public class DataManager : MonoSingleton<DataManager>
 
         if (eType == PeriodType.Monthly)
         {
-            if (DateTime.UtcNow.Month != m_mapJackpotRank[eType].dtLast.Month)
+            if (DateTime.UtcNow.Month != m_mapJackpotRank[eType].dtLast.Month || DateTime.UtcNow.Year != m_mapJackpotRank[eType].dtLast.Year)
                 return true;
         }
 
@@ -414,7 +414,7 @@ public class DataManager : MonoSingleton<DataManager>
     // 멘토 복구된 멤버 명단 다운로드 유효성 체크
     public bool IsNeedDownLoad_MentorRank()
     {
-        if (DateTime.UtcNow.Month != dtLast_MentorRank.Month)
+        if (DateTime.UtcNow.Month != dtLast_MentorRank.Month || DateTime.UtcNow.Year != dtLast_MentorRank.Year)
             return true;
 
         return false;

@@ -399,10 +399,9 @@ public class LobbyManager : MonoSingleton<LobbyManager>
         string str = Global.REMOTE_INFORM;
         int nStart = 0, nEnd = 0;
 
-        if (GetTime(str, ref nStart, ref nEnd))
+        if (GetTime(str, ref nStart, ref nEnd) && DateTime.TryParse(str.Substring(nStart, nEnd - nStart + 1), out DateTime dtUTC))
         {
             string szUTC   = str.Substring(nStart, nEnd - nStart + 1);
-            DateTime dtUTC = DateTime.Parse(szUTC);
             
             dtUTC = dtUTC.AddHours(-9f);
             DateTime dtLocal = dtUTC.ToLocalTime(); 

@@ -233,8 +233,8 @@ public class WebSocketManager : MonoSingleton<WebSocketManager>
         m_cbBuyPointStart = callback;
 
         pktBuyChipStartReq pkt = new pktBuyChipStartReq();
-        pkt.szAmountIn = fAmountIn.ToString();
-        pkt.szAmountOut = fAmountOut.ToString();
+        pkt.szAmountIn = fAmountIn.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        pkt.szAmountOut = fAmountOut.ToString(System.Globalization.CultureInfo.InvariantCulture);
         m_Parser.Emit("ChargeChipQr", pkt);
 
         Debug.Log("- Request_BuyChip_QR : " + JObject.FromObject(pkt));
@@ -1247,6 +1247,7 @@ public class WebSocketManager : MonoSingleton<WebSocketManager>
             else
             {
                 m_mapCallback["GiftReceive"](false);
+                return;
             }
         }
 
