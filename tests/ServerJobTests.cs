@@ -210,7 +210,7 @@ public class ServerJobTests
         Tap("MatePanel.OnClickInput", "inputBet");
         Tap("MatePanel.OnClickNumber", "Number_2");
         Tap("MatePanel.OnClickNumber", "Number_5");
-        Online.Tap("MatePanel.OnClickBet", null, () => Me.nMateCount > 0);
+        Online.Tap("MatePanel.OnClickBet", null, () => mate.objCompleted.activeSelf);
 
         Assert.Equal((4, 25), (Me.nMateCount, Me.nMateBet));
         Assert.Equal("9,975", mate.labelMyChip.text);
