@@ -713,7 +713,8 @@ public class ServerManager : MonoBehaviour
         m_LottoUI.labelWinNumbers.text = string.Join(", ", nAnsNumbers);
         m_LottoUI.labelTotalPrize.text = string.Format("Prize : {0}", m_Lotto.nTotalPrize); // 누적액 + 판매액
         m_LottoUI.labelWins.text = string.Format("{0}x{1}, {2}x{3}", nWinMoney_1, nWinCount_1, nWinMoney_2, nWinCount_2);
-        m_LottoUI.labelCount.text = string.Format("Sell : {0} / {1}", m_LottoPaperList.Count, m_LottoPaperList.Select(x => x.szNickname).Distinct().Count());
+        int nBuyUserCnt = m_LottoPaperList.Select(x => x.szNickname).Distinct().Count();
+        m_LottoUI.labelCount.text = string.Format("Sell : {0} / {1}", m_LottoPaperList.Count, nBuyUserCnt);
         // result
         pktLotto_Result pktResult = new pktLotto_Result()
         {
@@ -728,7 +729,7 @@ public class ServerManager : MonoBehaviour
         };
 
         // UI info
-        pktResult.nBuyUserCnt = m_LottoPaperList.Select(x => x.szNickname).Distinct().Count();
+        pktResult.nBuyUserCnt = nBuyUserCnt;
         m_LottoRoundList.Add(pktResult);
 
         // 추가 둘다 1등 없으면 최소가격 및 이월금 누적, 다시 시작
