@@ -259,12 +259,12 @@ public class Dealer : MonoBehaviour
     private int ChangeHair()
     {
         DateTime dt = DateTime.UtcNow;
-        int nDealer = dt.Hour * 3 % objHairs.Length;
+        int nHair = dt.Hour * 3 % objHairs.Length;
         for (int i = 0; i < objHairs.Length; i++)
         {
-            objHairs[i].SetActive(i == nDealer);
+            objHairs[i].SetActive(i == nHair);
         }
-        return nDealer;
+        return nHair;
     }
 
 	private void OnDisable()

@@ -52,16 +52,16 @@ public class EffectManager : MonoSingleton<EffectManager>
 
     private Vector3 WorldToParentLocal(Transform parent, Transform target)
     {
-        Camera manimeCam = NGUITools.FindCameraForLayer(target.gameObject.layer);
-        Camera formCam = NGUITools.FindCameraForLayer(parent.gameObject.layer);
+        Camera targetCam = NGUITools.FindCameraForLayer(target.gameObject.layer);
+        Camera parentCam = NGUITools.FindCameraForLayer(parent.gameObject.layer);
 
-        if (manimeCam == null || formCam == null)
+        if (targetCam == null || parentCam == null)
         {
             return parent.InverseTransformPoint(target.position);
         }
 
-        Vector3 pos = manimeCam.WorldToScreenPoint(target.position);
-        Vector3 converted = formCam.ScreenToWorldPoint(pos);
+        Vector3 pos = targetCam.WorldToScreenPoint(target.position);
+        Vector3 converted = parentCam.ScreenToWorldPoint(pos);
         Vector3 localPos = parent.InverseTransformPoint(converted);
         localPos.z = 0;
         return localPos;
