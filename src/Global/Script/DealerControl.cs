@@ -53,8 +53,8 @@ public class DealerControl : MonoBehaviour
         }
 
         Refresh();
-		SetLootargetRoot();
-		SetSealer();
+		SetLookTargetRoot();
+		SetWorkingDealer();
 	}
 
 	public void Refresh()
@@ -72,13 +72,13 @@ public class DealerControl : MonoBehaviour
 		}
 	}
 
-	public void SetSealer()
+	public void SetWorkingDealer()
 	{
 		m_nWorker = GetWorkingDealerIndex();
 		
 		m_Dealers[1 - m_nWorker].Hide();
 		m_Dealers[m_nWorker].Show();
-		SetLootargetRoot();
+		SetLookTargetRoot();
 	}
 
 	private void Update()
@@ -90,7 +90,7 @@ public class DealerControl : MonoBehaviour
 		Update_Key();
 	}
 
-	private void SetLootargetRoot()
+	private void SetLookTargetRoot()
 	{
 		Vector3 vRoot = transLookTarget.parent.position;
 		vRoot.y = m_Dealer.transLookDefault.position.y;
@@ -254,7 +254,7 @@ public class DealerControl : MonoBehaviour
 		m_nWorker = 1 - m_nWorker;
 
 		m_Dealers[m_nWorker].Show();
-		SetLootargetRoot();
+		SetLookTargetRoot();
 
 		m_bChangeDealing = false;
 

@@ -530,11 +530,11 @@ public class LobbyManager : MonoSingleton<LobbyManager>
         MonoSingleton<WebSocketManager>.instance.Request_GotoRoom(
             (pktGotoRoomAck pkt, int eResult) => 
             {
-                if(eResult == (int)ReturnCode.OK)
+                if(eResult == ReturnCode.OK)
                 {
                     RoomInitSet(pkt);
                 }
-                else if(eResult == (int)ReturnCode.Max_Room_User)
+                else if(eResult == ReturnCode.Max_Room_User)
                 {
                     MonoSingleton<MsgBox>.instance.Admin_DialogOk("User Full", bSuccess =>
                     {
@@ -543,8 +543,6 @@ public class LobbyManager : MonoSingleton<LobbyManager>
                 }
                 else
                 {
-                    string message = string.Format("Goto Room Fail [{0}]", eResult);
-
                     MonoSingleton<MsgBox>.instance.Admin_DialogOk("Please start again", bSuccess =>
                     {
                         MonoSingleton<CommonManager>.instance.Exit();
@@ -567,7 +565,7 @@ public class LobbyManager : MonoSingleton<LobbyManager>
         m_bDoubleChance = false;
         NGUITools.DestroyChildren(m_DiceLog.gridDiceLog.transform);
 
-        m_DealerControl.SetSealer();
+        m_DealerControl.SetWorkingDealer();
         m_RoomPanel.OnClickClose();
 
         m_ChatWindow.AddSystemMsg(string.Format("[{0}] [00AAAA]Sit at Table {1}[-]", DateTime.Now.ToString("HH:mm:ss"), MonoSingleton<Global>.instance.ROOM_ID + 1));
@@ -729,8 +727,6 @@ public class LobbyManager : MonoSingleton<LobbyManager>
 
         int nTotalCnt = pkt.nTotalUserCnt;
         int nCnt = pkt.nUserCnt;
-        int nLoginCnt = pkt.nLoginCnt;
-        int nGuestCnt = pkt.nGuestCnt;
         string szUserCnt = string.Format("{0}/{1}", nCnt, nTotalCnt);
 
         m_Top.labelUserCnt.text = szUserCnt;
@@ -1512,21 +1508,21 @@ public class LobbyManager : MonoSingleton<LobbyManager>
 
     public void UseChatItem(pktUserChat pkt)
     {
-        int conectID = pkt.eType / 10;
+        int roomId = pkt.eType / 10;
         int itemType = pkt.eType % 10;
         int roomSeq = m_nRoomSeq;
 
         if (itemType == 1 || itemType == 2)
         {
-            if (conectID != MonoSingleton<Global>.instance.ROOM_ID)
+            if (roomId != MonoSingleton<Global>.instance.ROOM_ID)
                 return;
 
-            EmoticonBoard.cEmoticon temp = new EmoticonBoard.cEmoticon();
-            temp.nIconNo = System.Convert.ToInt32(pkt.szMsg);
-            temp.szName = pkt.szName;
-            temp.nType = itemType;
+            EmoticonBoard.cEmoticon emoticon = new EmoticonBoard.cEmoticon();
+            emoticon.nIconNo = System.Convert.ToInt32(pkt.szMsg);
+            emoticon.szName = pkt.szName;
+            emoticon.nType = itemType;
 
-            m_EmoticonBoard.AddEmoticon(temp);
+            m_EmoticonBoard.AddEmoticon(emoticon);
         }
         else if(itemType == 3)
         {
