@@ -82,7 +82,7 @@ public class MsgBox : MonoSingleton<MsgBox>
         NGUITools.SetActive(objMsgRoot, true);
         for (int i = 0; i < objTab.Length; ++i)
         {
-            if (i == (int)k)
+            if (i == k)
             {
                 NGUITools.SetActive(objTab[i], true);
             }
@@ -294,12 +294,12 @@ public class MsgBox : MonoSingleton<MsgBox>
         if (m_loadingPanel == null)
             m_loadingPanel = m_Loading.objRoot.GetComponent<UIPanel>();
 
-        m_fGrapTimer = 1.0f;
-        while (m_fGrapTimer > 0)
+        m_fFadeTimer = 1.0f;
+        while (m_fFadeTimer > 0)
         {
-            m_fGrapTimer -= Time.deltaTime * FADE_SPEED;
+            m_fFadeTimer -= Time.deltaTime * FADE_SPEED;
             if (m_loadingPanel != null)
-                m_loadingPanel.alpha = 1f - m_fGrapTimer;
+                m_loadingPanel.alpha = 1f - m_fFadeTimer;
 
             yield return null;
         }
@@ -314,12 +314,12 @@ public class MsgBox : MonoSingleton<MsgBox>
         if (m_loadingPanel == null)
             m_loadingPanel = m_Loading.objRoot.GetComponent<UIPanel>();
 
-        m_fGrapTimer = 1.0f;
-        while (m_fGrapTimer > 0)
+        m_fFadeTimer = 1.0f;
+        while (m_fFadeTimer > 0)
         {
-            m_fGrapTimer -= Time.deltaTime * FADE_SPEED;
+            m_fFadeTimer -= Time.deltaTime * FADE_SPEED;
             if (m_loadingPanel != null)
-                m_loadingPanel.alpha = m_fGrapTimer;
+                m_loadingPanel.alpha = m_fFadeTimer;
 
             yield return null;
         }
@@ -327,7 +327,7 @@ public class MsgBox : MonoSingleton<MsgBox>
         m_Loading.objRoot.SetActive(false);
     }
     
-    private float m_fGrapTimer;
+    private float m_fFadeTimer;
     public bool IsFadeOutStarted()
     {
         return m_Loading.objRoot.activeSelf;

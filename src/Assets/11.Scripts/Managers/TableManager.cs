@@ -125,7 +125,7 @@ public class TableManager : MonoSingleton<TableManager>
         {
             return false;
         }
-        return (int)(m_mapItem[nItemNo].eType) < (int)ItemType.Essence_1;
+        return m_mapItem[nItemNo].eType < ItemType.Essence_1;
     }
     public bool IsTbItemCountable(int nItemNo)
     {
