@@ -12,7 +12,7 @@ public class ComponentTests
         Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
 
     [Fact]
-    public void J55_GunEffectTracker_keeps_the_tracker_at_the_bones_place_on_the_display_plane()
+    public void GunEffectTracker_keeps_the_tracker_at_the_bones_place_on_the_display_plane()
     {
         Engine.Reset();
         var go = new GameObject("Tracker");
@@ -43,7 +43,7 @@ public class ComponentTests
     }
 
     [Fact]
-    public void J56_RankPicker_builds_ten_named_entries_and_SetValue_centres_the_one_GetValue_reads()
+    public void RankPicker_builds_ten_named_entries_and_SetValue_centres_the_one_GetValue_reads()
     {
         Engine.Reset();
         var picker = SceneKit.Add<RankPicker>("RankPicker", null, false);
@@ -66,7 +66,7 @@ public class ComponentTests
     }
 
     [Fact]
-    public void J57_Chip_PositionSeeker_finds_GoldPosition_under_its_root_else_anywhere_and_keeps_the_field_on_it()
+    public void Chip_PositionSeeker_finds_GoldPosition_under_its_root_else_anywhere_and_keeps_the_field_on_it()
     {
         Engine.Reset();
         var root = new GameObject("Lotto");
@@ -96,7 +96,7 @@ public class ComponentTests
     }
 
     [Fact]
-    public void J58_MentorRankSlot_shows_a_row_with_my_name_in_cyan_and_thousands_separators()
+    public void MentorRankSlot_shows_a_row_with_my_name_in_cyan_and_thousands_separators()
     {
         Engine.Reset();
         MonoSingleton<DataManager>.instance.USER_NICKNAME = "Me";

@@ -17,7 +17,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J21_a_submitted_chat_line_comes_back_from_the_table_into_the_chat_window()
+    public void A_submitted_chat_line_comes_back_from_the_table_into_the_chat_window()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -31,7 +31,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J29_four_picked_numbers_buy_a_ticket_and_the_panel_lists_it_with_the_chips_and_prize_pool()
+    public void Four_picked_numbers_buy_a_ticket_and_the_panel_lists_it_with_the_chips_and_prize_pool()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -65,7 +65,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J29_without_the_price_in_chips_or_mine_the_panel_refuses_and_a_refused_buy_adds_no_ticket()
+    public void Without_the_price_in_chips_or_mine_the_panel_refuses_and_a_refused_buy_adds_no_ticket()
     {
         Lobby.Start();
         Lobby.Me.myAsset.nChip = 10;
@@ -87,7 +87,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J30_regular_buying_buys_on_the_panels_timer_until_the_count_is_reached()
+    public void Regular_buying_buys_on_the_panels_timer_until_the_count_is_reached()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -106,7 +106,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J33_J31_the_draw_shows_its_balls_pays_my_ticket_ends_on_its_timer_and_is_in_the_history()
+    public void The_draw_shows_its_balls_pays_my_ticket_ends_on_its_timer_and_is_in_the_history()
     {
         Lobby.Start(lottoMinutes: 1);
         Lobby.Connect();
@@ -151,7 +151,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J26_the_ranker_panel_lists_the_emulators_two_ranker_lists()
+    public void The_ranker_panel_lists_the_emulators_two_ranker_lists()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -170,7 +170,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J28_the_ranker_show_opens_on_the_announce_closes_on_its_timer_and_gifts_the_ranked_player()
+    public void The_ranker_show_opens_on_the_announce_closes_on_its_timer_and_gifts_the_ranked_player()
     {
         Lobby.Start(rankerMinutes: 3);
         Lobby.Connect();
@@ -190,7 +190,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J35_a_received_gift_adds_to_my_mine_and_lowers_the_badge_and_a_second_receive_is_refused()
+    public void A_received_gift_adds_to_my_mine_and_lowers_the_badge_and_a_second_receive_is_refused()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -228,7 +228,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J12_the_room_panel_lists_the_tables_and_a_change_leaves_one_and_sits_at_the_other()
+    public void The_room_panel_lists_the_tables_and_a_change_leaves_one_and_sits_at_the_other()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -250,7 +250,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J13_the_Telegram_app_going_to_the_background_leaves_the_table_and_coming_back_returns()
+    public void The_Telegram_app_going_to_the_background_leaves_the_table_and_coming_back_returns()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -267,7 +267,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J51_settings_reach_the_sound_and_are_kept_for_the_next_start()
+    public void Settings_reach_the_sound_and_are_kept_for_the_next_start()
     {
         Lobby.Start();
         GameHost.Call("LobbyManager.OnClickMore", null);
@@ -300,7 +300,7 @@ public class LobbyPanelJobTests
     }
 
     [Fact]
-    public void J54_dialogs_answer_their_callers_and_Escape_closes_the_top_panel_then_twice_quits()
+    public void Dialogs_answer_their_callers_and_Escape_closes_the_top_panel_then_twice_quits()
     {
         Lobby.Start(4);
         Lobby.Connect();

@@ -66,7 +66,7 @@ static class Lobby
 public class LobbyJobTests
 {
     [Fact]
-    public void J53_J11_the_emulator_Connect_toggle_logs_in_and_sits_at_the_table()
+    public void The_emulator_Connect_toggle_logs_in_and_sits_at_the_table()
     {
         Lobby.Start();
         Assert.Equal("Guest", Lobby.Text("labelNickname"));
@@ -81,7 +81,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J15_choosing_a_chip_unit_keeps_it_in_PlayerPrefs()
+    public void Choosing_a_chip_unit_keeps_it_in_PlayerPrefs()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -95,7 +95,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J14_a_bet_in_the_betting_time_moves_my_chips_onto_the_block()
+    public void A_bet_in_the_betting_time_moves_my_chips_onto_the_block()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -112,7 +112,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J16_cancelling_takes_back_a_blocks_bet_and_then_all_bets()
+    public void Cancelling_takes_back_a_blocks_bet_and_then_all_bets()
     {
         Lobby.Start(4);
         Lobby.Connect();
@@ -135,7 +135,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J17_auto_bet_sends_last_rounds_bets_again_at_the_next_round()
+    public void Auto_bet_sends_last_rounds_bets_again_at_the_next_round()
     {
         Lobby.Start();
         Lobby.Connect();
@@ -153,7 +153,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J18_a_round_pays_bet_times_nWinTimes_on_the_winning_blocks_and_logs_it()
+    public void A_round_pays_bet_times_nWinTimes_on_the_winning_blocks_and_logs_it()
     {
         Lobby.Start(4);
         Lobby.Connect();
@@ -178,7 +178,7 @@ public class LobbyJobTests
     }
 
     [Fact]
-    public void J19_the_dice_log_gains_the_rounds_dice()
+    public void The_dice_log_gains_the_rounds_dice()
     {
         Lobby.Start();
         Lobby.Connect();

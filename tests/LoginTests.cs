@@ -95,7 +95,7 @@ static class Online
 public class LoginJobTests
 {
     [Fact]
-    public void J1_a_guest_gets_the_rooms_passes_the_remote_config_and_sits_at_a_table_in_the_Lobby()
+    public void A_guest_gets_the_rooms_passes_the_remote_config_and_sits_at_a_table_in_the_Lobby()
     {
         Online.GuestIntoLobby();
 
@@ -108,7 +108,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J2_J4_the_wallet_QR_signs_in_asks_for_a_mentor_and_the_mentor_goes_to_the_server()
+    public void The_wallet_QR_signs_in_asks_for_a_mentor_and_the_mentor_goes_to_the_server()
     {
         Online.Start();
         Online.ShowLoginQr();
@@ -135,7 +135,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J2_closing_the_QR_cancels_the_log_in_and_an_expired_QR_says_so()
+    public void Closing_the_QR_cancels_the_log_in_and_an_expired_QR_says_so()
     {
         Online.Start();
         Online.ShowLoginQr();
@@ -156,7 +156,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J4_a_skipped_mentor_is_sent_as_a_question_mark_and_a_referrer_in_the_URL_skips_the_dialog_once()
+    public void A_skipped_mentor_is_sent_as_a_question_mark_and_a_referrer_in_the_URL_skips_the_dialog_once()
     {
         Online.Start();
         Online.ShowLoginQr();
@@ -181,7 +181,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J5_the_Lobby_played_directly_online_logs_in_as_the_admin_and_sits_at_a_table()
+    public void The_Lobby_played_directly_online_logs_in_as_the_admin_and_sits_at_a_table()
     {
         Online.StartLobby();
 
@@ -192,7 +192,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J6_the_lobbys_log_in_button_goes_back_to_the_login_screen_which_starts_the_QR_log_in()
+    public void The_lobbys_log_in_button_goes_back_to_the_login_screen_which_starts_the_QR_log_in()
     {
         Online.GuestIntoLobby();
 
@@ -205,7 +205,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J7_a_lost_server_shows_the_disconnect_sign_and_the_client_rejoins_when_it_is_back()
+    public void A_lost_server_shows_the_disconnect_sign_and_the_client_rejoins_when_it_is_back()
     {
         Online.GuestIntoLobby();
         var common = MonoSingleton<CommonManager>.instance;
@@ -223,7 +223,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J9_the_app_buttons_open_the_app_and_the_download_addresses()
+    public void The_app_buttons_open_the_app_and_the_download_addresses()
     {
         Online.Start();
         var output = Online.Printed(() =>
@@ -238,7 +238,7 @@ public class LoginJobTests
     }
 
     [Fact]
-    public void J10_a_pushed_KickOut_and_an_Invalid_Country_answer_end_the_game_after_their_dialog()
+    public void A_pushed_KickOut_and_an_Invalid_Country_answer_end_the_game_after_their_dialog()
     {
         Online.GuestIntoLobby();
         Online.Server.Push("{\"Cmd\":\"KickOut\",\"data\":{\"szMsg\":\"Logged in elsewhere\"},\"Error\":\"\"}");

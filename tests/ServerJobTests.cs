@@ -41,7 +41,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J18_a_pushed_round_pays_the_winning_blocks_clears_the_bets_and_the_client_and_the_record_agree()
+    public void A_pushed_round_pays_the_winning_blocks_clears_the_bets_and_the_client_and_the_record_agree()
     {
         StartLobby();
 
@@ -61,7 +61,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J20_block_counts_show_how_many_bet_on_each_block_and_the_mate_block()
+    public void Block_counts_show_how_many_bet_on_each_block_and_the_mate_block()
     {
         StartLobby();
         Online.Server.Push("{\"Cmd\":\"BroadTimeBet\",\"data\":{\"nSecondToBet\":9},\"Error\":\"\"}");
@@ -79,7 +79,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J22_a_free_emoticon_and_a_premium_one_for_an_item_reach_the_emoticon_board()
+    public void A_free_emoticon_and_a_premium_one_for_an_item_reach_the_emoticon_board()
     {
         StartLobby();
 
@@ -97,7 +97,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J23_J24_a_shout_and_a_dealer_emotion_spend_their_item_and_show_the_sender()
+    public void A_shout_and_a_dealer_emotion_spend_their_item_and_show_the_sender()
     {
         StartLobby();
 
@@ -119,7 +119,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J25_the_item_tab_shows_my_chat_item_counts_and_full_screen_is_only_for_the_Telegram_app()
+    public void The_item_tab_shows_my_chat_item_counts_and_full_screen_is_only_for_the_Telegram_app()
     {
         StartLobby();
 
@@ -132,7 +132,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J27_my_ranker_record_is_reset_on_the_server_and_the_auto_toggles_are_kept()
+    public void My_ranker_record_is_reset_on_the_server_and_the_auto_toggles_are_kept()
     {
         StartLobby();
         Tap("LobbyManager.OnClickRankerPanel");
@@ -150,7 +150,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J26_J27_rounds_add_to_my_ranker_lives_and_the_auto_reset_resets_them_after_a_loss_when_the_show_is_far()
+    public void Rounds_add_to_my_ranker_lives_and_the_auto_reset_resets_them_after_a_loss_when_the_show_is_far()
     {
         StartLobby();
         Round(new[] { 11, 12 }, "[11]");
@@ -176,7 +176,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J32_the_lotto_buyer_list_shows_the_buyers_and_their_tickets()
+    public void The_lotto_buyer_list_shows_the_buyers_and_their_tickets()
     {
         StartLobby();
         Tap("LobbyManager.OnClickLotto");
@@ -193,7 +193,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J34_a_mate_bet_from_the_pad_takes_my_chips_and_the_pool_follows_the_tables_bets()
+    public void A_mate_bet_from_the_pad_takes_my_chips_and_the_pool_follows_the_tables_bets()
     {
         StartLobby();
         var mate = Lobby.Manager.m_MatePanel;
@@ -227,7 +227,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J36_a_shop_item_bought_with_its_confirmation_costs_price_times_count_and_a_refused_one_nothing()
+    public void A_shop_item_bought_with_its_confirmation_costs_price_times_count_and_a_refused_one_nothing()
     {
         StartLobby();
         OpenItemInfo("gridShop/Item_52");
@@ -251,7 +251,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J37_an_item_is_used_and_a_chip_box_unpacked_into_chips_with_the_chip_effect()
+    public void An_item_is_used_and_a_chip_box_unpacked_into_chips_with_the_chip_effect()
     {
         StartLobby();
         OpenItemInfo("gridInven/61_Inven_61");
@@ -273,7 +273,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J38_minting_shows_the_wallets_QR_and_only_a_pushed_finish_completes_it()
+    public void Minting_shows_the_wallets_QR_and_only_a_pushed_finish_completes_it()
     {
         StartLobby();
         OpenItemInfo("gridInven/53_Inven_53");
@@ -300,7 +300,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J39_redeeming_an_NFT_shows_the_redeem_QR_and_only_a_pushed_finish_brings_the_item_back()
+    public void Redeeming_an_NFT_shows_the_redeem_QR_and_only_a_pushed_finish_brings_the_item_back()
     {
         StartLobby();
         Me.nfts.Add(new GameServer.Item { nSn = 1001, nItemNo = 3, nCount = 1 });     // a minted Chip Box L
@@ -321,7 +321,7 @@ public class ServerJobTests
     }
 
     [Fact]
-    public void J39_J40_redeeming_without_a_token_ends_at_once_and_the_inventory_is_listed_with_the_NFTs()
+    public void Redeeming_without_a_token_ends_at_once_and_the_inventory_is_listed_with_the_NFTs()
     {
         StartLobby();
         OpenItemInfo("gridInven/72_Inven_72");

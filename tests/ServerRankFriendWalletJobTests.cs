@@ -4,10 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// Rankings, friends, the lucky bag, the admin panel and buying chips, online against the stand-in server.
-public class ServerJobTests2
+public class ServerRankFriendWalletJobTests
 {
     static DataManager Data => Online.Data;
-    static LobbyManager Lobby_ => Lobby.Manager;
+    static LobbyManager Manager => Lobby.Manager;
     static GameServer.Player Me => Online.Server.Find("Admin");
     static string StatusBar => MonoSingleton<MsgBox>.instance.m_Bar.labelText.text;
     static string Dialog => MonoSingleton<MsgBox>.instance.m_Box.labelMsgText.text;
@@ -26,10 +26,10 @@ public class ServerJobTests2
         grid.GetComponentsInChildren<T>().Select(s => label(s).text).ToArray();
 
     [Fact]
-    public void J44_the_rankings_list_profit_jackpots_per_period_and_lotto_prizes_a_page_at_a_time()
+    public void The_rankings_list_profit_jackpots_per_period_and_lotto_prizes_a_page_at_a_time()
     {
         StartLobby();
-        var ranks = Lobby_.m_RanksPanel;
+        var ranks = Manager.m_RanksPanel;
         Tap("LobbyManager.OnClickRanksPanel", null, () => ranks.m_Profit.grid.transform.childCount > 0);
         Tap("RanksPanel.OnClickCategoryTab", "Rank_3");
         Push("LottoRankList", "{\"pRanks\":[]}");                             // a server's empty page still lists
@@ -46,8 +46,8 @@ public class ServerJobTests2
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":5500}]}");
         Push("BroadLottoAnnounce", "{\"pResult\":{\"szWinNumber\":\"1,2,3,4\"},\"pNextInfo\":{\"nWinPrize\":300,\"szWinners\":\""
              + string.Join(",", Enumerable.Range(1, 20).Select(i => "Winner" + i)) + "\"},\"nSecShowTime\":1}");
-        Engine.Run(20f, () => Lobby_.m_eStatus == PlayStatusType.S_Lotto);     // the draw's show, then the next round
-        Engine.Run(20f, () => !Lobby_.m_ShowPanel.gameObject.activeSelf);
+        Engine.Run(20f, () => Manager.m_eStatus == PlayStatusType.S_Lotto);     // the draw's show, then the next round
+        Engine.Run(20f, () => !Manager.m_ShowPanel.gameObject.activeSelf);
         Push("BroadTimeBet", "{\"nSecondToBet\":9}");
 
         Tap("LobbyManager.OnClickRanksPanel");
@@ -69,11 +69,11 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J45_event_rankings_show_todays_jackpots_the_weeks_mine_and_the_months_mentors()
+    public void Event_rankings_show_todays_jackpots_the_weeks_mine_and_the_months_mentors()
     {
         StartLobby();
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Admin\",\"nBlockNo\":51,\"nPrizeChip\":800},{\"szName\":\"Bob\",\"nBlockNo\":52,\"nPrizeChip\":100}]}");
-        var events = Lobby_.m_EventRanksPanel;
+        var events = Manager.m_EventRanksPanel;
 
         Tap("LobbyManager.OnClickWeeklyMinePanel", null, () => events.m_DailyJackpot.grid.transform.childCount > 0);
         Assert.Equal("800", events.m_DailyJackpot.grid.GetComponentsInChildren<DailyJackpotSlot>()[0].labelScore.text);
@@ -89,12 +89,12 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J46_the_admin_asset_ranking_orders_by_the_chosen_asset_reverses_and_keeps_to_live_players()
+    public void The_admin_asset_ranking_orders_by_the_chosen_asset_reverses_and_keeps_to_live_players()
     {
         StartLobby();
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":5000}]}");
         Online.Server.Find("Bob").nMine = 500;
-        var assets = Lobby_.m_Admin.m_AssetRankPanel;
+        var assets = Manager.m_Admin.m_AssetRankPanel;
         string[] Listed() => Names<AssetRankSlot>(assets.grid, s => s.labelName);
 
         Tap("LobbyManager.OnClickAdminAssetRankPanel", null, () => assets.grid.transform.childCount == 2);
@@ -107,12 +107,12 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J47_J48_friends_are_listed_and_a_tapped_friend_is_sent_chips_after_the_confirmation()
+    public void Friends_are_listed_and_a_tapped_friend_is_sent_chips_after_the_confirmation()
     {
         StartLobby();
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":1}]}");
         Online.Server.Find("Bob").szMentorName = "Admin";
-        var friends = Lobby_.m_FriendPanel;
+        var friends = Manager.m_FriendPanel;
 
         Tap("LobbyManager.OnClickFriend", null, () => friends.m_Friend.grid.transform.childCount > 0);
         Assert.Equal(new[] { "Bob" }, Names<FriendSlot>(friends.m_Friend.grid, s => s.labelName));
@@ -136,7 +136,7 @@ public class ServerJobTests2
     {
         StartLobby();
         Push("BroadJackpotList", "{\"pJackpots\":[{\"szName\":\"Bob\",\"nBlockNo\":41,\"nPrizeChip\":1}]}");
-        var send = Lobby_.m_FriendPanel.m_SendChip;
+        var send = Manager.m_FriendPanel.m_SendChip;
         Tap("LobbyManager.OnClickFriend");
         Tap("FriendPanel.OnClickCategoryTab", "Friend_2");
 
@@ -160,7 +160,7 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J49_the_invite_copies_my_referral_link_and_the_admin_share_opens_it()
+    public void The_invite_copies_my_referral_link_and_the_admin_share_opens_it()
     {
         Environment.SetEnvironmentVariable("SOCIALDICE_URL_LANDING", "https://game.example/play");
         try { StartLobby(); }
@@ -169,38 +169,38 @@ public class ServerJobTests2
 
         Tap("FriendPanel.OnClickInvite");
         Assert.Equal("https://game.example/play?ref=Admin", WebGLPlugin.CLIPBOARD);
-        Assert.Equal("https://game.example/play?ref=Admin", Lobby_.m_FriendPanel.m_Invite.labelUrl.text);
+        Assert.Equal("https://game.example/play?ref=Admin", Manager.m_FriendPanel.m_Invite.labelUrl.text);
         Tap("FriendPanel.OnClickInviteClose");
-        Assert.False(Lobby_.m_FriendPanel.m_Invite.objRoot.activeSelf);
+        Assert.False(Manager.m_FriendPanel.m_Invite.objRoot.activeSelf);
 
         Assert.Contains("OpenURL: https://t.me/share/url?url=https%3A%2F%2Fgame.example%2Fplay%3Fref%3DAdmin",
             Online.Printed(() => GameHost.Call("AdminPanel.OnClickServerResult", null)));
     }
 
     [Fact]
-    public void J50_a_pushed_lucky_bag_shows_to_a_player_with_a_bet_and_its_shot_is_announced_to_the_table()
+    public void A_pushed_lucky_bag_shows_to_a_player_with_a_bet_and_its_shot_is_announced_to_the_table()
     {
         StartLobby();
         Push("BroadTimeBet", "{\"nSecondToBet\":9}");
-        Engine.Run(20f, () => Lobby_.m_eStatus == PlayStatusType.S_Bet_User);
+        Engine.Run(20f, () => Manager.m_eStatus == PlayStatusType.S_Bet_User);
         Tap("Block.OnClickPlus", "Block_12", () => Me.mapBet.Count > 0);
 
         Push("BroadLuckyAnnounce", "{\"nRound\":1,\"nPrizeMine\":70}");
-        Assert.True(Lobby_.m_LuckyBag.gameObject.activeSelf);
-        Assert.True(Lobby_.m_LuckyBag.objBagEnable.activeSelf);
-        Tap("LuckyBag.OnClickBag", null, () => Lobby_.m_JackpotPanel.objRoot.activeSelf);
+        Assert.True(Manager.m_LuckyBag.gameObject.activeSelf);
+        Assert.True(Manager.m_LuckyBag.objBagEnable.activeSelf);
+        Tap("LuckyBag.OnClickBag", null, () => Manager.m_JackpotPanel.objRoot.activeSelf);
 
         Assert.Equal(90, Me.nMine);
-        var first = Lobby_.m_JackpotPanel.m_Luckys[0];
+        var first = Manager.m_JackpotPanel.m_Luckys[0];
         Assert.Equal(("Admin", "70"), (first.labelName.text, first.labelPrize.text));
-        Assert.False(Lobby_.m_LuckyBag.gameObject.activeSelf);
+        Assert.False(Manager.m_LuckyBag.gameObject.activeSelf);
     }
 
     [Fact]
-    public void J52_the_admin_panel_opens_on_the_PIN_gets_points_runs_cheats_and_plays_as_a_guest()
+    public void The_admin_panel_opens_on_the_PIN_gets_points_runs_cheats_and_plays_as_a_guest()
     {
         StartLobby();
-        var admin = Lobby_.m_Admin.m_AdminPanel;
+        var admin = Manager.m_Admin.m_AdminPanel;
         void Pin(string pin)
         {
             for (int i = 0; i < 4; i++) GameHost.Call("LobbyManager.OnClickAdminPanel", null);
@@ -219,29 +219,29 @@ public class ServerJobTests2
         Assert.False(admin.gameObject.activeSelf);
 
         GameHost.Set("AdminPanel.inputCheat", "Chip 12345");
-        Tap("AdminPanel.OnSubmitCheat", null, () => Lobby_.m_ChatWindow.tlAll.lines.Last() == "# Chip 12345");
+        Tap("AdminPanel.OnSubmitCheat", null, () => Manager.m_ChatWindow.tlAll.lines.Last() == "# Chip 12345");
         Assert.Equal(12345, Me.nChip);
-        Assert.Contains(Lobby_.m_ChatWindow.tlAll.lines, l => l == "Chip 12345 : OK");
-        Assert.Equal("# Chip 12345", Lobby_.m_ChatWindow.tlAll.lines.Last());
+        Assert.Contains(Manager.m_ChatWindow.tlAll.lines, l => l == "Chip 12345 : OK");
+        Assert.Equal("# Chip 12345", Manager.m_ChatWindow.tlAll.lines.Last());
         GameHost.Set("AdminPanel.inputCheat", "Jump 1");
-        Tap("AdminPanel.OnSubmitCheat", null, () => Lobby_.m_ChatWindow.tlAll.lines.Contains("Invalid Cheat"));
-        Assert.Contains("Invalid Cheat", Lobby_.m_ChatWindow.tlAll.lines);
+        Tap("AdminPanel.OnSubmitCheat", null, () => Manager.m_ChatWindow.tlAll.lines.Contains("Invalid Cheat"));
+        Assert.Contains("Invalid Cheat", Manager.m_ChatWindow.tlAll.lines);
 
         Tap("AdminPanel.OnClickSimulate", null, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Login");
         Assert.True(Data.IS_GUEST);
 
         StartLobby();
         Tap("AdminPanel.OnClickFreeUser", null, () => Engine.QuitRequested);
-        Assert.Contains("FreeUser 1 : OK", Lobby_.m_ChatWindow.tlAll.lines);
+        Assert.Contains("FreeUser 1 : OK", Manager.m_ChatWindow.tlAll.lines);
         Assert.True(Engine.QuitRequested);      // the game ends after freeing the user
     }
 
     [Fact]
-    public void J41_charging_chips_shows_the_wallets_QR_and_only_a_pushed_finish_pays_them()
+    public void Charging_chips_shows_the_wallets_QR_and_only_a_pushed_finish_pays_them()
     {
         StartLobby();
         Me.fNumi = 2.5;
-        var charge = Lobby_.m_ChargeChipPanel;
+        var charge = Manager.m_ChargeChipPanel;
         Tap("LobbyManager.OnClickChargeChip", null, () => Data.NumiAmount > 0);
         Assert.Equal("2.5", charge.labelTotalMunmi.text);
 
@@ -282,7 +282,7 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J43_the_older_exchange_panel_goes_through_the_QR_panel_the_same_way()
+    public void The_older_exchange_panel_goes_through_the_QR_panel_the_same_way()
     {
         StartLobby();
         Me.fNumi = 1;
@@ -300,10 +300,10 @@ public class ServerJobTests2
     }
 
     [Fact]
-    public void J42_the_TON_panels_parts_get_the_rate_and_a_trade_and_the_unpaid_wallet_ends_in_Exchange_Failed()
+    public void The_TON_panels_parts_get_the_rate_and_a_trade_and_the_unpaid_wallet_ends_in_Exchange_Failed()
     {
         StartLobby();
-        var ton = Lobby_.m_ExchangeTonPanel;
+        var ton = Manager.m_ExchangeTonPanel;
         ton.gameObject.SetActive(true);         // opened only in the Telegram app (IS_TELEGRAM)
         Engine.Run(20f, () => ton.labelExchangeRate.text != "");
         Assert.Equal(1000, Lobby.Private<double>(ton, "m_fP2TRate"));
