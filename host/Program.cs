@@ -26,15 +26,15 @@ public static class GameHost
             while ((line = Console.ReadLine()) != null) lines.Add(line);
         }) { IsBackground = true }.Start();
 
-        bool line0 = true;      // the first commands (the inspector's) come before the scene's first frame
+        bool firstFrame = true;      // the first commands (the inspector's) come before the scene's first frame
         while (!Engine.QuitRequested)
         {
-            while (Time.realtimeSinceStartup >= s_waitUntil && lines.TryTake(out var line, line0 ? 2000 : 0))
+            while (Time.realtimeSinceStartup >= s_waitUntil && lines.TryTake(out var line, firstFrame ? 2000 : 0))
             {
                 var output = Execute(line);
                 if (output.Length > 0) Console.Write(output);
             }
-            line0 = false;
+            firstFrame = false;
             Engine.Step();
             System.Threading.Thread.Sleep(10);
         }

@@ -62,12 +62,12 @@ public static class SceneKit
     static IEnumerable<Component> AllComponents()
     {
         var list = new List<Component>();
-        foreach (var root in RootsOf())
+        foreach (var root in Roots())
             list.AddRange(root.GetComponentsInChildren<Component>(true));
         return list;
     }
 
-    static IEnumerable<GameObject> RootsOf() => Engine.Objects.Where(g => g.transform.parent == null);
+    static IEnumerable<GameObject> Roots() => Engine.Objects.Where(g => g.transform.parent == null);
 
     static void Fill(object target, Component owner, Transform parent, int depth)
     {
