@@ -96,7 +96,7 @@ public class LobbyPanelJobTests
         Assert.Equal("1", LottoPanel.m_AutoBuy.labelCount.text);
         Assert.True(LottoPanel.m_AutoBuy.objMark.activeSelf);
 
-        typeof(LottoPanel).GetField("m_fAdmin_ClickTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+        typeof(LottoPanel).GetField("m_fRegularBuyTimer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .SetValue(LottoPanel, 29.5f);   // its 30 s nearly past
         Engine.Run(20f, () => Data.nLottosList.Count > 0);
         Engine.Run(0.5f);

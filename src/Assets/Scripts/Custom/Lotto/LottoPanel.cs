@@ -103,7 +103,7 @@ public class LottoPanel : MonoBehaviour
 		NGUITools.DestroyChildren( m_History.grid.transform );
 		foreach ( pktLotto_Result pRound in pRounds )
 		{
-			bool bWinRound = nMyWinRounds.Any( name => name == pRound.nRound );
+			bool bWinRound = nMyWinRounds.Any( nWinRound => nWinRound == pRound.nRound );
 
 			GameObject obj = NGUITools.AddChild( m_History.grid.transform, m_History.pfSlot );
 			obj.name = pRound.nRound.ToString();
@@ -450,16 +450,16 @@ public class LottoPanel : MonoBehaviour
 
 	public UILabel labelAdmin;
 
-	float m_fAdmin_ClickTimer;
+	float m_fRegularBuyTimer;
 	void Update()
 	{
 		if ( MonoSingleton<LobbyManager>.instance.m_nLottoRegularBuy == 0 ) return;
 		if ( MonoSingleton<LobbyManager>.instance.m_nLottoRegularBuy <= MonoSingleton<DataManager>.instance.nLottosList.Count ) return;
 
-		m_fAdmin_ClickTimer += Time.deltaTime;
-		if ( m_fAdmin_ClickTimer > 30.0f )
+		m_fRegularBuyTimer += Time.deltaTime;
+		if ( m_fRegularBuyTimer > 30.0f )
 		{
-			m_fAdmin_ClickTimer = 0.0f;
+			m_fRegularBuyTimer = 0.0f;
 			OnClickRandomBuy();
 		}
 	}

@@ -32,16 +32,16 @@ public class LottoWinner : MonoBehaviour
 		m_pCenter.CenterOn( m_transWinList[0] );
 	}
 
-	float m_fAdmin_ClickTimer;
+	float m_fNextWinnerTimer;
 	void Update()
 	{
 		if ( m_transWinList.Count <= 1 ) return;
 
-		m_fAdmin_ClickTimer -= Time.deltaTime;
-		if ( m_fAdmin_ClickTimer < 0.0f )
+		m_fNextWinnerTimer -= Time.deltaTime;
+		if ( m_fNextWinnerTimer < 0.0f )
 		{
 			m_pCenter.CenterOn( m_transWinList[m_nCurrent++ % m_transWinList.Count] );
-			m_fAdmin_ClickTimer = 15;
+			m_fNextWinnerTimer = 15;
 		}
 	}
 }
