@@ -41,15 +41,15 @@ public class RoomSlot : MonoBehaviour
 
 		objCurrent.SetActive( m_nRoomId == MonoSingleton<Global>.instance.ROOM_ID );
 
-		List<int> tempChipList = pRoom.pInfo.nChipList;
-		List<Transform> test = gridChipUnit.GetChildList();
-		for( int i=0 ; i<test.Count ; i++ )
+		List<int> nChipList = pRoom.pInfo.nChipList;
+		List<Transform> transChipUnits = gridChipUnit.GetChildList();
+		for( int i=0 ; i<transChipUnits.Count ; i++ )
 		{
-			test[i].gameObject.SetActive(	i < tempChipList.Count );
+			transChipUnits[i].gameObject.SetActive(	i < nChipList.Count );
 
-			if( i < tempChipList.Count )
+			if( i < nChipList.Count )
 			{
-				test[i].GetComponent<UISprite>().spriteName = string.Format("Chip_{0}", tempChipList[i]);		// "Chip_1" 형식으로 만들어진다..
+				transChipUnits[i].GetComponent<UISprite>().spriteName = string.Format("Chip_{0}", nChipList[i]);		// "Chip_1" 형식으로 만들어진다..
 			}
 		}
 
@@ -81,7 +81,7 @@ public class RoomSlot : MonoBehaviour
 		int[,]		tempList					= new int[50, MAX_Y];
 		int			nByteX=0, nByteY=0, nLastByteX=0;
 		int			nMaxLineNum					= 0;
-		int			i, j, k, nPowCol;
+		int			i, j, nPowCol;
 		int			nChar;
 
 		for (i=0; i<tempIConStrings.Length; i++) 
@@ -109,15 +109,15 @@ public class RoomSlot : MonoBehaviour
 					nByteY = nPowCol;
 
 					nChar = temp[j];
-					int nDot = nChar - (int)'1';
+					int nDot = nChar - '1';
 
 					if( nChar >= 'a' && nChar <= 'g' )
 					{
-						nDot = nChar - (int)'a' + (int)'\x2710';
+						nDot = nChar - 'a' + 10000;
 					}
 					else if( nChar >= 'A' && nChar <= 'G' )
 					{
-						nDot = nChar - (int)'A' + (int)'\x4e20';
+						nDot = nChar - 'A' + 20000;
 					}
 
 					tempList[nByteX, nPowCol] = nDot + 1 + nCol;
