@@ -6,8 +6,8 @@ public class EmoticonBoard : MonoBehaviour
 {
     public GameObject pfIcon;
     public GameObject[] objPremiums;
-    private Queue m_Queueemoticon = new Queue();
-    private Queue m_QueuePrimium = new Queue();
+    private Queue m_QueueEmoticon = new Queue();
+    private Queue m_QueuePremium = new Queue();
 
     private GameObjectPool m_poolIcon;
     private GameObject m_objPremium;
@@ -30,32 +30,32 @@ public class EmoticonBoard : MonoBehaviour
     {
         if(pEmoticon.nType == 1)
         {
-            m_Queueemoticon.Enqueue(pEmoticon);
+            m_QueueEmoticon.Enqueue(pEmoticon);
         }
         else
         {
-            m_QueuePrimium.Enqueue(pEmoticon);
+            m_QueuePremium.Enqueue(pEmoticon);
         }
     }
 
     private float m_fWaitTime;
     void Update()
     {
-        if(m_Queueemoticon.Count > 0)
+        if(m_QueueEmoticon.Count > 0)
         {
             GameObject obj = m_poolIcon.GetNextObject();
 
             StartCoroutine(freeObjectCoroutine(obj, 3.5f));
 
-            cEmoticon pEmoticon = (cEmoticon)m_Queueemoticon.Dequeue();
+            cEmoticon pEmoticon = (cEmoticon)m_QueueEmoticon.Dequeue();
             obj.GetComponent<EmoticonSlot>().Set(pEmoticon.nIconNo, pEmoticon.szName);
         }
 
-        if(m_QueuePrimium.Count > 0)
+        if(m_QueuePremium.Count > 0)
         {
             if(m_objPremium == null || !m_objPremium.activeSelf)
             {
-                cEmoticon pEmoticon = (cEmoticon)m_QueuePrimium.Dequeue();
+                cEmoticon pEmoticon = (cEmoticon)m_QueuePremium.Dequeue();
 
                 if(pEmoticon.nIconNo - 1 < 0 || pEmoticon.nIconNo - 1 >= objPremiums.Length)
                 {

@@ -123,10 +123,10 @@ public class MorePanel : MonoBehaviour
         gameObject.SetActive(false);
     }
 
-    string File = "https://drive.google.com/file/d/FILE_ID_PLACEHOLDER/view?usp=sharing";
+    string m_szPatchTestUrl = "https://drive.google.com/file/d/FILE_ID_PLACEHOLDER/view?usp=sharing";
     IEnumerator coPatchTest()
     {
-        string url = GetGoogleDriveDownloadLinkFromUrl(File);
+        string url = GetGoogleDriveDownloadLinkFromUrl(m_szPatchTestUrl);
         Debug.LogFormat("> File : {0}", url);
 
         using (UnityWebRequest uwr = UnityWebRequest.Get(url))

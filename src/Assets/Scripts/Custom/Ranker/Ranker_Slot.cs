@@ -18,7 +18,6 @@ public class Ranker_Slot : MonoBehaviour
 		labelStageCnt.text = pRank.nStageCnt.ToString();
 		labelScore.text = ( eType == 1 ) ? ( ( pRank.nScore / 100.0f ) ).ToString( "0.00" ) : pRank.nScore.ToString( "N0" );
 
-		int nTotalPrize = MonoSingleton<DataManager>.instance.RANKER_INFO.nTotalPrize;
 		bool bValidScore = MonoSingleton<DataManager>.instance.ValidRankerScore( eType, pRank.nScore );
 		labelScore.alpha = bValidScore ? 1.0f : 0.7f;
 		labelStageCnt.alpha = ( pRank.nStageCnt >= nMinStage ) ? 1.0f : 0.7f;

@@ -7,7 +7,7 @@ public class RankPicker : MonoBehaviour
 	public GameObject pfPicker;
 	public UIWrapContent wrapH;
 
-	private Transform[] m_transKKs = new Transform[10];
+	private Transform[] m_transPickers = new Transform[10];
 
 	private UIScrollView m_Scrollview_H;
 	private UICenterOnChild m_pCenter;
@@ -22,7 +22,7 @@ public class RankPicker : MonoBehaviour
 			obj.transform.name = ( fValue * 100.0f ).ToString( "0000" );
 			obj.transform.localScale = Vector3.one;
 			obj.transform.Find( "Label" ).GetComponent<UILabel>().text = ( x_fStep > 1.0f ) ? fValue.ToString() : fValue.ToString( "0.0" );
-			m_transKKs[i] = obj.transform;
+			m_transPickers[i] = obj.transform;
 		}
 
 		wrapH.SortAlphabetically();
@@ -33,7 +33,7 @@ public class RankPicker : MonoBehaviour
 
 	public void SetValue( int nValue )
 	{
-		foreach ( var trans in m_transKKs )
+		foreach ( var trans in m_transPickers )
 		{
 			if ( trans.name == nValue.ToString( "0000" ) )
 				m_pCenter.CenterOn( trans );
