@@ -16,10 +16,10 @@ public class ServerRankFriendWalletJobTests
 
     static void Tap(string target, string name = null, Func<bool> until = null) => Online.Tap(target, name, until);
 
-    static void Push(string cmd, string data)
+    static void Push(string cmd, string data, Func<bool> until = null)
     {
         Online.Server.Push("{\"Cmd\":\"" + cmd + "\",\"data\":" + data + ",\"Error\":\"\"}");
-        Engine.Run(0.3f);
+        Engine.Run(until == null ? 0.3f : 20f, until);
     }
 
     static string[] Names<T>(UIGrid grid, Func<T, UILabel> label) where T : Component =>
@@ -185,7 +185,7 @@ public class ServerRankFriendWalletJobTests
         Engine.Run(20f, () => Manager.m_eStatus == PlayStatusType.S_Bet_User);
         Tap("Block.OnClickPlus", "Block_12", () => Me.mapBet.Count > 0);
 
-        Push("BroadLuckyAnnounce", "{\"nRound\":1,\"nPrizeMine\":70}");
+        Push("BroadLuckyAnnounce", "{\"nRound\":1,\"nPrizeMine\":70}", () => Manager.m_LuckyBag.gameObject.activeSelf);
         Assert.True(Manager.m_LuckyBag.gameObject.activeSelf);
         Assert.True(Manager.m_LuckyBag.objBagEnable.activeSelf);
         Tap("LuckyBag.OnClickBag", null, () => Manager.m_JackpotPanel.objRoot.activeSelf);
@@ -260,7 +260,7 @@ public class ServerRankFriendWalletJobTests
         Push("ChargeChipFinish", "{\"szTradeId\":\"charge_9\"}");       // a trade no one opened goes to no one
         Assert.True(Online.Qr.objUiRoot.activeSelf);
 
-        Push("ChargeChipFinish", "{\"szTradeId\":\"charge_1\"}");       // the trade that the server opened
+        Push("ChargeChipFinish", "{\"szTradeId\":\"charge_1\"}", () => !Online.Qr.objUiRoot.activeSelf);     // the trade that the server opened
         Assert.Equal("10,210", Lobby.Text("labelMyChip"));
         Assert.Equal((10210, 0.4), (Me.nChip, Math.Round(Me.fNumi, 6)));
         Assert.False(Online.Qr.objUiRoot.activeSelf);
