@@ -105,10 +105,10 @@ public class JackpotPanel : MonoBehaviour
 
                 if (uiCamera != null)
                 {
-                    float nBottomRemained = ((uiCamera.pixelRect.height / 2f) - 600 - ((transform.localScale.y * sprBg.height)));
+                    float fBottomRemained = ((uiCamera.pixelRect.height / 2f) - 600 - ((transform.localScale.y * sprBg.height)));
                     Vector3 pos = transform.localPosition;
 
-                    pos.y = 600 + Mathf.Max(nBottomRemained / 2.0f, 0.0f);
+                    pos.y = 600 + Mathf.Max(fBottomRemained / 2.0f, 0.0f);
 
                     transform.localPosition = pos;
                 }

@@ -21,7 +21,7 @@ public class ExchangePanel : MonoBehaviour
 
     int m_nCursor = 0;
 
-    string m_szInputPwd;
+    string m_szInput;
 
     void Awake()
     {
@@ -38,7 +38,7 @@ public class ExchangePanel : MonoBehaviour
         RefreshAssets();
 
         m_nCursor = 0;
-        m_szInputPwd = string.Empty;
+        m_szInput = string.Empty;
     }
 
     void OnApplicationFocus(bool isFocus)
@@ -89,7 +89,7 @@ public class ExchangePanel : MonoBehaviour
         UpdateStatus();
 
         m_nCursor = 0;
-        m_szInputPwd = string.Empty;
+        m_szInput = string.Empty;
         inputValue.value = string.Empty;
         OnChangeInput();
     }
@@ -168,8 +168,8 @@ public class ExchangePanel : MonoBehaviour
     public void OnClickNumber()
     {
         string szNum = UIButton.current.name.Split('_')[1];
-        m_szInputPwd += szNum;
-        inputValue.value = m_szInputPwd;
+        m_szInput += szNum;
+        inputValue.value = m_szInput;
 
         m_nCursor += szNum.Length;
 
@@ -186,7 +186,7 @@ public class ExchangePanel : MonoBehaviour
         }
             
         m_nCursor--;
-        m_szInputPwd = m_szInputPwd.Remove(m_szInputPwd.Length - 1, 1);
-        inputValue.value = m_szInputPwd;
+        m_szInput = m_szInput.Remove(m_szInput.Length - 1, 1);
+        inputValue.value = m_szInput;
     }
 }

@@ -58,7 +58,7 @@ public class ExchangeTonPanel : MonoBehaviour
     string m_szWalletAddr;
 
     int m_nCursor = 0;
-    string m_szInputPwd;
+    string m_szInput;
 
     void Awake()
     {
@@ -115,7 +115,7 @@ public class ExchangeTonPanel : MonoBehaviour
     private void OnEnable()
     {
         m_nCursor = 0;
-        m_szInputPwd = string.Empty;
+        m_szInput = string.Empty;
 
         inputValue.isSelected = true;
 
@@ -239,7 +239,7 @@ public class ExchangeTonPanel : MonoBehaviour
         UpdateStatus();
 
         m_nCursor = 0;
-        m_szInputPwd = string.Empty;
+        m_szInput = string.Empty;
         inputValue.value = string.Empty;
         OnChangeInput();
     }
@@ -319,8 +319,8 @@ public class ExchangeTonPanel : MonoBehaviour
     public void OnClickNumber()
     {
         string szNum = UIButton.current.name.Split('_')[1];
-        m_szInputPwd += szNum;
-        inputValue.value = m_szInputPwd;
+        m_szInput += szNum;
+        inputValue.value = m_szInput;
 
         m_nCursor += szNum.Length;
 
@@ -337,14 +337,14 @@ public class ExchangeTonPanel : MonoBehaviour
         }
 
         m_nCursor--;
-        m_szInputPwd = m_szInputPwd.Remove(m_szInputPwd.Length - 1, 1);
-        inputValue.value = m_szInputPwd;
+        m_szInput = m_szInput.Remove(m_szInput.Length - 1, 1);
+        inputValue.value = m_szInput;
     }
 
     public void OnClickDot()
     {
-        m_szInputPwd += ".";
-        inputValue.value = m_szInputPwd;
+        m_szInput += ".";
+        inputValue.value = m_szInput;
         m_nCursor++;
 
         Debug.LogFormat("> Cursor (Dot) - : {0}", m_nCursor);
@@ -354,7 +354,7 @@ public class ExchangeTonPanel : MonoBehaviour
 
     public void OnQrEncodeFinished(Texture2D tex)
     {
-        if(tex != null && tex != null)
+        if(tex != null)
         {
             m_Qr.txImage.mainTexture = tex;
         }
