@@ -379,21 +379,21 @@ public class ServerManager : MonoBehaviour
         }
     }
 
-    bool UserBet(string nSid, int nBlock, int nAddChip)
+    bool UserBet(string szSid, int nBlock, int nAddChip)
     {
         if (m_eStatus != PlayStatusType.S_Bet_Prolog)
             return false;
 
-        if (m_mapUserBet.ContainsKey(nSid) == false)
+        if (m_mapUserBet.ContainsKey(szSid) == false)
         {
-            m_mapUserBet.Add(nSid, new Dictionary<int, int>());
+            m_mapUserBet.Add(szSid, new Dictionary<int, int>());
         }
 
-        cUser user = m_mapDbUser[nSid];
+        cUser user = m_mapDbUser[szSid];
         if (nAddChip > user.GetUsableChip()) // 전체 칩이 배팅 칩 보다 부족하면 return false
             return false;
 
-        var dictBlockChip = m_mapUserBet[nSid];
+        var dictBlockChip = m_mapUserBet[szSid];
         if (nAddChip < 0)
             dictBlockChip[nBlock] = 0;
         else if (dictBlockChip.ContainsKey(nBlock) == false)
@@ -467,8 +467,8 @@ public class ServerManager : MonoBehaviour
         m_nDices.CopyTo(pktDice.nDices, 0);
         pktDice.szDiceRand = "300,3,18,7";
 
-        string msgPack2 = Packing("BroadTimeDice", pktDice);
-        BroadPacket(MonoSingleton<WebSocketManager>.instance.m_Parser.EmulMessageReceived, msgPack2);
+        string msgPack = Packing("BroadTimeDice", pktDice);
+        BroadPacket(MonoSingleton<WebSocketManager>.instance.m_Parser.EmulMessageReceived, msgPack);
 
         CalcUsersPrize();
     }
@@ -517,9 +517,9 @@ public class ServerManager : MonoBehaviour
                 }
                 else if (nBlockNo == 17)
                 {
-                    List<int> ones = m_nDices.ToList();
-                    ones.Sort();
-                    if (ones[0] + 1 == ones[1] && ones[1] + 1 == ones[2])
+                    List<int> sortedDices = m_nDices.ToList();
+                    sortedDices.Sort();
+                    if (sortedDices[0] + 1 == sortedDices[1] && sortedDices[1] + 1 == sortedDices[2])
                         m_AnswerBlockList.Add(nBlockNo);
                 }
                 continue;
@@ -574,20 +574,20 @@ public class ServerManager : MonoBehaviour
         m_mapUserBet.Clear();
     }
 
-    double CalcUserPrize(string nUser, Dictionary<int, int> betList)
+    double CalcUserPrize(string szUser, Dictionary<int, int> betList)
     {
         double fPrizeAmount = 0;
-        foreach (var user in betList)
+        foreach (var bet in betList)
         {
-            int nBetBlockNo = user.Key;
+            int nBetBlockNo = bet.Key;
             foreach (var block in m_AnswerBlockList)
             {
                 if (block == nBetBlockNo)
                 {
-                    int nPrize = user.Value * MonoSingleton<TableManager>.instance.GetTbBlockTimes(nBetBlockNo);
+                    int nPrize = bet.Value * MonoSingleton<TableManager>.instance.GetTbBlockTimes(nBetBlockNo);
                     fPrizeAmount += nPrize;
 
-                    trySendJackpot(nBetBlockNo, nPrize, m_mapDbUser[nUser].szNickname);
+                    trySendJackpot(nBetBlockNo, nPrize, m_mapDbUser[szUser].szNickname);
                 }
             }
         }
@@ -743,7 +743,7 @@ public class ServerManager : MonoBehaviour
             m_Lotto.nTotalPrize = 0;
             m_Lotto.nTransferCnt = 0;
         }
-        m_Lotto.nPriceMine = Mathf.Max(LOTTO_PRICE_MINE_MIN, (int)m_Lotto.nTotalPrize / 500);
+        m_Lotto.nPriceMine = Mathf.Max(LOTTO_PRICE_MINE_MIN, m_Lotto.nTotalPrize / 500);
         #region send packet info 
         // send packet
         pktLotto_BroadAnnounce lotto_Announce = new pktLotto_BroadAnnounce();
@@ -808,15 +808,15 @@ public class ServerManager : MonoBehaviour
             m_LottoPaperList.Add(paper);
 
             {
-                pktLotto_BroadBuy pkt2 = new pktLotto_BroadBuy();
-                pkt2.nRound = m_Lotto.nRound;
-                pkt2.nPrize = m_Lotto.nTotalPrize;
-                pkt2.nSellPaper = m_Lotto.nSellPaper;
-                pkt2.nPriceChip = LOTTO_PRICE_CHIP;
-                pkt2.nPriceMine = m_Lotto.nPriceMine;
+                pktLotto_BroadBuy brBuy = new pktLotto_BroadBuy();
+                brBuy.nRound = m_Lotto.nRound;
+                brBuy.nPrize = m_Lotto.nTotalPrize;
+                brBuy.nSellPaper = m_Lotto.nSellPaper;
+                brBuy.nPriceChip = LOTTO_PRICE_CHIP;
+                brBuy.nPriceMine = m_Lotto.nPriceMine;
 
                 {
-                    string msgPack = Packing("BroadLottoBuy", pkt2);
+                    string msgPack = Packing("BroadLottoBuy", brBuy);
                     BroadPacket(MonoSingleton<WebSocketManager>.instance.m_Parser.EmulMessageReceived, msgPack);
                 }
             }
@@ -829,13 +829,13 @@ public class ServerManager : MonoBehaviour
     public void OnPacket_LottoHistory(pktLotto_HistoryReq pkt)
     {
         pktLotto_HistoryAck ack = new pktLotto_HistoryAck();
-        int nTotalCin = m_LottoRoundList.Count;
+        int nTotalCnt = m_LottoRoundList.Count;
         List<pktLotto_Result> outList = new List<pktLotto_Result>();
         for (int i = 0; i < pkt.nCount; i++)
         {
-            if (nTotalCin - i - 1 < 0)
+            if (nTotalCnt - i - 1 < 0)
                 break;
-            outList.Add(m_LottoRoundList[nTotalCin - i - 1]);
+            outList.Add(m_LottoRoundList[nTotalCnt - i - 1]);
         }
 
         ack.pRounds = outList.ToArray();
@@ -941,7 +941,7 @@ public class ServerManager : MonoBehaviour
 
                     if (m_mapUser.ContainsKey(szSID) && rank.szName == szSID)
                     {
-                        MakeSendNewGift(GiftType.Ranker, rank.nPrize); ;
+                        MakeSendNewGift(GiftType.Ranker, rank.nPrize);
                     }
                 }
             }
@@ -1207,8 +1207,8 @@ public class ServerManager : MonoBehaviour
     #endregion
     public void OnClickConnect()
     {
-        UIToggle gui = UIButton.current.GetComponent<UIToggle>();
-        if (gui.value)
+        UIToggle toggle = UIButton.current.GetComponent<UIToggle>();
+        if (toggle.value)
         {
             if (m_mapUser.ContainsKey(szSID))
             {
