@@ -99,9 +99,7 @@ public class HttpManager : MonoSingleton<HttpManager>
 
     void RunWalletApp_Common(string szCommon)
     {
-        var szAppScheme = $"intent://{Global.WALLET_URL}/{szCommon}";
         var szAppLink = $"https://{Global.WALLET_URL}/{szCommon}";
-        var szDeepLink = $"numine://{szCommon}";
 
         if (CommonManager.IsAppInstalled(Global.WALLET_ID))
         {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-#region pepe
+#region Packets
 
 [Serializable]
 public class pktRankerResetReq

@@ -718,8 +718,8 @@ public class WebSocketManager : MonoSingleton<WebSocketManager>
         m_cbRoomInfo = callback;
 
         pktRoomDataReq pkt = new pktRoomDataReq();
-        pkt.bTriple = MonoSingleton<DataManager>.instance.IsItemUsable(71);
-        pkt.bSum = MonoSingleton<DataManager>.instance.IsItemUsable(72);
+        pkt.bTriple = MonoSingleton<DataManager>.instance.IsItemUsable(ItemCode.PICK_3);
+        pkt.bSum = MonoSingleton<DataManager>.instance.IsItemUsable(ItemCode.PICK_4);
 
         m_Parser.Emit("RoomInfo", pkt);
     }
@@ -866,13 +866,13 @@ public class WebSocketManager : MonoSingleton<WebSocketManager>
         }
     }
 
-    public void Request_LottoBuy(string szLottoNumber, bool m_bBuyUnitChip, int nPrice, Action<bool> callback)
+    public void Request_LottoBuy(string szLottoNumber, bool bBuyUnitChip, int nPrice, Action<bool> callback)
     {
         m_mapCallback["LottoBuy"] = callback;
 
         pktLotto_BuyReq pkt = new pktLotto_BuyReq();
         pkt.szLottoNumber = szLottoNumber;
-        pkt.bByChip = m_bBuyUnitChip;
+        pkt.bByChip = bBuyUnitChip;
         pkt.nPrice = nPrice;
 
         m_Parser.Emit("LottoBuy", pkt);
