@@ -234,7 +234,7 @@ public class LobbyPanelJobTests
         Lobby.Connect();
 
         GameHost.Call("LobbyManager.OnClickRoomPanel", null);
-        Engine.Run(0.2f);
+        Engine.Run(20f, () => Lobby.Manager.m_RoomPanel.gridRooms.transform.childCount == 2);
         var slots = Lobby.Manager.m_RoomPanel.gridRooms.GetComponentsInChildren<RoomSlot>();
         Assert.Equal(new[] { "1", "2" }, slots.Select(s => s.labelRoomNo.text));
         Assert.True(slots[0].objCurrent.activeSelf);
@@ -307,7 +307,7 @@ public class LobbyPanelJobTests
         Lobby.WaitForBetting();
         Lobby.Bet(11);
         GameHost.Call("LobbyManager.OnClickRoomPanel", null);
-        Engine.Run(0.2f);
+        Engine.Run(20f, () => Lobby.Manager.m_RoomPanel.gridRooms.transform.childCount == 2);
         var box = MonoSingleton<MsgBox>.instance;
 
         GameHost.Call("RoomSlot.OnClickChangeRoom", "gridRooms/#1");
